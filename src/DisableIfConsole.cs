@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DisableIfConsole : MonoBehaviour {
+
+	void Start () {
+	}
+	
+}

@@ -1,0 +1,10 @@
+using FMODUnity;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MainOptionsMenu : BasicMenu
+{
+
+
+}

@@ -1,0 +1,66 @@
+using UnityEngine;
+
+/// <summary>
+/// Forwards 2D collisions from this kinematic body to its parent PhysicsObject, which decides bump,
+/// kick and deadly impacts on players.
+/// </summary>
+public class PhysicsObjectKinematic : MonoBehaviour
+{
+	[HideInInspector]
+	public PhysicsObject parentObject;
+
+	private void OnCollisionEnter2D(Collision2D other)
+	{
+		if (!(parentObject != null))
+		{
+			return;
+		}
+		Player component = other.gameObject.GetComponent<Player>();
+		if ((bool)component)
+		{
+			// Only contacts whose normal points along the player's up axis count as hits from
+			// above or behind for bump and kill checks.
+			if (Vector3.Dot(component.transform.up, other.contacts[0].normal) > 0f)
+			{
+				if (!parentObject.Equals(component.ground.raycastGroundPhysicsObject))
+				{
+					parentObject.BumpForce(component, other);
+				}
+				if (parentObject.deadly)
+				{
+					Vector2 pointVelocity = parentObject.rb.GetPointVelocity(other.contacts[0].point);
+					Debug.Log("Collision Velocity: " + (pointVelocity * (Vector2.Dot(pointVelocity.normalized, ((Vector2)other.transform.position - other.contacts[0].point).normalized) + 1f)).magnitude);
+					// Scales the point velocity by one plus the cosine between it and the
+					// contact-to-player direction, so a head-on hit doubles it and a glancing one
+					// shrinks toward zero.
+					Vector2 impactVelocity = pointVelocity * (Vector2.Dot(pointVelocity.normalized, ((Vector2)other.transform.position - other.contacts[0].point).normalized) + 1f);
+					// A kill needs both enough impact speed and the player pressed against static
+					// terrain, so objects crush rather than merely strike.
+					if (impactVelocity.magnitude >= parentObject.deadlyVelocity && component.touchingStaticTerrain)
+					{
+						int owner = parentObject.GetOwner(component.data.playerNum);
+						PlayerData player = GameManager.instance.GetPlayer(owner);
+						Vector2 normal = other.contacts[0].normal;
+						if (component.Die(Player.ReasonForDeath.Kill, owner, false, true, Mathf.Atan2(normal.y, normal.x), false, 0) && (bool)player)
+						{
+							Debug.Log("PHYSICS KILL TYPE 3");
+							player.stats[PlayerData.Stat.physicsKills] += 1f;
+							AchievementManager.instance.IncrementAchievement("Phynessed", 1, true, player);
+						}
+						Randall componentInParent = GetComponentInParent<Randall>();
+						if ((bool)componentInParent)
+						{
+							componentInParent.Squanch();
+						}
+					}
+				}
+			}
+			// Kick runs apart from the upward-contact branch, but never for the object the player
+			// is standing on.
+			if (component.ground.grounded && !parentObject.Equals(component.ground.raycastGroundPhysicsObject))
+			{
+				parentObject.KickForce(component, other);
+			}
+		}
+	}
+}

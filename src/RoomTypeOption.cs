@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class RoomTypeOption : MenuOption {
+    public override void Activate() {
+    }
+}

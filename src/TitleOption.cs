@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class TitleOption : MenuOption {
+
+    public override void Activate() {
+        GameManager.instance.TogglePause();
+        GameManager.instance.ReturnToTitle();
+    }
+}
