@@ -176,7 +176,7 @@ public class AchievementManager : MonoBehaviour {
         }
     }
 
-    public void IncrementAchievement(string achievementString,int incrementAmount, bool saveToServer = true, PlayerData recievingPlayer = null)
+    public void IncrementAchievement(string achievementString,int incrementAmount = 1, bool saveToServer = true, PlayerData recievingPlayer = null)
     {
 
         if (disableAchievements || !Valid(recievingPlayer))

@@ -1,4 +1,3 @@
-using Rewired.Integration.UnityUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using TANKS;
 
 /// <summary>
 /// Drives a computer-run player by setting the same button and axis fields a human's input would,

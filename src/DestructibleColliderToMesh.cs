@@ -1,5 +1,4 @@
 using UnityEngine;
-using BezierSolution;
 
 public class DestructibleColliderToMesh : ColliderToMesh {
 

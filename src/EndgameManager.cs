@@ -12,6 +12,9 @@ using UnityEngine.SceneManagement;
 
 public class EndgameManager : MonoBehaviour
 {
+    // Online errors; each value is its row in ErrorPanel.localizedErrorCodes.
+    public enum ErrorMode { IdleTimeout = 1, FailedToConnect = 2, LostOpponent = 3, MasterClientLeft = 4 }
+
     public float startDelay;                                                                            // Delay after endgame screen starts before first pillar goes up
     public float endDelay;                                                                              // Delay after all pillars are finished
     public float pillarMidDelay;                                                                        // Delay between each pillar animation finishing and the next starting

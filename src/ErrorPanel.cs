@@ -1,4 +1,3 @@
-using structs;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
@@ -140,6 +139,10 @@ public class ErrorPanel : BasicMenu
             }
       
         }
+    }
+    public void GTFO(EndgameManager.ErrorMode mode, bool timer = true, bool mainMenu = false)
+    {
+        GTFO((int)mode, timer, mainMenu);
     }
     public void GoldRoomError(int code = 0)
     {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Spawned where a shell goes off. Start casts once over boopRadius to push and stun players, kill
@@ -447,9 +446,9 @@ public class ExplosionScript : MonoBehaviour
                 // deadlyToSelf is set, and daddy.CanKill must allow the kill.
                 if (landmine || ((playerScript.data != daddy || deadlyToSelf) && playerScript.dead == false && daddy.CanKill(playerScript.data))) {
                     if (playerScript.data == daddy) {
-                        playerScript.Die(Player.ReasonForDeath.Suicide, daddy.playerNum, shellID: shellInstanceID);
+                        playerScript.Die(Player.ReasonForDeath.Suicide, daddy.playerNum, shellCode: shellInstanceID);
                     } else {
-                        bool killed = playerScript.Die(Player.ReasonForDeath.Shot, daddy.playerNum, shellID: shellInstanceID);
+                        bool killed = playerScript.Die(Player.ReasonForDeath.Shot, daddy.playerNum, shellCode: shellInstanceID);
                         if (killed) {
                             playerScript.data.killedByShellID = shellInstanceID;
 

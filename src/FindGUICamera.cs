@@ -2,10 +2,10 @@ using UnityEngine;
 
 public class FindGUICamera : MonoBehaviour {
 
-    Canvas canvas;
+    UnityEngine.Canvas canvas;
     public int sort;
 	void Start () {
-        canvas = GetComponent<Canvas>();
+        canvas = GetComponent<UnityEngine.Canvas>();
 
         if (canvas && GUICameraScript.instance)
         {

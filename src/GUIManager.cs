@@ -16,8 +16,8 @@ public class GUIManager : Photon.MonoBehaviour
     public GameObject replayPrompts;
     public PauseMenu pauseMenu;
     public ErrorPanel error;
-    Canvas scoreCanvas;
-    Canvas stdCanvas;
+    UnityEngine.Canvas scoreCanvas;
+    UnityEngine.Canvas stdCanvas;
     Vector3 center;
 
     public float tokenSize;
@@ -97,7 +97,7 @@ public class GUIManager : Photon.MonoBehaviour
     {
         scoreLocked = false;
 
-        stdCanvas = stdCanvasObj.GetComponent<Canvas>();
+        stdCanvas = stdCanvasObj.GetComponent<UnityEngine.Canvas>();
 
         // Started by name, so it can also be stopped by name; it loops every end of frame for this
         // object's life.
@@ -187,9 +187,9 @@ public class GUIManager : Photon.MonoBehaviour
     public void Save()
     {
         saveAnim.SetTrigger("save");
-        saveAnim.GetComponentInChildren<Canvas>().sortingLayerName = "GUI";
+        saveAnim.GetComponentInChildren<UnityEngine.Canvas>().sortingLayerName = "GUI";
         // Dark image on the home screen, white elsewhere.
-        saveAnim.GetComponentInChildren<Image>().color = (MainMenuManager.currentScreen != MainMenuManager.MenuScreen.Home) ? Color.white : lightBlack;
+        saveAnim.GetComponentInChildren<Image>().color = (MainMenuManager.currentScreen != MainMenuManager.Screens.title) ? Color.white : lightBlack;
     }
     void OnDestroy()
     {

@@ -9,8 +9,8 @@ using UnityEngine.SceneManagement;
 using ExitGames.Client.Photon;
 using UnityEngine.PostProcessing;
 using UnityEngine.Analytics;
-using Pool;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
+using TANKS;
 
 public class GameManager : MonoBehaviour {
     public bool showReplays = true;
@@ -158,6 +158,8 @@ public class GameManager : MonoBehaviour {
         }
         StartCoroutine(InitializeLevel());
     }
+
+    public static void AnalyticsEvent(string name) { AnalyticsEvent(name, new Dictionary<string, object>()); }
 
     public static void AnalyticsEvent(string name, Dictionary<string, object> dict) {
         if (!Application.isEditor) {

@@ -338,7 +338,7 @@ public class GameSparksManager : MonoBehaviour
         });
     }
 
-    public void FetchAroundMeBoardTrigger(string boardID, int users, bool updateWins)
+    public void FetchAroundMeBoardTrigger(string boardID, int users, bool updateWins = false)
     {
         fetchingEntryBoardFlag = true;
         StartCoroutine(fetchAroundMeBoard(boardID, users, updateWins));

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Ground sensor on the player's trigger. It tracks footing, surface tag, water floating, standing

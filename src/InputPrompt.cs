@@ -12,7 +12,7 @@ public class InputPrompt : MonoBehaviour {
     /// <summary>
     /// The first four values index promptSets in the order Initialize adds them.
     /// </summary>
-    public enum ControllerType { Xbox, Playstation, Keyboard, Steam, Keyboard2, None };
+    public enum ControllerType { Xbox, Playstation, Keyboard, Steam, Keyboard2, None, Switch };
     [HideInInspector]
     public bool keyboard = false;
     public bool keyboard2Allowed = true;

@@ -52,7 +52,7 @@ public class InterpolatedObject : Photon.PunBehaviour
 
         currentSyncMode = SyncMode.synced;
 
-        packetList = PacketHelper.NewPacketList(targetObject.transform.localPosition, targetObject.transform.localRotation.eulerAngles.z, Time.time);
+        packetList = PacketHelper.NewPacketList(targetObject.transform.localPosition, targetObject.transform.localRotation.eulerAngles.z, Time.time, maxPackets);
 
         lerpRate = defaultLerpRate;
 
@@ -96,7 +96,7 @@ public class InterpolatedObject : Photon.PunBehaviour
 
     public void ResetPacketList()
     {
-        packetList = PacketHelper.NewPacketList(targetObject.transform.localPosition, targetObject.transform.localRotation.eulerAngles.z, Time.time);
+        packetList = PacketHelper.NewPacketList(targetObject.transform.localPosition, targetObject.transform.localRotation.eulerAngles.z, Time.time, maxPackets);
     }
 
     IEnumerator DesyncRoutine(float seconds)

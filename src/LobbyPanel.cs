@@ -5,6 +5,7 @@ using UnityEngine;
 using Rewired;
 using UnityEngine.UI;
 using TMPro;
+using TANKS;
 
 /// <summary>
 /// One lobby slot. It shows and drives one local or networked participant from drop-in, through

@@ -6,9 +6,7 @@ using GameSparks.Core;
 using GameSparks.Api;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
-using GameSparks.Api.Messages;
 using TMPro;
-using GameSparks.RT;
 using UnityEngine.UI;
 
 /// <summary>
@@ -296,6 +294,20 @@ public class LocalizedText : MonoBehaviour{
         catch {
             return string.Empty;
         }
+    }
+
+    /// <summary>
+    /// Rows of Resources/Localized_Text_UTF8 read by code through a name instead of a number.
+    /// </summary>
+    public enum Column { DROP_IN = 377, CONFIRM = 378, READY = 379 }
+
+    /// <summary>
+    /// The row whose first field is key (e.g. "MatchEndingIn"); an unknown key yields an empty string.
+    /// </summary>
+    public static string GetText(string key) {
+        for (int row = 0; localizedText != null && row < localizedText.GetLength(0); row++)
+            if (localizedText[row, 0] == key) return GetText(row);
+        return string.Empty;
     }
 
     public static string GetTextLower(int column) {

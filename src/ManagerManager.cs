@@ -7,7 +7,7 @@ using UnityEngine;
 public class ManagerManager : MonoBehaviour
 {
 	/// <summary>
-	/// gameManager is assigned but never instantiated here.
+	/// gameManager is instantiated, like the others, when no GameManager exists yet.
 	/// </summary>
 	public GameObject gameManager;
 	public GameObject guiManager;
@@ -20,6 +20,7 @@ public class ManagerManager : MonoBehaviour
 
 	private void Awake()
 	{
+		if (GameManager.instance == null) Instantiate(gameManager);
 		if (ParticleManager.instance == null) Instantiate(particleManager);
 		if (MusicManager.instance == null) Instantiate(musicManager);
 		if (SceneLoader.instance == null ) Instantiate(sceneLoader);

@@ -242,7 +242,7 @@ public class MapSelector : MonoBehaviour
 
         foreach (PlayerData data in GameManager.instance.activePlayers)
         {
-            Player player = data.controller;
+            Rewired.Player player = data.controller;
 
             if (player == null)
                 continue;

@@ -16,9 +16,9 @@ public class ModManager : MonoBehaviour {
         BigShells, FastTanks, StickyShells, NormalEngine, Shatters, Chaos, Snipers, Invisible, DoubleShot,
         SuicidePenalty, SplashDamage, InfiniteJumps, NormalJumps, CurveShells, Crates, LowCrates, MediumCrates,
         HighCrates, AccumulateCrates, BadCrates, ShieldPickup, Airstrike, POW, Jingus, FreezeTag, PhantomShells = 69, DeathmatchStocks,
-        DeathmatchTimer, DeathmatchTeams
+        DeathmatchTimer, DeathmatchTeams, NONE
     }
-    public enum GameMode { Survivor, Headhunter, TeamAttack, Tutorial, BreakTheTargets, Deathmatch }
+    public enum GameMode { Survivor, Headhunter, TeamAttack, Tutorial, BreakTheTargets, Deathmatch, Infection, Ratstrats }
 
     private static Dictionary<Mod, bool> mods;
     private static Dictionary<Mod, bool> defaultMods;

@@ -488,7 +488,7 @@ public class MusicManager : MonoBehaviour
         startFadeOut(ambienceMaster, FadeOutType.ambience, false);
     }
 
-    public void startFadeOut(ParameterInstance fedParameter, FadeOutType fedType, bool leaveOn)
+    public void startFadeOut(ParameterInstance fedParameter, FadeOutType fedType = FadeOutType.song, bool leaveOn = false)
     {
         // A fade already running or a missing loop makes this call do nothing, so repeated calls
         // start no duplicate fade.

@@ -49,7 +49,7 @@ public class MutatorGroup : MonoBehaviour
                     foreach (MutatorOption opt in mutators)
                     {
 
-                        if (opt.type != ModManager.GameMode.none)
+                        if (opt.type != ModManager.Mod.NONE)
                         {
 
                             if (ModManager.ModActive(opt.type))
@@ -102,7 +102,7 @@ public class MutatorGroup : MonoBehaviour
             
             for(int i = 0; i < mutators.Length; i++)
             {
-                if (mutators[i].type != ModManager.GameMode.none && !mutators[i].locked && !ModManager.Banned(mutators[i].type))
+                if (mutators[i].type != ModManager.Mod.NONE && !mutators[i].locked && !ModManager.Banned(mutators[i].type))
                     options.Add(mutators[i]);
             }
 

@@ -29,7 +29,7 @@ public class NetworkedClient : Photon.PunBehaviour
     public bool playersReset;
     #region Boring Stuff
 
-    public enum LobbyStatus { Null, Connected, PickingPlayer, Ready, PickingMods, PickingMap, Searching }
+    public enum LobbyStatus { Null, Connected, PickingPlayer, Ready, PickingMods, PickingMap, Searching, Disconnected }
     #endregion
 
 

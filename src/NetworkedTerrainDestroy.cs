@@ -66,7 +66,7 @@ public class NetworkedTerrainDestroy : Photon.MonoBehaviour
                     }
                     else if (i.collider.gameObject.tag == "Background")
                     {
-                        i.collider.gameObject.GetComponent<FoliageWaver>().ExplodeGrass(i.point);
+                        i.collider.gameObject.GetComponent<FoliageWaver>().ExplodeGrass(transform.position, radius, 0f, Vector2.Distance(transform.position, i.collider.transform.position) < radius);
                     }
                 }
             }

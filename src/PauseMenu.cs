@@ -88,7 +88,7 @@ public class PauseMenu : MonoBehaviour
             if (!active)
             {
                 selection = 0;
-                PlayerData[] livingPlayers = GameManager.instance.GetLivingPlayers();
+                PlayerData[] livingPlayers = GameManager.instance.GetLivingPlayers().ToArray();
                 foreach (PlayerData obj in livingPlayers)
                 {
                     if ((bool)obj.player)
@@ -175,10 +175,10 @@ public class PauseMenu : MonoBehaviour
         }
         else if (!GameManager.instance.paused)
         {
-            PlayerData[] livingPlayers = GameManager.instance.GetLivingPlayers();
+            PlayerData[] livingPlayers = GameManager.instance.GetLivingPlayers().ToArray();
             foreach (PlayerData obj in livingPlayers)
             {
-                Player player = obj.controller;
+                Rewired.Player player = obj.controller;
                 if (player != null && player.GetButtonDown("Pause"))
                 {
                     GameManager.instance.paused = true;
@@ -196,7 +196,7 @@ public class PauseMenu : MonoBehaviour
         }
     }
 
-    private bool HandleInput(Player controls)
+    private bool HandleInput(Rewired.Player controls)
     {
         // Input is ignored while the screen calibration object is active.
         if (controls != null && (!ScreenCalibration.instance || !ScreenCalibration.instance.gameObject.activeInHierarchy))
@@ -343,9 +343,9 @@ public class PauseMenu : MonoBehaviour
     {
         // Reconnect prompts only appear in offline local play, outside loading and lobbies, and
         // not while already shown.
-        if (!reconnectPanel.activeSelf && !NetworkManager.Online() && NetworkManager.currentMode == NetworkManager.NetMode.offline && !SceneLoader.loading && !GameManager.LobbyActive())
+        if (!reconnectPanel.activeSelf && !NetworkManager.Online() && NetworkManager.currentMode == NetworkManager.Mode.None && !SceneLoader.loading && !GameManager.LobbyActive())
         {
-            PlayerData[] activePlayers = GameManager.instance.activePlayers;
+            PlayerData[] activePlayers = GameManager.instance.activePlayers.ToArray();
             foreach (PlayerData playerData in activePlayers)
             {
                 if (!playerData.Connected())

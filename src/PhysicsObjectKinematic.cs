@@ -41,7 +41,7 @@ public class PhysicsObjectKinematic : MonoBehaviour
 						int owner = parentObject.GetOwner(component.data.playerNum);
 						PlayerData player = GameManager.instance.GetPlayer(owner);
 						Vector2 normal = other.contacts[0].normal;
-						if (component.Die(Player.ReasonForDeath.Kill, owner, false, true, Mathf.Atan2(normal.y, normal.x), false, 0) && (bool)player)
+						if (component.Die(Player.ReasonForDeath.PhysicsObject, owner, false, true, Mathf.Atan2(normal.y, normal.x), false, 0) && (bool)player)
 						{
 							Debug.Log("PHYSICS KILL TYPE 3");
 							player.stats[PlayerData.Stat.physicsKills] += 1f;

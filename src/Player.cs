@@ -4547,7 +4547,7 @@ public class Player : Photon.PunBehaviour
             ParticleManager.instance.spawnShieldBreak(transform.position);
             Destroy(shield);
             RuntimeManager.PlayOneShot("event:/Shield_Break", MusicManager.instance.normalizeSoundPosition(transform.position));
-            data.RemovePersonalMod((int)ModManager.Mod.Shield);
+            data.RemovePersonalMod((int)ModManager.Mod.ShieldPickup);
         }
     }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Linq;
 using Rewired;
+using TANKS;
 
 public class PlayerData : Photon.PunBehaviour {
 	#region fields

@@ -151,6 +151,12 @@ public class PlayerSync : InterpolatedObject {
         }
     }
 
+    // Desynced until told otherwise (used to freeze tanks on the win screen).
+    public void Desync()
+    {
+        Desync(-1);
+    }
+
     /// <summary>
     /// Restarting stops any running lerp first, so two lerps never fight over lerpRate.
     /// </summary>

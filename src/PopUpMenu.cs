@@ -23,4 +23,17 @@ public class PopUpMenu : BasicMenu {
     void Awake() {
         instance = this;
     }
+
+    /// <summary>
+    /// Shown only while enabled on its screen; Dismiss hides it for good.
+    /// </summary>
+    public override void UpdateActive() {
+        active = enabled && MainMenuManager.currentScreen == activeScreen;
+    }
+
+    public void Dismiss() {
+        enabled = false;
+        active = false;
+        transform.localPosition = hiddenPos;
+    }
 }

@@ -118,7 +118,7 @@ public class PromptManager : MonoBehaviour
             {
                 if (!data.bot)
                 {
-                    Player p = data.controller;
+                    Rewired.Player p = data.controller;
                     if (p != null)
                     {
                         foreach (Joystick j2 in p.controllers.Joysticks)
@@ -187,7 +187,7 @@ public class PromptManager : MonoBehaviour
         // with no pads the list is exactly [Keyboard].
         types.Add(InputPrompt.ControllerType.Keyboard);
 
-        foreach (Player p in ReInput.players.AllPlayers)
+        foreach (Rewired.Player p in ReInput.players.AllPlayers)
         {
             foreach(Controller c in p.controllers.Controllers)
             {
@@ -291,11 +291,11 @@ public class PromptManager : MonoBehaviour
         return false;
     }
 
-    public static Player GetActivePlayer()
+    public static Rewired.Player GetActivePlayer()
     {
         Controller activeDevice = ReInput.controllers.GetLastActiveController();
 
-        foreach (Player player in ReInput.players.Players)
+        foreach (Rewired.Player player in ReInput.players.Players)
         {
             if (player.controllers.ContainsController(activeDevice))
             {
@@ -310,7 +310,7 @@ public class PromptManager : MonoBehaviour
 
     public static ActionElementMap GetAction(int actionID, int playerID, int layoutID, bool negative)
     {
-        Player player = ReInput.players.GetPlayer(playerID);
+        Rewired.Player player = ReInput.players.GetPlayer(playerID);
         // Always reads the keyboard map in category 2 for the given layout, whatever device the
         // player is using.
         ControllerMap map = player.controllers.maps.GetMap(ControllerType.Keyboard, 0, 2, layoutID);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired.UI.ControlMapper;
 using Rewired;
 using TMPro;
 /// <summary>

@@ -2,6 +2,7 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using TANKS;
 
 /// <summary>
 /// Pause panel that shows who is disconnected and lets a free controller take over the first such

@@ -61,7 +61,7 @@ public class ScorePillar : MonoBehaviour
 
     void CheckNetFlex()
     {
-        if (data != null && NetworkManager.instance && NetworkManager.currentMode != NetworkManager.Mode.Local)
+        if (data != null && NetworkManager.instance && NetworkManager.currentMode != NetworkManager.Mode.None)
         {
             netFlex.SetActive(true);
             netFlex.GetComponent<SpriteRenderer>().color = PlayerData.GetRankColor(PlayerData.GetRank(data.wins));

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using TANKS;
 
 /// <summary>
 /// One player's or team captain's row of score stamps, plus a bonus counter for points above
@@ -60,7 +61,7 @@ public class ScoreRow : MonoBehaviour
             InitializeZones();
             InitializePortrait();
 
-            Canvas.ForceUpdateCanvases();
+            UnityEngine.Canvas.ForceUpdateCanvases();
         }
         else
         {

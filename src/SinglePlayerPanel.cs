@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Rewired;
+using TANKS;
 
 /// <summary>
 /// Character picker for the single-player mode; the chosen index is kept in a static so it survives

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TANKS;
 
 /// <summary>
 /// Breaks when hit by a shell or an explosion, which removes it from any TargetSystem list.

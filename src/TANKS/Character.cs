@@ -8,6 +8,8 @@ namespace TANKS
 	[CreateAssetMenu]
 	public class Character : ScriptableObject
 	{
+		// Named character IDs (characterID values) that code refers to.
+		public enum ID { GOLDEN_PANDA = 5 }
 
 		public Color color;
 		[ColorUsage(true, true, 0f, 2f, 0.125f, 3f)]

@@ -266,7 +266,7 @@ namespace TANKS
 
 					foreach (var ball in GameManager.instance.botHelper.levelLightningBalls)
 					{
-						if (ball != null && ball.owner != data.playerNum && ball.currentState != LightningBall.BallState.Idle)
+						if (ball != null && ball.owner != data.playerNum && ball.currentState != LightningBall.LightningState.inert)
 						{
 							if (Vector2.Distance(ball.transform.position, data.player.transform.position) < LIGHTNING_BALL_RADIUS)
 							{

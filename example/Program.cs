@@ -1,0 +1,108 @@
+// The start: does the engine host's part and no more. It registers the scenes (Scenes.cs), loads "Boot" and runs frames.
+//
+// Input: each line typed on standard input names the Rewired actions to press for player 0 on the next frame,
+// space-separated; an action may be followed by a number, its axis value:
+//     Confirm                  press Confirm
+//     UIVertical 1             move down a menu (UIVertical -1: up); UIHorizontal 1 / -1 right / left
+//     MoveVertical -1 Confirm  several at once
+// An empty line presses nothing. After the frame that holds the presses, the game runs on with nothing pressed
+// for half a second of game time (30 frames of 1/60 s) before the next line is read, so one line is one step
+// through a menu. End of input, or the game quitting (Application.Quit), ends the run.
+// Output: the game's own Debug.Log lines, plus "[scene] Name" when the active scene changes and "[screen] name"
+// when the main menu's current screen changes. Saves and settings go to $GAME_DATA (else the user's local
+// application data folder).
+using System;
+using System.Globalization;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    public const float FrameTime = 1f / 60f;
+    public const int FramesAfterInput = 30;
+
+    static string lastScene;
+    static MainMenuManager.Screens? lastScreen;
+
+    public static int Main(string[] args)
+    {
+        Scenes.RegisterAll();
+        SceneManager.LoadScene(Scenes.Boot);
+        Report();
+        // the boot screen runs on by itself until it loads the menu
+        for (int i = 0; i < 600 && !EngineHost.quitRequested && SceneManager.GetActiveScene().name == Scenes.Boot; i++)
+            Frame();
+        Idle();
+
+        string line;
+        while (!EngineHost.quitRequested && (line = Console.ReadLine()) != null)
+        {
+            string error = Press(line);
+            if (error != null)
+            {
+                Console.WriteLine("[input] " + error);
+                continue;
+            }
+            Frame();
+            Release(line);
+            Idle();
+        }
+        if (!EngineHost.quitRequested) Application.Quit();
+        Console.WriteLine("[quit]");
+        return 0;
+    }
+
+    static void Idle()
+    {
+        for (int i = 0; i < FramesAfterInput && !EngineHost.quitRequested; i++) Frame();
+    }
+
+    static void Frame()
+    {
+        EngineHost.RunFrame(FrameTime);
+        Report();
+    }
+
+    /// <summary>Buttons are tapped (down for one frame); an action with a number is an axis held at that value for one frame.</summary>
+    static string Press(string line)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        for (int i = 0; i < words.Length; i++)
+        {
+            string action = words[i];
+            if (InputHost.ActionId(action) < 0) return "no action named \"" + action + "\"";
+            if (i + 1 < words.Length && float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            {
+                InputHost.SetAxis(0, action, value);
+                i++;
+            }
+            else InputHost.Tap(0, action);
+        }
+        return null;
+    }
+
+    static void Release(string line)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        for (int i = 0; i + 1 < words.Length; i++)
+            if (float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                InputHost.SetAxis(0, words[i++], 0f);
+    }
+
+    static void Report()
+    {
+        string scene = SceneManager.GetActiveScene().name;
+        if (scene != lastScene)
+        {
+            lastScene = scene;
+            lastScreen = null;
+            Console.WriteLine("[scene] " + scene);
+        }
+        if (MainMenuManager.instance != null && MainMenuManager.currentScreen != lastScreen)
+        {
+            lastScreen = MainMenuManager.currentScreen;
+            Console.WriteLine("[screen] " + MainMenuManager.currentScreen);
+        }
+    }
+}

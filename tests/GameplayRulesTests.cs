@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Rules carried by the game's own gameplay classes (issue 9): explosions set off what can be
+    /// set off and credit the owner, the sniper beam kills the tanks it crosses, a blast cuts its
+    /// shape out of destructible terrain.
+    /// </summary>
+    [Collection("GameState")]
+    public class GameplayRulesTests
+    {
+        public GameplayRulesTests()
+        {
+            EngineHost.Reset();
+        }
+
+        /// <summary>Something an explosion can set off; it writes down each trigger.</summary>
+        public class ExplodableProbe : MonoBehaviour, IExplodable
+        {
+            public List<ExplosionScript.ExplosionType> types = new List<ExplosionScript.ExplosionType>();
+            public List<int> players = new List<int>();
+
+            public void Trigger(ExplosionScript.ExplosionType type, int playerNum)
+            {
+                types.Add(type);
+                players.Add(playerNum);
+            }
+        }
+
+        /// <summary>
+        /// A player's data as the lobby would leave it, on an inactive object so its scene-only
+        /// start-up (emote wheel, lobby checks) does not run.
+        /// </summary>
+        static PlayerData NewPlayerData(int playerNum)
+        {
+            GameObject go = new GameObject("PlayerData " + playerNum);
+            go.SetActive(false);
+            PlayerData data = go.AddComponent<PlayerData>();
+            data.playerNum = playerNum;
+            data.personalMods = new List<ModObject>();
+            data.personalNegativeMods = new List<ModObject>();
+            return data;
+        }
+
+        static ExplodableProbe NewProbe(string name, Vector3 position)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.position = position;
+            go.AddComponent<CircleCollider2D>().radius = 0.5f;
+            return go.AddComponent<ExplodableProbe>();
+        }
+
+        static ExplosionScript NewExplosion(PlayerData owner, Vector3 position, float boopRadius, float killRadius)
+        {
+            GameObject go = new GameObject("Explosion");
+            go.transform.position = position;
+            ExplosionScript explosion = go.AddComponent<ExplosionScript>();
+            explosion.daddy = owner;
+            explosion.boopRadius = boopRadius;
+            explosion.killRadius = killRadius;
+            explosion.boopLayers = ~0;
+            explosion.killBlockLayers = 0;
+            explosion.hideParticle = true;
+            return explosion;
+        }
+
+        [Fact]
+        public void AnExplodableInTheBlastIsTriggeredWithTheOwnersNumber()
+        {
+            PlayerData owner = NewPlayerData(2);
+            ExplodableProbe near = NewProbe("Mine", new Vector3(1.5f, 0, 0));
+            ExplodableProbe far = NewProbe("Far mine", new Vector3(12, 0, 0));
+            ExplosionScript explosion = NewExplosion(owner, Vector3.zero, 4, 2);
+
+            EngineHost.RunFrame();
+
+            Assert.NotEmpty(near.types);
+            Assert.Equal(ExplosionScript.ExplosionType.BoopRadius, near.types[0]);
+            Assert.All(near.players, p => Assert.Equal(2, p));
+            // Without a splash mod the kill radius is dropped, so only the push reaches it.
+            Assert.Equal(explosion.splashActive, near.types.Contains(ExplosionScript.ExplosionType.KillRadius));
+            Assert.Empty(far.types);
+        }
+
+        [Fact]
+        public void AnOwnerlessBlastTriggersWithMinusOne()
+        {
+            ExplodableProbe near = NewProbe("Mine", new Vector3(0, 1, 0));
+            NewExplosion(null, Vector3.zero, 3, 0);
+
+            EngineHost.RunFrame();
+
+            Assert.Equal(new List<int> { -1 }, near.players);
+        }
+
+        static Vector2[] Circle(float radius, int count)
+        {
+            Vector2[] points = new Vector2[count];
+            for (int i = 0; i < count; i++)
+            {
+                float a = i * Mathf.PI * 2 / count;
+                points[i] = new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * radius;
+            }
+            return points;
+        }
+
+        static float Area(Vector2[] p)
+        {
+            float area = 0;
+            for (int i = 0; i < p.Length; i++)
+            {
+                Vector2 a = p[i];
+                Vector2 b = p[(i + 1) % p.Length];
+                area += a.x * b.y - b.x * a.y;
+            }
+            return Math.Abs(area / 2);
+        }
+
+        static bool Contains(Vector2[] poly, Vector2 q)
+        {
+            bool inside = false;
+            for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
+            {
+                if ((poly[i].y > q.y) != (poly[j].y > q.y) && q.x < (poly[j].x - poly[i].x) * (q.y - poly[i].y) / (poly[j].y - poly[i].y) + poly[i].x)
+                {
+                    inside = !inside;
+                }
+            }
+            return inside;
+        }
+
+        static BezierPolygon NewTerrain(Vector2[] outline)
+        {
+            GameObject go = new GameObject("Snow");
+            go.AddComponent<PolygonCollider2D>().points = outline;
+            return go.AddComponent<BezierPolygon>();
+        }
+
+        [Fact]
+        public void ABlastCutsItsCircleOutOfTheTerrain()
+        {
+            BezierPolygon terrain = NewTerrain(new[] { new Vector2(-5, -5), new Vector2(5, -5), new Vector2(5, 5), new Vector2(-5, 5) });
+            Vector2[] circle = Circle(2, 32);
+            Vector2 centre = new Vector2(5, 0);
+
+            terrain.DestroyAndRebuild(centre, 2, circle, 101);
+
+            Vector2[] points = terrain.GetComponent<PolygonCollider2D>().points;
+            foreach (Vector2 p in points)
+            {
+                Assert.True(Vector2.Distance(p, centre) > 1.99f, "a point is left inside the cut: " + p);
+            }
+            // Half of the blast's circle lay over the square.
+            Assert.InRange(Area(points), 100 - Area(circle) / 2 - 0.05f, 100 - Area(circle) / 2 + 0.05f);
+            Assert.False(Contains(points, new Vector2(4, 0)));
+            Assert.False(Contains(points, new Vector2(4, 1.5f)));
+            Assert.True(Contains(points, new Vector2(0, 0)));
+            Assert.True(Contains(points, new Vector2(4.5f, 3)));
+
+            // The same blast reaching the terrain again cuts nothing more.
+            terrain.DestroyAndRebuild(centre + new Vector2(-1, 0), 2, circle, 101);
+            Assert.Equal(points, terrain.GetComponent<PolygonCollider2D>().points);
+        }
+
+        [Fact]
+        public void ACutThroughANarrowBridgeLeavesTwoPieces()
+        {
+            BezierPolygon terrain = NewTerrain(new[] { new Vector2(-10, -1), new Vector2(10, -1), new Vector2(10, 1), new Vector2(-10, 1) });
+
+            terrain.DestroyAndRebuild(Vector3.zero, 3, Circle(3, 48), 7);
+
+            List<Vector2[]> pieces = new List<Vector2[]>();
+            foreach (PolygonCollider2D col in terrain.GetComponents<PolygonCollider2D>())
+            {
+                if (col.points.Length > 0)
+                {
+                    pieces.Add(col.points);
+                }
+            }
+            Assert.Equal(2, pieces.Count);
+            Vector2[] left = Contains(pieces[0], new Vector2(-8, 0)) ? pieces[0] : pieces[1];
+            Vector2[] right = left == pieces[0] ? pieces[1] : pieces[0];
+            Assert.True(Contains(left, new Vector2(-8, 0)));
+            Assert.True(Contains(right, new Vector2(8, 0)));
+            Assert.False(Contains(left, Vector2.zero) || Contains(right, Vector2.zero));
+            Assert.All(left, p => Assert.True(p.x < -2.5f));
+            Assert.All(right, p => Assert.True(p.x > 2.5f));
+            // 40 square units less the strip's part of the circle (about 11.7).
+            Assert.InRange(Area(left) + Area(right), 28.0f, 28.5f);
+        }
+
+        [Fact]
+        public void ABlastInsideTheTerrainLeavesAHole()
+        {
+            BezierPolygon terrain = NewTerrain(new[] { new Vector2(-10, -10), new Vector2(10, -10), new Vector2(10, 10), new Vector2(-10, 10) });
+            Vector2[] circle = Circle(2, 24);
+
+            terrain.DestroyAndRebuild(new Vector3(1, 2, 0), 2, circle, 9);
+
+            Vector2[] points = terrain.GetComponent<PolygonCollider2D>().points;
+            Assert.InRange(Area(points), 400 - Area(circle) - 0.05f, 400 - Area(circle) + 0.05f);
+            Assert.False(Contains(points, new Vector2(1, 2)));
+            Assert.True(Contains(points, new Vector2(-5, -5)));
+        }
+
+        [Fact]
+        public void RebuildPutsTheWholeOutlineBackFromTheCurve()
+        {
+            BezierPolygon terrain = NewTerrain(new Vector2[0]);
+            terrain.noCurvature = true;
+            BezierCurve curve = terrain.gameObject.AddComponent<BezierCurve>();
+            Vector3[] corners = { new Vector3(-4, -1, 0), new Vector3(4, -1, 0), new Vector3(4, 1, 0), new Vector3(-4, 1, 0) };
+            foreach (Vector3 corner in corners)
+            {
+                curve.AddPointAt(corner).handleStyle = BezierPoint.HandleStyle.None;
+            }
+
+            terrain.Rebuild();
+            Assert.Equal(16f, Area(terrain.GetComponent<PolygonCollider2D>().points), 3);
+
+            terrain.DestroyAndRebuild(Vector3.zero, 2, null, 5);
+            Assert.Equal(2, Count(terrain.GetComponents<PolygonCollider2D>()));
+
+            terrain.Rebuild();
+            Assert.Equal(1, Count(terrain.GetComponents<PolygonCollider2D>()));
+            Assert.Equal(16f, Area(terrain.GetComponent<PolygonCollider2D>().points), 3);
+        }
+
+        static int Count(PolygonCollider2D[] cols)
+        {
+            int n = 0;
+            foreach (PolygonCollider2D col in cols)
+            {
+                if (col.points.Length > 0)
+                {
+                    n++;
+                }
+            }
+            return n;
+        }
+    }
+}
