@@ -5,11 +5,13 @@
 //     Confirm                  press Confirm
 //     UIVertical 1             move down a menu (UIVertical -1: up); UIHorizontal 1 / -1 right / left
 //     MoveVertical -1 Confirm  several at once
+//     1:DropIn                 an action of another player (here player 1, the keyboard's second half)
 // An empty line presses nothing. After the frame that holds the presses, the game runs on with nothing pressed
 // for half a second of game time (30 frames of 1/60 s) before the next line is read, so one line is one step
 // through a menu. End of input, or the game quitting (Application.Quit), ends the run.
-// Output: the game's own Debug.Log lines, plus "[scene] Name" when the active scene changes and "[screen] name"
-// when the main menu's current screen changes. Saves and settings go to $GAME_DATA (else the user's local
+// Output: the game's own Debug.Log lines, plus "[scene] Name" when the active scene changes, "[screen] name"
+// when the main menu's current screen changes and "[cursor] Option value" when the chosen entry of the menu in
+// use, or the value it shows, changes. Saves and settings go to $GAME_DATA (else the user's local
 // application data folder).
 using System;
 using System.Globalization;
@@ -24,6 +26,7 @@ public static class Program
 
     static string lastScene;
     static MainMenuManager.Screens? lastScreen;
+    static string lastCursor;
 
     public static int Main(string[] args)
     {
@@ -70,14 +73,13 @@ public static class Program
         string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i < words.Length; i++)
         {
-            string action = words[i];
-            if (InputHost.ActionId(action) < 0) return "no action named \"" + action + "\"";
+            if (!Split(words[i], out int player, out string action)) return "no action named \"" + words[i] + "\"";
             if (i + 1 < words.Length && float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
             {
-                InputHost.SetAxis(0, action, value);
+                InputHost.SetAxis(player, action, value);
                 i++;
             }
-            else InputHost.Tap(0, action);
+            else InputHost.Tap(player, action);
         }
         return null;
     }
@@ -86,8 +88,22 @@ public static class Program
     {
         string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i + 1 < words.Length; i++)
-            if (float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
-                InputHost.SetAxis(0, words[i++], 0f);
+            if (float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _) && Split(words[i++], out int player, out string action))
+                InputHost.SetAxis(player, action, 0f);
+    }
+
+    /// <summary>"Action" is player 0's; "N:Action" is player N's (0 to 7).</summary>
+    static bool Split(string word, out int player, out string action)
+    {
+        player = 0;
+        action = word;
+        int colon = word.IndexOf(':');
+        if (colon > 0)
+        {
+            if (!int.TryParse(word.Substring(0, colon), out player) || player < 0 || player > 7) return false;
+            action = word.Substring(colon + 1);
+        }
+        return InputHost.ActionId(action) >= 0;
     }
 
     static void Report()
@@ -98,11 +114,30 @@ public static class Program
             lastScene = scene;
             lastScreen = null;
             Console.WriteLine("[scene] " + scene);
+            return; // the new scene's menu sets its screen in its first frame
         }
         if (MainMenuManager.instance != null && MainMenuManager.currentScreen != lastScreen)
         {
             lastScreen = MainMenuManager.currentScreen;
             Console.WriteLine("[screen] " + MainMenuManager.currentScreen);
         }
+        string cursor = Cursor();
+        if (cursor != null && cursor != lastCursor) Console.WriteLine("[cursor] " + cursor);
+        lastCursor = cursor;
+    }
+
+    /// <summary>The entry chosen in the menu that takes input now, with the value its label shows.</summary>
+    static string Cursor()
+    {
+        foreach (BasicMenu menu in UnityEngine.Object.FindObjectsOfType<BasicMenu>())
+        {
+            if (!menu.active || menu.options == null || menu.options.Length == 0) continue;
+            MenuOption option = menu.GetSelected();
+            if (option == null) continue;
+            Transform value = option.transform.Find("Value");
+            TMPro.TMP_Text text = value != null ? value.GetComponent<TMPro.TMP_Text>() : null;
+            return option.name + (text != null && text.text != "" ? " " + text.text : "");
+        }
+        return null;
     }
 }

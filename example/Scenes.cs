@@ -29,7 +29,8 @@ public static class Scenes
     // ---- prefabs made by RegisterAll ----
     public static GameObject gameManagerPrefab, guiManagerPrefab, particleManagerPrefab, musicManagerPrefab,
         sceneLoaderPrefab, gameSparksManagerPrefab, steamManagerPrefab, achievementManagerPrefab,
-        playerDataPrefab, scoreboardPrefab, countdownPrefab;
+        playerDataPrefab, emoteWheelPrefab, scoreboardPrefab, countdownPrefab,
+        tankPrefab, tankViewPrefab, shellPrefab, explosionPrefab, afterlifePrefab;
 
     /// <summary>Makes the assets and prefabs and registers every scene builder. Call again after EngineHost.Reset.</summary>
     public static void RegisterAll()
@@ -88,7 +89,7 @@ public static class Scenes
                 else if (ft == typeof(AnimationCurve)) v = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
                 else if (ft == typeof(Gradient)) v = new Gradient();
                 else if (ft.IsClass && !ft.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)
-                         && !ft.Namespace?.StartsWith("System") == true && ft.GetConstructor(Type.EmptyTypes) != null)
+                         && (ft.Assembly == typeof(GameManager).Assembly || ft.Namespace == "UnityEngine.Events") && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
                     v = Activator.CreateInstance(ft);
                     SerializedDefaults(v, depth + 1);
@@ -102,6 +103,30 @@ public static class Scenes
     {
         return t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(UnityEngine.Object).IsAssignableFrom(t)
             || (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false));
+    }
+
+    /// <summary>Fills each empty engine-part slot of a component (a Transform, renderer, collider, particle system,
+    /// animator, UI element or plain GameObject field) with a blank child holding that part, as a prefab's inspector
+    /// would point at its children. Fields of the game's own component types, and those named in skip, are left alone.</summary>
+    public static void Parts(Component c, params string[] skip)
+    {
+        for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                object v = f.GetValue(c);
+                if (Array.IndexOf(skip, f.Name) >= 0 || (v is UnityEngine.Object o ? o != null : v != null)) continue;
+                Type ft = f.FieldType;
+                if (ft == typeof(GameObject)) { f.SetValue(c, Obj(f.Name, c.transform)); continue; }
+                if (!typeof(Component).IsAssignableFrom(ft) || ft.Assembly == typeof(Scenes).Assembly || ft.Assembly == typeof(GameManager).Assembly) continue;
+                if (ft == typeof(Renderer)) ft = typeof(MeshRenderer);
+                else if (ft == typeof(Collider2D)) ft = typeof(BoxCollider2D);
+                if (ft.IsAbstract) continue;
+                GameObject child = Obj(f.Name, c.transform);
+                f.SetValue(c, ft == typeof(Transform) || ft == typeof(RectTransform) ? child.transform : child.AddComponent(ft));
+            }
+        }
     }
 
     /// <summary>An asset (ScriptableObject) with the serializer's defaults.</summary>
@@ -198,6 +223,7 @@ public static class Scenes
 
     static void MakeAssets()
     {
+        MakeTank();
         palettes = new Palette[12];
         for (int i = 0; i < palettes.Length; i++)
         {
@@ -222,9 +248,18 @@ public static class Scenes
             c.lockedColor = Color.gray;
             c.camoPalette = palettes[i];
             c.lockedPalette = palettes[11];
-            c.camoTexture = new Texture2D(4, 4) { name = names[i] + "Camo" };
+            c.camoTexture = new Texture2D { name = names[i] + "Camo" };
             c.portrait = new Sprite { name = names[i] + "Portrait" };
             c.portraitSmall = c.portraitSmallLose = c.shadowPortrait = c.portrait;
+            c.stampColor = c.color;
+            c.slideSparkColor = Color.white;
+            c.tankPrefab = tankPrefab;
+            c.viewPrefab = tankViewPrefab;
+            c.gibMaterial = Mat(names[i] + "Gibs");
+            c.scoreIcon = EngineHost.CreatePrefab(names[i] + "ScoreIcon");
+            c.scoreIcon.AddComponent<RectTransform>();
+            Add<Image>(c.scoreIcon);
+            Add<ScoreIcon>(c.scoreIcon).portrait = Img("Portrait", c.scoreIcon.transform);
             characters[i] = c;
         }
 
@@ -262,15 +297,171 @@ public static class Scenes
     }
 
     // =====================================================================================
+    // the tank: the body the game drives (Player) and the view it puts on it (TankViewUtility)
+    // =====================================================================================
+
+    static void MakeTank()
+    {
+        int terrain = LayerMask.GetMask("Terrain", "TerrainIsland", "TerrainNoTexture", "TerrainShellPassthrough", "KinematicCrate", "DynamicCrate", "CrateNoStick");
+
+        // an explosion: pushes and kills in its radii
+        explosionPrefab = EngineHost.CreatePrefab("Explosion");
+        var boom = Add<ExplosionScript>(explosionPrefab);
+        boom.boopRadius = 6f;
+        boom.killRadius = 2f;
+        boom.pushForce = 500f;
+        boom.maxStunTime = 0.5f;
+        boom.boopLayers = LayerMask.GetMask("Default", "Parts", "DynamicCrate");
+        boom.killBlockLayers = terrain;
+        Parts(boom);
+
+        // the shell a tank fires
+        shellPrefab = EngineHost.CreatePrefab("Shell");
+        shellPrefab.tag = "Shell";
+        Add<Rigidbody2D>(shellPrefab);
+        Add<CircleCollider2D>(shellPrefab).radius = 0.3f;
+        Add<PhotonView>(shellPrefab);
+        var shell = Add<ShellScript>(shellPrefab);
+        Parts(shell);
+        foreach (GameObject part in new[] { shell.outline, shell.normalShadow, shell.dash, shell.lobber, shell.stickyLobber }) Add<SpriteRenderer>(part);
+        shell.defaultExplosions = new[] { explosionPrefab, explosionPrefab, explosionPrefab };
+        shell.bigExplosions = new[] { explosionPrefab, explosionPrefab, explosionPrefab };
+
+        // what a dead tank's player steers to call in bombs
+        var bomb = EngineHost.CreatePrefab("BombTarget");
+        var bombTarget = Add<BombTarget>(bomb);
+        Add<PhotonView>(bomb);
+        bombTarget.explosion = explosionPrefab;
+        bombTarget.initDelay = 1f;
+        bombTarget.quickDelay = 0.5f;
+        bombTarget.spr = Make<SpriteRenderer>("Ring", bomb.transform);
+        bombTarget.spr2 = Make<SpriteRenderer>("Ring2", bomb.transform);
+        bombTarget.anim = Anim(bomb);
+        afterlifePrefab = EngineHost.CreatePrefab("AfterlifeTarget");
+        Add<Rigidbody2D>(afterlifePrefab);
+        var afterlife = Add<AfterlifeTarget>(afterlifePrefab);
+        afterlife.moveForce = 100f;
+        afterlife.rechargeDelay = 2f;
+        afterlife.targetPrefab = bomb;
+        afterlife.borderObject = Obj("Border", afterlifePrefab.transform);
+        Add<SpriteRenderer>(afterlife.borderObject);
+        afterlife.centerDot = Obj("Dot", afterlifePrefab.transform);
+        afterlife.dotspr = Add<SpriteRenderer>(afterlife.centerDot);
+
+        // the view: renderers, wheels and the particles the view drives
+        tankViewPrefab = EngineHost.CreatePrefab("TankView");
+        var view = Add<TankViewUtility>(tankViewPrefab);
+        view.cannon = Obj("Cannon", tankViewPrefab.transform);
+        Anim(view.cannon);
+        Anim(Obj("Body", tankViewPrefab.transform));
+        view.shellSpawn = Obj("ShellSpawn", view.cannon.transform).transform;
+        view.predict = Make<LineRenderer>("Predict", tankViewPrefab.transform);
+        view.mainRenderers = new[] { Make<MeshRenderer>("Hull", tankViewPrefab.transform) };
+        view.secondaryRenderers = new[] { Make<MeshRenderer>("Trim", tankViewPrefab.transform) };
+        view.ammoMarker = new Renderer[] { Make<MeshRenderer>("Ammo0", view.cannon.transform), Make<MeshRenderer>("Ammo1", view.cannon.transform) };
+        view.activeWheels = new Transform[8];
+        view.activeAxles = new Transform[8];
+        for (int i = 0; i < 4; i++)
+        {
+            view.activeWheels[i] = Obj("ViewWheel" + i, tankViewPrefab.transform).transform;
+            view.activeAxles[i] = Obj("Axle" + i, tankViewPrefab.transform).transform;
+        }
+        Parts(view, "player", "particles", "champagne", "champagnePrefab");
+        view.champagnePrefab = Obj("Champagne", tankViewPrefab.transform, false);
+
+        // the body
+        tankPrefab = EngineHost.CreatePrefab("Tank");
+        tankPrefab.tag = "Player";
+        tankPrefab.layer = LayerMask.NameToLayer("Parts");
+        var rb = Add<Rigidbody2D>(tankPrefab);
+        rb.mass = 1f;
+        Add<SpriteRenderer>(tankPrefab);
+        Add<PhotonView>(tankPrefab);
+        Add<BoxCollider2D>(tankPrefab).size = new Vector2(3f, 1.5f);
+        var player = Add<Player>(tankPrefab);
+        Add<PlayerSync>(tankPrefab);
+        player.settings = Asset<PlayerOptions>("PlayerOptions");
+        player.terrainLayer = player.staticTerrainLayer = player.grappleMask = terrain;
+        player.laserLayer = player.shotPredictMask = player.shadowPredictMask = terrain;
+        player.shell = shellPrefab;
+        player.afterlifeTarget = afterlifePrefab;
+        player.failSafeDistance = 500f;
+        player._active = true;
+        player.wheelsGO = new GameObject[4];
+        for (int i = 0; i < 4; i++)
+        {
+            player.wheelsGO[i] = Obj("Wheel" + i, tankPrefab.transform);
+            player.wheelsGO[i].transform.localPosition = new Vector3(-1.5f + i, -0.75f, 0f);
+            Add<CircleCollider2D>(player.wheelsGO[i]).radius = 0.4f;
+        }
+        var ground = Make<GroundDetector>("Ground", tankPrefab.transform);
+        ground.transform.localPosition = new Vector3(0f, -1f, 0f);
+        var groundTrigger = Add<BoxCollider2D>(ground.gameObject);
+        groundTrigger.isTrigger = true;
+        groundTrigger.size = new Vector2(3f, 0.5f);
+        ground.player = player;
+        ground.mask = terrain;
+        ground.watermask = LayerMask.GetMask("Water");
+        ground.kinematicMask = LayerMask.GetMask("KinematicCrate");
+        player.ground = ground;
+        player.top = Make<TopDetector>("Top", tankPrefab.transform);
+        Add<BoxCollider2D>(player.top.gameObject).isTrigger = true;
+        player.squanchDetector = Make<SquanchDetector>("Squanch", tankPrefab.transform);
+        player.squanchDetector.player = player;
+        Add<BoxCollider2D>(player.squanchDetector.gameObject).isTrigger = true;
+        player.nameObject = Obj("Name", tankPrefab.transform);
+        Make<TextMeshPro>("Text", player.nameObject.transform);
+        player.littleTriangle = Make<SpriteRenderer>("Triangle", player.nameObject.transform);
+        Make<LineRenderer>("Treads", tankPrefab.transform);
+        player.offScreenBubble = Make<OffScreenBubble>("OffScreenBubble", tankPrefab.transform);
+        Parts(player.offScreenBubble);
+        player.offScreenBubble.textures = new RenderTexture[4];
+        player.offScreenBubble.materials = new Material[4];
+        for (int i = 0; i < 4; i++)
+        {
+            player.offScreenBubble.textures[i] = new RenderTexture { name = "Bubble" + i };
+            player.offScreenBubble.materials[i] = Mat("Bubble" + i);
+        }
+        player.offScreenBubble.blastZoneBlast = new GameObject[6];
+        for (int i = 0; i < 6; i++) player.offScreenBubble.blastZoneBlast[i] = Obj("Blast" + i, player.offScreenBubble.transform, false);
+        player.grappleLineRender = Make<GrappleLineRender>("Grapple", tankPrefab.transform);
+        Add<LineRenderer>(player.grappleLineRender.gameObject);
+        player.iceBlock = Make<IceBlock>("Ice", tankPrefab.transform, false);
+        Parts(player, "data", "view", "viewUtil", "sync", "rb", "shield", "iceBlock");
+        var particles = Make<PlayerParticles>("Particles", tankPrefab.transform);
+        Parts(particles);
+        Add<ParticleSystem>(particles.gibs);
+        Add<ParticleSystemRenderer>(particles.gibs);
+        Add<MeshRenderer>(Make<LittleStar>("Star", particles.dizzy.transform).gameObject);
+    }
+
+    // =====================================================================================
     // prefabs: the managers (each holds the game's own component and the children it reads)
     // =====================================================================================
 
     static void MakePrefabs()
     {
+        // a player's data, and the emote wheel it makes for itself
+        emoteWheelPrefab = EngineHost.CreatePrefab("EmoteWheel");
+        var wheel = Add<EmoteWheel>(emoteWheelPrefab);
+        wheel.radialMenu = Obj("RadialMenu", emoteWheelPrefab.transform, false);
+        wheel.radialMenuSlices = new SpriteRenderer[8];
+        wheel.radialMenuEmotes = new SpriteRenderer[8];
+        for (int i = 0; i < 8; i++)
+        {
+            wheel.radialMenuSlices[i] = Make<SpriteRenderer>("Slice" + i, wheel.radialMenu.transform);
+            wheel.radialMenuEmotes[i] = Make<SpriteRenderer>("Emote" + i, wheel.radialMenuSlices[i].transform);
+        }
+        wheel.bloopAmount = 1.2f;
+        wheel.playerOffset = 4f;
+        wheel.multipleWheelSpacing = 6f;
+        wheel.screenSpaceVerticalOffset = 0.3f;
+        wheel.inputDelayFrames = 2;
+
         playerDataPrefab = EngineHost.CreatePrefab("PlayerData");
         playerDataPrefab.tag = "PlayerData";
         Add<PhotonView>(playerDataPrefab);
-        Add<PlayerData>(playerDataPrefab);
+        Add<PlayerData>(playerDataPrefab).emotePrefab = emoteWheelPrefab;
 
         // GameManager with the helpers it finds on its own object
         gameManagerPrefab = EngineHost.CreatePrefab("GameManager");
@@ -279,6 +470,8 @@ public static class Scenes
         Add<GoldRoomManager>(gameManagerPrefab);
         Add<BotHelper>(gameManagerPrefab);
         gm.spawner = Add<SpawnManager>(gameManagerPrefab);
+        gm.spawner.game = gm;
+        gm.spawner.spawnCastMask = LayerMask.GetMask("Terrain", "TerrainIsland");
         gm.teams = Add<TeamManager>(gameManagerPrefab);
         gm.bombs = Add<BombTimer>(gameManagerPrefab);
         gm.characters = characters;
@@ -304,6 +497,15 @@ public static class Scenes
         pm.smokeMat = Mat("Smoke");
         pm.bumpSparks = Make<ParticleSystem>("BumpSparks", particleManagerPrefab.transform);
         Make<ParticleSystem>("Circle", pm.bumpSparks.transform);
+        Parts(pm);
+        pm.explosion = new[] { Make<ParticleSystem>("Explosion0", pm.transform), Make<ParticleSystem>("Explosion1", pm.transform) };
+        pm.petals = new ParticleSystem[6];
+        pm.spawnConfettis = new ParticleSystem[6];
+        for (int i = 0; i < 6; i++)
+        {
+            pm.petals[i] = Make<ParticleSystem>("Petals" + i, pm.transform);
+            pm.spawnConfettis[i] = Make<ParticleSystem>("Confetti" + i, pm.transform);
+        }
 
         musicManagerPrefab = EngineHost.CreatePrefab("MusicManager");
         Add<MusicManager>(musicManagerPrefab).voices = true;
@@ -345,12 +547,39 @@ public static class Scenes
         sb.dotMatrix = Make<LineRenderer>("DotMatrix", go.transform);
         sb.poof = Make<ParticleSystem>("Poof", go.transform);
         sb.name = Obj("Name", go.transform);
+        // a score stamp: its point image, the cumulative count and the cancel mark
+        GameObject zone = EngineHost.CreatePrefab("ScoreZone");
+        zone.AddComponent<RectTransform>();
+        Add<Image>(zone);
+        var z = Add<ScoreZone>(zone);
+        SetField(z, "point", Img("Point", zone.transform).gameObject);
+        Label("Count", zone.transform);
+        z.x = Obj("X", zone.transform, false);
+        z.startingColor = Color.gray;
+        z.scaleLerp = z.colorLerp = 10f;
+        z.crownScore = new Sprite { name = "Crown" };
+        GameObject bkg = EngineHost.CreatePrefab("IconBkg");
+        bkg.AddComponent<RectTransform>();
+        Add<Image>(bkg);
+
         sb.rows = new ScoreRow[4];
         sb.rowNames = new TextMeshProUGUI[4];
         for (int i = 0; i < 4; i++)
         {
-            sb.rows[i] = Make<ScoreRow>("Row" + i, sb.littleBoard);
-            sb.rows[i].playerNum = i;
+            // each row is followed by its team name label (Scoreboard reads the next sibling)
+            var row = Make<ScoreRow>("Row" + i, sb.littleBoard);
+            Label("TeamName" + i, sb.littleBoard);
+            row.playerNum = i;
+            row.zonePrefab = zone;
+            row.bkgPrefab = bkg;
+            row.iconBkg = Obj("IconBkg", row.transform);
+            row.drinkPrompt = Obj("DrinkPrompt", row.transform, false);
+            row.bonus = Make<BonusPoint>("Bonus", row.transform);
+            Add<Image>(row.bonus.gameObject);
+            row.bonus.imgs = Sprites("Bonus", 3);
+            row.bonus.boopAmount = 1.5f;
+            row.bonus.badBoopAmount = 0.7f;
+            sb.rows[i] = row;
             sb.rowNames[i] = Label("RowName" + i, sb.littleBoard);
         }
         return go;
@@ -423,7 +652,7 @@ public static class Scenes
         var optionsOption = Option<OptionsOption>("Options", main);
         optionsOption.pauseMenu = pause;
         var lobby = Option<LobbyOption>("Lobby", main);
-        lobby.text = lobby.GetComponentInChildren<TextMeshProUGUI>();
+        lobby.text = lobby.GetComponentInChildren<TextMeshProUGUI>(true);
         lobby.localizedText = Add<LocalizedText>(lobby.text.gameObject);
         lobby.localizedText.doNotAutoSet = true;
         pause.options = new GameObject[]
@@ -570,7 +799,9 @@ public static class Scenes
         Camera("Main Camera", CamSettings(true));
         Make<UIControls>("UIControls");
         Make<PromptManager>("PromptManager").cycleDelay = 1f;
-        Make<Fade>("Fade").color = new Color(0f, 0f, 0f, 0.5f);
+        var fade = Make<Fade>("Fade");
+        fade.color = new Color(0f, 0f, 0f, 0.5f);
+        Add<Image>(fade.gameObject).color = Color.clear;
         MakeModManager();
 
         var mmm = Make<MainMenuManager>("MainMenuManager");
@@ -617,6 +848,19 @@ public static class Scenes
 
         MakeLobbyManager();
         mmm.mapSelect = MakeMapSelector();
+        Ground("Floor", new Vector2(0f, -1f), new Vector2(80f, 2f));
+    }
+
+    /// <summary>A block of level ground (terrain layer and tag) the tanks stand on.</summary>
+    public static BoxCollider2D Ground(string name, Vector2 center, Vector2 size)
+    {
+        var go = new GameObject(name);
+        go.tag = "Terrain";
+        go.layer = LayerMask.NameToLayer("Terrain");
+        go.transform.position = center;
+        var box = go.AddComponent<BoxCollider2D>();
+        box.size = size;
+        return box;
     }
 
     static Camouflage MakeCamo(Transform parent)
@@ -678,8 +922,8 @@ public static class Scenes
         p.num = i;
         p.playerID = i;
         p.tank = Obj("Tank", t);
-        p.spawnPoint = Obj("SpawnPoint", t).transform;
-        p.spawnPoint.position = new Vector3(-15f + 10f * i, 5f, 0f);
+        p.spawnPoint = Obj("SpawnPoint" + i).transform;
+        p.spawnPoint.position = new Vector3(-15f + 10f * i, 1.1f, 0f);
         p.hull = Img("Hull", t);
         p.readyText = Label("Ready", t).gameObject;
         p.usernameBar = Obj("UsernameBar", t);
@@ -772,17 +1016,83 @@ public static class Scenes
         roll.message = "ReturnToTitle";
     }
 
+    /// <summary>The tutorial: a level whose signs mark the sections, and the finish line that returns to the title.</summary>
     public static void BuildTutorial()
     {
-        BuildArena();
+        CameraController cam = Level(Map.Zone.RustValley);
+        SpawnPoints(-20f, 2f);
+        for (int i = 0; i < 6; i++)
+        {
+            var sign = Make<TutorialSign>("Sign" + i);
+            sign.transform.position = new Vector3(10f * i, 4f, 0f);
+            sign.id = i;
+            Anim(sign.gameObject);
+            sign.sign = Anim(Obj("Sign", sign.transform));
+            sign.render = Make<MeshRenderer>("Video", sign.transform);
+            Add<UnityEngine.Video.VideoPlayer>(sign.render.gameObject);
+            Make<TextMeshPro>("Text", sign.transform);
+            sign.prompts = new[] { Prompt("Prompt", sign.transform, InputPrompt.Prompt.BottomButton) };
+            var area = Add<BoxCollider2D>(sign.gameObject);
+            area.isTrigger = true;
+            area.size = new Vector2(8f, 8f);
+        }
+        var finish = Make<FinishLine>("FinishLine");
+        finish.transform.position = new Vector3(60f, 2f, 0f);
+        finish.cam = cam;
+        finish.endDelay = 1f;
+        var line = Add<BoxCollider2D>(finish.gameObject);
+        line.isTrigger = true;
+        line.size = new Vector2(2f, 10f);
     }
 
-    /// <summary>A map: the managers, a tracking camera, terrain bounds and four spawn points.</summary>
+    /// <summary>A map of the playlists: the level, with four spawn points.</summary>
     public static void BuildArena()
     {
+        Level(GameManager.currentPlaylist ? GameManager.currentPlaylist.GetCurrentLevel().zone : Map.Zone.RustValley);
+        SpawnPoints(-18f, 12f);
+    }
+
+    /// <summary>Four spawn points in a row above the ground, the first at x0.</summary>
+    public static void SpawnPoints(float x0, float spacing)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            var spawn = Make<PlayerSpawnScript>("PlayerSpawn" + i);
+            spawn.tag = "PlayerSpawn";
+            spawn.transform.position = new Vector3(x0 + spacing * i, 8f, 0f);
+            Add<SpriteRenderer>(spawn.gameObject);
+            spawn.num = i;
+            spawn.priority = i;
+            spawn.team = i % 2;
+            spawn.twoPlayerAllowed = spawn.threePlayerAllowed = spawn.fourPlayerAllowed = true;
+            spawn.direction = i < 2 ? PlayerSpawnScript.Dir.Right : PlayerSpawnScript.Dir.Left;
+            spawn.playerPrefab = tankPrefab;
+        }
+    }
+
+    /// <summary>What every level holds: the managers, a tracking camera, the input reader, the terrain
+    /// (its bounds and look) and the ground the tanks stand on.</summary>
+    public static CameraController Level(Map.Zone zone)
+    {
         Managers();
-        Camera("Main Camera", CamSettings(false));
+        CameraController cam = Camera("Main Camera", CamSettings(false));
         Make<UIControls>("UIControls");
+        var tm = Make<TerrainManager>("TerrainManager");
+        var look = Asset<TerrainObject>(zone.ToString());
+        look.playlist = (TerrainObject.Playlist)Mathf.Clamp((int)zone - 1, 0, 3);
+        look.backgroundColor = new Color(0.5f, 0.7f, 0.9f);
+        look.color = new Color(0.3f, 0.6f, 0.3f);
+        look.grassParticle = Mat("GrassParticle");
+        look.petalColors = new[] { Color.red, Color.yellow, Color.blue, Color.magenta, Color.white };
+        tm.terrain = look;
+        tm.mask = LayerMask.GetMask("Terrain");
+        tm.islandmask = LayerMask.GetMask("TerrainIsland");
+        tm.xMin = -30f; tm.xMax = 30f; tm.yMin = -10f; tm.yMax = 25f;
+        tm.xBoundsOffset = tm.yBoundsOffset = 2f;
+        tm.referenceSize = 14f;
+        Parts(Make<BlastZone>("BlastZone"));
+        Ground("Ground", new Vector2(0f, -1f), new Vector2(80f, 2f));
+        return cam;
     }
 }
 

@@ -43,7 +43,10 @@ public class Laser : MonoBehaviour
         {
             lr = GetComponent<LineRenderer>();
         }
-        lr.enabled = false;
+        if (lr != null)
+        {
+            lr.enabled = false;
+        }
     }
 
     public void InitLaser(PlayerData data, bool big, float size, bool spooky, float charge, bool firstShot)

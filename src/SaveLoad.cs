@@ -77,16 +77,8 @@ public static class SaveLoad
         if (SaveData.current == null)
             return;
         Write();
-        // The file is already written, so a save icon that cannot be shown only logs.
-        try
-        {
-            if (GUIManager.instance != null && GUIManager.instance.saveAnim != null)
-                GUIManager.instance.Save();
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("Save icon failed: " + e.Message);
-        }
+        if (GUIManager.instance != null)
+            GUIManager.instance.Save();
     }
 
     static void Write()

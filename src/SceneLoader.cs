@@ -59,6 +59,7 @@ public class SceneLoader : MonoBehaviour
 
     public static void LoadOnlineLobby()
     {
+        MainMenuManager.startingScreen = MainMenuManager.Screens.lobby;
         Load(onlineLobby);
     }
 

@@ -11,13 +11,8 @@ namespace Game.Tests
     /// shape out of destructible terrain.
     /// </summary>
     [Collection("GameState")]
-    public class GameplayRulesTests
+    public class GameplayRulesTests : GameTest
     {
-        public GameplayRulesTests()
-        {
-            EngineHost.Reset();
-        }
-
         /// <summary>Something an explosion can set off; it writes down each trigger.</summary>
         public class ExplodableProbe : MonoBehaviour, IExplodable
         {
@@ -95,6 +90,119 @@ namespace Game.Tests
             EngineHost.RunFrame();
 
             Assert.Equal(new List<int> { -1 }, near.players);
+        }
+
+        /// <summary>A manager as the scene holds it, on an inactive object (its start-up is not needed).</summary>
+        static T Manager<T>() where T : Component
+        {
+            GameObject go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The managers a tank's death reports to, and the players of a match in the arena.
+        /// </summary>
+        static void NewArena(params PlayerData[] players)
+        {
+            GameManager.instance = Manager<GameManager>();
+            GameManager.instance.activePlayers = new List<PlayerData>(players);
+            ShakeManager.instance = Manager<ShakeManager>();
+            ParticleManager.instance = Manager<ParticleManager>();
+            ParticleManager.instance.deathExplosion = new GameObject("Death explosion");
+            TerrainManager.instance = Manager<TerrainManager>();
+            for (int i = 0; i < players.Length; i++)
+            {
+                players[i].InitStats();
+                // Each on a team of their own, so team modes make them rivals too.
+                players[i].team = i;
+            }
+        }
+
+        /// <summary>A tank as its prefab holds it: body, collider, view and settings.</summary>
+        static Player NewTank(PlayerData data, Vector3 position)
+        {
+            GameObject go = new GameObject("Tank " + data.playerNum);
+            go.SetActive(false);
+            go.tag = "Player";
+            go.transform.position = position;
+            go.AddComponent<Rigidbody2D>();
+            go.AddComponent<CircleCollider2D>().radius = 1;
+            Player tank = go.AddComponent<Player>();
+            tank.nameObject = new GameObject("Name");
+            tank.nameObject.transform.SetParent(go.transform, false);
+            tank.wheelsGO = new GameObject[0];
+            tank.settings = ScriptableObject.CreateInstance<PlayerOptions>();
+            tank.physics = new GameObject("Physics").transform;
+            tank.physics.SetParent(go.transform, false);
+            GameObject view = new GameObject("View");
+            view.SetActive(false);
+            view.transform.SetParent(go.transform, false);
+            tank.view = view.transform;
+            tank.viewUtil = view.AddComponent<TankViewUtility>();
+            // A death target, where the mods ask for one, comes from this prefab.
+            GameObject target = new GameObject("Afterlife target");
+            target.SetActive(false);
+            target.AddComponent<AfterlifeTarget>();
+            tank.afterlifeTarget = target;
+            tank.data = data;
+            data.player = tank;
+            go.SetActive(true);
+            return tank;
+        }
+
+        /// <summary>What one beam stretch from start along dir does to tank, found as Snipe finds it.</summary>
+        static int Shoot(Laser laser, PlayerData shooter, Vector3 start, Vector3 dir, Player tank)
+        {
+            foreach (RaycastHit2D hit in Physics2D.CircleCastAll(start, laser.size, dir, 40))
+            {
+                if (hit.rigidbody != null && hit.rigidbody.GetComponent<Player>() == tank)
+                {
+                    return laser.CheckLaserHit(shooter, hit, dir);
+                }
+            }
+            return -1;
+        }
+
+        static Laser NewLaser(PlayerData shooter, bool firstShot)
+        {
+            Laser laser = new GameObject("Laser").AddComponent<Laser>();
+            laser.InitLaser(shooter, false, 0.4f, false, 0, firstShot);
+            return laser;
+        }
+
+        [Fact]
+        public void TheBeamKillsATankItCrossesAndGoesOn()
+        {
+            PlayerData shooter = NewPlayerData(0);
+            PlayerData victimData = NewPlayerData(1);
+            NewArena(shooter, victimData);
+            Player victim = NewTank(victimData, new Vector3(5, 0, 0));
+
+            int result = Shoot(NewLaser(shooter, true), shooter, new Vector3(-10, 0, 0), Vector3.right, victim);
+
+            Assert.Equal(Laser.HIT, result);
+            Assert.True(victim.dead);
+            Assert.Null(victimData.player);
+            Assert.Equal(1f, shooter.stats[PlayerData.Stat.kills]);
+            Assert.Equal(1f, victimData.stats[PlayerData.Stat.deaths]);
+        }
+
+        [Fact]
+        public void AnInvincibleTankIsHitButLivesAndTheShootersOwnTankIsPassed()
+        {
+            PlayerData shooter = NewPlayerData(0);
+            PlayerData otherData = NewPlayerData(1);
+            NewArena(shooter, otherData);
+            Player own = NewTank(shooter, new Vector3(-8, 0, 0));
+            Player other = NewTank(otherData, new Vector3(5, 0, 0));
+            other.p_invincible = true;
+            Laser laser = NewLaser(shooter, true);
+
+            Assert.Equal(Laser.IGNORE, Shoot(laser, shooter, new Vector3(-10, 0, 0), Vector3.right, own));
+            Assert.Equal(Laser.HIT, Shoot(laser, shooter, new Vector3(-10, 0, 0), Vector3.right, other));
+            Assert.False(own.dead);
+            Assert.False(other.dead);
         }
 
         static Vector2[] Circle(float radius, int count)

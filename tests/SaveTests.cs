@@ -80,9 +80,11 @@ namespace Game.Tests
             // The next run: nothing in memory, settings read from another folder meanwhile.
             SaveData.Reset();
             SaveData.current = null;
-            Environment.SetEnvironmentVariable("GAME_DATA", NewFolder());
+            string other = NewFolder();
+            Environment.SetEnvironmentVariable("GAME_DATA", other);
             Assert.Equal(100, SettingsData.GetInt("musicVolSetting"));
             Environment.SetEnvironmentVariable("GAME_DATA", folder);
+            Directory.Delete(other, true);
 
             Assert.True(SaveLoad.Load());
             Assert.False(SaveLoad.newSave);
