@@ -6,6 +6,9 @@
 //     UIVertical 1             move down a menu (UIVertical -1: up); UIHorizontal 1 / -1 right / left
 //     MoveVertical -1 Confirm  several at once
 //     1:DropIn                 an action of another player (here player 1, the keyboard's second half)
+//     +Cancel  (or 1:+Cancel)  hold the action for the whole step (the half second below) instead of tapping it
+//     key:B  (or +key:B)       tap (or hold) a keyboard key, by its KeyCode name: what the keyboard maps bind to it,
+//                              or the key a rebind listens for
 // An empty line presses nothing. After the frame that holds the presses, the game runs on with nothing pressed
 // for half a second of game time (30 frames of 1/60 s) before the next line is read, so one line is one step
 // through a menu. End of input, or the game quitting (Application.Quit), ends the run.
@@ -48,8 +51,9 @@ public static class Program
                 continue;
             }
             Frame();
-            Release(line);
+            Release(line, false);
             Idle();
+            Release(line, true);
         }
         if (!EngineHost.quitRequested) Application.Quit();
         Console.WriteLine("[quit]");
@@ -67,29 +71,66 @@ public static class Program
         Report();
     }
 
-    /// <summary>Buttons are tapped (down for one frame); an action with a number is an axis held at that value for one frame.</summary>
+    /// <summary>Buttons are tapped (down for one frame); an action with a number is an axis held at that value for one frame.
+    /// A line with an unknown word presses nothing.</summary>
     static string Press(string line)
     {
+        var presses = new System.Collections.Generic.List<(int player, string action, float? value, bool hold)>();
+        var keys = new System.Collections.Generic.List<(KeyCode key, bool hold)>();
         string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i < words.Length; i++)
         {
-            if (!Split(words[i], out int player, out string action)) return "no action named \"" + words[i] + "\"";
-            if (i + 1 < words.Length && float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            bool hold = words[i].Contains("+");
+            if (IsKey(words[i], out KeyCode key))
             {
-                InputHost.SetAxis(player, action, value);
-                i++;
+                keys.Add((key, hold));
+                continue;
             }
-            else InputHost.Tap(player, action);
+            if (words[i].Replace("+", "").StartsWith("key:")) return "no key named \"" + words[i] + "\"";
+            if (!Split(words[i].Replace("+", ""), out int player, out string action)) return "no action named \"" + words[i] + "\"";
+            float? value = null;
+            if (i + 1 < words.Length && float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) { value = v; i++; }
+            presses.Add((player, action, value, hold));
+        }
+        foreach (var p in presses)
+        {
+            if (p.hold) InputHost.Press(p.player, p.action, p.value ?? 1f);
+            else if (p.value.HasValue) InputHost.SetAxis(p.player, p.action, p.value.Value);
+            else InputHost.Tap(p.player, p.action);
+        }
+        foreach (var k in keys)
+        {
+            if (k.hold) InputHost.PressKey(k.key);
+            else InputHost.TapKey(k.key);
         }
         return null;
     }
 
-    static void Release(string line)
+    /// <summary>"key:Name" (or "+key:Name"): a keyboard key by its KeyCode name.</summary>
+    static bool IsKey(string word, out KeyCode key)
+    {
+        key = KeyCode.None;
+        word = word.Replace("+", "");
+        return word.StartsWith("key:") && Enum.TryParse(word.Substring(4), out key) && Enum.IsDefined(typeof(KeyCode), key);
+    }
+
+    /// <summary>Lets go of the axes of a line after its first frame, or of its held actions after its step.</summary>
+    static void Release(string line, bool held)
     {
         string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-        for (int i = 0; i + 1 < words.Length; i++)
-            if (float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _) && Split(words[i++], out int player, out string action))
-                InputHost.SetAxis(player, action, 0f);
+        for (int i = 0; i < words.Length; i++)
+        {
+            bool hold = words[i].Contains("+");
+            if (IsKey(words[i], out KeyCode key))
+            {
+                if (hold && held) InputHost.ReleaseKey(key);
+                continue;
+            }
+            bool axis = i + 1 < words.Length && float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+            if (hold == held && (hold || axis) && Split(words[i].Replace("+", ""), out int player, out string action))
+                InputHost.Release(player, action);
+            if (axis) i++;
+        }
     }
 
     /// <summary>"Action" is player 0's; "N:Action" is player N's (0 to 7).</summary>
@@ -129,6 +170,10 @@ public static class Program
     /// <summary>The entry chosen in the menu that takes input now, with the value its label shows.</summary>
     static string Cursor()
     {
+        PauseMenu pause = GUIManager.instance != null ? GUIManager.instance.pauseMenu : null;
+        if (pause != null && pause.active && pause.mainMenu.activeSelf)
+            foreach (GameObject entry in pause.options)
+                if (entry.activeSelf && entry.GetComponent<MenuOption>().selected) return "pause " + entry.name;
         foreach (BasicMenu menu in UnityEngine.Object.FindObjectsOfType<BasicMenu>())
         {
             if (!menu.active || menu.options == null || menu.options.Length == 0) continue;

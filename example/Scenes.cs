@@ -1,7 +1,6 @@
 // The host's part of the engine: the objects each scene and prefab would hold (engine scenes are not written),
 // built in code and registered with the engine stand-in. The tests reuse these builders.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
@@ -150,13 +149,8 @@ public static class Scenes
 
     static Material Mat(string name) => new Material((Shader)null) { name = name };
 
-    /// <summary>An Animator whose current state is <paramref name="state"/> (no controller runs here).</summary>
-    public static Animator Anim(GameObject go, string state = "")
-    {
-        var a = Add<Animator>(go);
-        if (state != "") a.Play(state);
-        return a;
-    }
+    /// <summary>An Animator (no controller runs here: it keeps the parameters and the state the game sets).</summary>
+    public static Animator Anim(GameObject go) => Add<Animator>(go);
 
     /// <summary>A controller prompt (glyph image, key labels), as the game's prompt prefab holds it.</summary>
     public static InputPrompt Prompt(string name, Transform parent, InputPrompt.Prompt prompt, bool dropIn = false)
@@ -202,7 +196,8 @@ public static class Scenes
     static T ValueOption<T>(string name, Transform parent, out TextMeshProUGUI value) where T : MenuOption
     {
         var o = Option<T>(name, parent);
-        value = Label("Value", o.transform, "", localized: true);
+        value = Label("Value", o.transform);
+        Add<LocalizedText>(value.gameObject);
         return o;
     }
 
@@ -461,7 +456,18 @@ public static class Scenes
         playerDataPrefab = EngineHost.CreatePrefab("PlayerData");
         playerDataPrefab.tag = "PlayerData";
         Add<PhotonView>(playerDataPrefab);
-        Add<PlayerData>(playerDataPrefab).emotePrefab = emoteWheelPrefab;
+        var data = Add<PlayerData>(playerDataPrefab);
+        data.emotePrefab = emoteWheelPrefab;
+        // a CPU player's brain per difficulty (1 to 3): slower and less precise at the easy end
+        data.botBrains = new GameObject[3];
+        for (int i = 0; i < 3; i++)
+        {
+            data.botBrains[i] = EngineHost.CreatePrefab("BotBrain" + (i + 1));
+            var brain = Add<TANKS.TorsaZo>(data.botBrains[i]);
+            brain.shotDelayMin = 0.6f - 0.2f * i; brain.shotDelayMax = 1.2f - 0.3f * i;
+            brain.aimDelayMin = 0.5f - 0.2f * i; brain.aimDelayMax = 1f - 0.3f * i;
+            brain.aimErrorMax = 20f - 8f * i;
+        }
 
         // GameManager with the helpers it finds on its own object
         gameManagerPrefab = EngineHost.CreatePrefab("GameManager");
@@ -599,7 +605,6 @@ public static class Scenes
 
         gui.stdCanvasObj = Obj("StdCanvas", go.transform);
         Add<UnityEngine.Canvas>(gui.stdCanvasObj);
-        Add<global::Canvas>(gui.stdCanvasObj);
         Add<FindGUICamera>(gui.stdCanvasObj);
         Transform canvas = gui.stdCanvasObj.transform;
         gui.fade = Img("Fade", canvas).gameObject;
@@ -661,6 +666,7 @@ public static class Scenes
             Option<RestartOption>("Restart", main).gameObject,
             optionsOption.gameObject,
             lobby.gameObject,
+            Option<TitleOption>("Title", main).gameObject,
             Option<QuitOption>("Quit", main).gameObject,
         };
 
@@ -709,10 +715,36 @@ public static class Scenes
         username.menu = menu;
         menu.usernameOption = username;
         list.Add(username);
+        // the keyboard's keys: whose keys they are, a key per action, the default keys; the context action
+        // (ContextAction1) shows them on the controls screen
+        var pick = Option<PickPlayerOption>("PickPlayer", t);
+        pick.players = new[] { 0, 0, 1 };
+        pick.layouts = new[] { 0, 1, 0 };
+        pick.text = Label("Value", pick.transform);
+        list.Add(pick);
+        foreach (var (entry, action, negative) in RebindActions)
+        {
+            var rebind = Option<RebindControlOption>("Rebind" + entry, t);
+            rebind.type = Rewired.ControllerType.Keyboard;
+            rebind.actionID = Rewired.InputHost.ActionId(action);
+            rebind.negative = negative;
+            rebind.bindingText = Label("Value", rebind.transform);
+            list.Add(rebind);
+        }
+        list.Add(Option<DefaultControlsOption>("DefaultControls", t));
+        menu.contextAction = true;
+        menu.contextScreen = MainMenuManager.Screens.controls;
         menu.options = list.ToArray();
         SetTabs(tabs, menu);
         return tabs.gameObject;
     }
+
+    /// <summary>The keyboard actions the options rebind and the controls screen shows (entry name, action, negative side).</summary>
+    public static readonly (string entry, string action, bool negative)[] RebindActions =
+    {
+        ("Left", "MoveHorizontal", true), ("Right", "MoveHorizontal", false), ("Fire", "Fire", false),
+        ("Jump", "Jump", false), ("DropIn", "DropIn", false),
+    };
 
     static void SetTabs(TabbedMenu tabs, MenuTab first)
     {
@@ -730,6 +762,7 @@ public static class Scenes
         var next = Make<ControllerGoToNextScreen>("NextScreen");
         next.waitTime = bootWaitTime;
         next.corruptText = Make<TextMeshPro>("CorruptText", next.transform);
+        Add<LocalizedText>(next.corruptText.gameObject).doNotAutoSet = true;
         var advised = Make<ControllerAdvisedScreen>("ControllerAdvisedScreen");
         advised.nextScreen = next;
         advised.anim = Anim(advised.gameObject);
@@ -819,7 +852,6 @@ public static class Scenes
         mmm.doorAnimator = Anim(Obj("Door", mmm.transform));
         mmm.behindTheDoor = Obj("BehindTheDoor", mmm.transform);
         mmm.camo = MakeCamo(mmm.transform);
-        mmm.camo.active = true;
 
         // the title: a prompt, and the start menu it opens
         var title = Make<TitleScreenManager>("TitleScreen");
@@ -846,9 +878,46 @@ public static class Scenes
             Option<DiscordOption>("Discord", extras.transform, "DISCORD"),
         };
 
+        // the screens of jobs this start does not build (online play, break the targets) only go back to the title
+        Menu<BasicMenu>("OnlineMenu", null, MainMenuManager.Screens.onlineOptions, MainMenuManager.Screens.title);
+        Menu<BasicMenu>("BreakTheTargetsMenu", null, MainMenuManager.Screens.breakTheTargets, MainMenuManager.Screens.title);
+
+        // the first username, asked before online play or break the targets when Steam gives none (Start keeps it)
+        var username = Menu<FirstTimeUsernameMenu>("UsernameMenu", null, MainMenuManager.Screens.usernameMenu, MainMenuManager.Screens.title);
+        username.enabledPos = Vector2.zero;
+        username.disabledPos = new Vector2(0f, -1200f);
+        var field = Obj("UsernameField", username.transform);
+        Add<TMP_InputField>(field);
+        username.field = Add<RoomCode>(field);
+        username.field.menu = username;
+        Label("Label", field.transform, "USERNAME");
+        username.options = new MenuOption[] { username.field };
+
+        MakeControlsScreen(fade);
+
         MakeLobbyManager();
         mmm.mapSelect = MakeMapSelector();
         Ground("Floor", new Vector2(0f, -1f), new Vector2(80f, 2f));
+    }
+
+    /// <summary>The controls screen: the first player's keyboard keys (the options rebind them), over the lobby.</summary>
+    static void MakeControlsScreen(Fade fade)
+    {
+        var controls = Make<ControlsScreen>("ControlsScreen");
+        controls.fade = fade;
+        controls.activePos = Vector3.zero;
+        controls.hiddenPos = new Vector3(0f, -1200f, 0f);
+        controls.visuals = Obj("Visuals", controls.transform);
+        ((RectTransform)controls.visuals.transform).anchoredPosition = controls.hiddenPos;
+        foreach (var (entry, action, negative) in RebindActions)
+        {
+            // child 0 is the short key box, child 1 the wide one
+            var key = Make<RebindableInputPrompt>("Key" + entry, controls.visuals.transform);
+            key.rebindIndex = Rewired.InputHost.ActionId(action);
+            key.negative = negative;
+            Label("Text", Obj("Short", key.transform).transform);
+            Label("Text", Obj("Long", key.transform).transform);
+        }
     }
 
     /// <summary>A block of level ground (terrain layer and tag) the tanks stand on.</summary>
@@ -907,6 +976,11 @@ public static class Scenes
             panels[i] = MakeLobbyPanel(i, lm);
         }
         lm.panels = panels;
+        // holding Cancel (with a controller no player holds) leaves the lobby for the title
+        var back = Make<BackArrowLobby>("BackArrow");
+        Anim(back.gameObject);
+        back.manager = lm;
+        back.holdTime = 0.4f;
     }
 
     static LobbyPanel MakeLobbyPanel(int i, LobbyManager manager)

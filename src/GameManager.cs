@@ -183,6 +183,7 @@ public class GameManager : MonoBehaviour {
         }
         MusicManager.disableSurround = !SettingsData.GetBool("surroundSetting");
         Application.targetFrameRate = SettingsData.GetInt("frameCapSetting");
+        Shader.globalMaximumLOD = SettingsData.GetBool("grassSetting") ? AnimatedGrassOption.highLOD : AnimatedGrassOption.lowLOD;
         int vol = 100;
         vol = SettingsData.GetInt("masterVolSetting");
         MusicManager.instance.masterBus.setVolume((float)vol / 100f);

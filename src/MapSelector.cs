@@ -326,9 +326,8 @@ public class MapSelector : MonoBehaviour
 
         int totalMaps = options.Count;
 
-        // Draws a position in the unlocked list but uses it directly as a playlist index. With 3
-        // unlocked the draw is 0 to 2, and an empty list gives 0.
-        int randSelection = GameManager.instance.random.Next(0, totalMaps);
+        // Draws one of the unlocked playlists.
+        int randSelection = options[GameManager.instance.random.Next(0, totalMaps)];
 
         int diff = (int)Mathf.Abs(selection - randSelection);
 

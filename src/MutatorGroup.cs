@@ -109,8 +109,11 @@ public class MutatorGroup : MonoBehaviour
             // Next(0) returns 0, so with no eligible options nothing is enabled.
             int index = GameManager.instance.random.Next(options.Count);
 
-            for (int i = 0; i < options.Count; i++)
+            // Starts at the chosen one, so the group is never all off in between (RefreshAll would
+            // then switch the first member back on beside the choice).
+            for (int k = 0; k < options.Count; k++)
             {
+                int i = (index + k) % options.Count;
 
                 if (i == index)
                 {

@@ -273,6 +273,10 @@ public class NetworkManager : PunBehaviour
 
 	private void Start()
 	{
+		if (NetworkManager.InCrapshootLobby() && !NetworkManager.Online())
+		{
+			this.SearchForPlayers();
+		}
 	}
 
 	public static string GetRegionCode(CloudRegionCode code)

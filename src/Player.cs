@@ -3414,7 +3414,7 @@ public class Player : Photon.PunBehaviour
             float preventDoubleCollisionTime = Time.time + 0.5f;
             while (Time.time < unlockTime && (controlStun || !controlStunned))
             {
-                if (Time.time < unlockTime)
+                if (Time.time > preventDoubleCollisionTime)
                 {
                     stunMeOnceDontGetStunnedAgain = false;
                 }

@@ -34,6 +34,7 @@ public class PlayerSync : InterpolatedObject {
     public float bumpPredictFailsafeDist;
     public GameObject predictorPrefab;
     private GameObject currentPredictor;
+    private Coroutine desyncLerp;
 
     private Vector3 previousPos;
 
@@ -162,8 +163,9 @@ public class PlayerSync : InterpolatedObject {
     /// </summary>
     public void BumpDesync(int bumperID, float time)
     {
-        StopCoroutine("DesyncLerp");
-        StartCoroutine(DesyncLerp(bumperID, time));
+        if (desyncLerp != null) StopCoroutine(desyncLerp);
+        Destroy(currentPredictor);
+        desyncLerp = StartCoroutine(DesyncLerp(bumperID, time));
     }
 
     IEnumerator DesyncLerp(int bumperID, float lerpTime)

@@ -367,9 +367,9 @@ public class TargetManager : MonoBehaviour {
          this.UpdateTime();
          if (!(SaveData.targetBest.Exists(o => o.map == SceneManagerHelper.ActiveSceneName))) {
             //Is a new target for us to clear!
+            saving = true;
             StartCoroutine(StartEndPanel(hundredths, saving));
             SaveData.targetBest.Add(new TargetBest(hundredths, SceneManagerHelper.ActiveSceneName));
-            saving = true;
             UpdateBestTime();
 
             // A loadedBestNetTime of 0 means no online time loaded, so any finish counts as a new

@@ -117,6 +117,6 @@ public class UIControls : MonoBehaviour
     public bool ModsHeld()
     {
 
-        return false;
+        return ButtonHeld("ContextAction1");
     }
 }

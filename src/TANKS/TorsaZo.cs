@@ -272,7 +272,6 @@ namespace TANKS
 							{
 								movementTarget = PickMovementTargetAwayFrom(ball.transform.position);
 
-								lastTargetSwitchTime = Time.time;
 								moveDelay = GetEscapeDelay();
 								break;
 							}
@@ -287,7 +286,6 @@ namespace TANKS
 							{
 								movementTarget = PickMovementTargetAwayFrom(mine.transform.position);
 
-								lastTargetSwitchTime = Time.time;
 								moveDelay = GetEscapeDelay();
 								break;
 							}

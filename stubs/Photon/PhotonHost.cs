@@ -100,6 +100,12 @@ public static class PhotonHost
         if (InIt(room)) PunServer.ReceiveRpc(viewID, methodName, args, sender);
     }
 
+    /// <summary>An RPC this client sent to the other clients of its online room (what they receive), oldest first.</summary>
+    public struct SentRpc { public int viewID; public string method; public PhotonTargets target; public object[] args; }
+
+    /// <summary>The RPCs this client sent while in an online room whose target includes other clients; Reset empties it.</summary>
+    public static IReadOnlyList<SentRpc> SentRpcs => PunServer.sentRpcs;
+
     /// <summary>A remote player's RaiseEvent reaching this client (OnEventCall).</summary>
     public static void RemoteEvent(PhotonPlayer sender, byte eventCode, object content)
     {
@@ -145,6 +151,7 @@ internal static class PunServer
     internal static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
     internal static readonly Dictionary<GameObject, int> instantiated = new Dictionary<GameObject, int>();
     internal static readonly HashSet<byte> interestGroups = new HashSet<byte>();
+    internal static readonly List<PhotonHost.SentRpc> sentRpcs = new List<PhotonHost.SentRpc>();
     static readonly Dictionary<int, int> lastSubId = new Dictionary<int, int>();
     static readonly List<Action> queue = new List<Action>();
     static PhotonHandler pump;
@@ -188,6 +195,7 @@ internal static class PunServer
         views.Clear();
         instantiated.Clear();
         interestGroups.Clear();
+        sentRpcs.Clear();
         lastSubId.Clear();
         serializeTimer = 0f;
         PhotonNetwork.generation++;
@@ -413,6 +421,8 @@ internal static class PunServer
         bool online = r != null && !r.offline && PhotonNetwork.inRoom;
         if (online && (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer))
             r.cache.Add(new CachedRpc { senderId = me.ID, viewId = view.viewID, method = method, args = args });
+        if (online && (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient))
+            sentRpcs.Add(new PhotonHost.SentRpc { viewID = view.viewID, method = method, target = target, args = args });
         switch (target)
         {
             case PhotonTargets.All:

@@ -38,6 +38,9 @@ public class PhotonHandler : UnityEngine.MonoBehaviour
     public static CloudRegionCode BestRegionCodeInPreferences { get; set; } = CloudRegionCode.none;
 
     void Update() => PunServer.Pump();
+
+    // With automaticallySyncScene, the master's loaded scene becomes the room's scene (the others load it).
+    void OnLevelWasLoaded(int level) => PhotonNetwork.SetLevelInPropsIfSynced();
 }
 
 public static class PhotonNetwork
@@ -542,6 +545,7 @@ public static class PhotonNetwork
         currentRoom = r;
         state = ClientState.Joined;
         PunServer.EnsurePump();
+        if (created && automaticallySyncScene) r.props[PunServer.CurrentSceneProperty] = SceneManager.GetActiveScene().name;
         if (created) PunServer.SendMonoMessage("OnCreatedRoom");
         else LoadLevelIfSynced();
         PunServer.SendMonoMessage("OnJoinedRoom");
@@ -583,6 +587,14 @@ public static class PhotonNetwork
         offlineRoom = null;
         if (localPlayer.room != null && localPlayer.room.offline) localPlayer.room = null;
         localPlayer.actorId = -1;
+    }
+
+    internal static void SetLevelInPropsIfSynced()
+    {
+        if (!automaticallySyncScene || isOffline || currentRoom == null || !inRoom || !isMasterClient) return;
+        string scene = SceneManager.GetActiveScene().name;
+        if (currentRoom.props[PunServer.CurrentSceneProperty] as string != scene)
+            currentRoom.SetCustomProperties(new Hashtable { { PunServer.CurrentSceneProperty, scene } });
     }
 
     internal static void LoadLevelIfSynced()

@@ -103,6 +103,7 @@ public partial class Room : RoomInfo
         {
             PunServer.Merge(props, toSet);
             if (IsCurrent) PunServer.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", toSet);
+            if (IsCurrent && toSet.ContainsKey(PunServer.CurrentSceneProperty)) PhotonNetwork.LoadLevelIfSynced();
             return;
         }
         PunServer.Enqueue(() =>
@@ -115,6 +116,7 @@ public partial class Room : RoomInfo
             }
             PunServer.Merge(props, toSet);
             if (IsCurrent) PunServer.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", toSet);
+            if (IsCurrent && toSet.ContainsKey(PunServer.CurrentSceneProperty)) PhotonNetwork.LoadLevelIfSynced();
         });
     }
 
