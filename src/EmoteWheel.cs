@@ -158,7 +158,7 @@ public class EmoteWheel : MonoBehaviour
 			inputList.Add(new Vector2(x, y));
 			// The choice reads input from inputDelayFrames ago, so releasing the stick just before
 			// letting go of the button does not clear the selection.
-			while (inputList.Count > inputDelayFrames)
+			while (inputList.Count > inputDelayFrames && inputList.Count > 1)
 			{
 				inputList.RemoveAt(0);
 			}
