@@ -24,12 +24,15 @@ public static class Scenes
     public static Playlist[] playlists;
     public static List<Map> maps;
     public static List<ModObject> modObjects;
+    /// <summary>Break the targets: the target maps (the last unlocks at level LockedTargetLevel, the reward of that level).</summary>
+    public const int TargetMaps = 7, TargetsPerMap = 6, LockedTargetLevel = 1;
+    public static Playlist targetPlaylist;
 
     // ---- prefabs made by RegisterAll ----
     public static GameObject gameManagerPrefab, guiManagerPrefab, particleManagerPrefab, musicManagerPrefab,
         sceneLoaderPrefab, gameSparksManagerPrefab, steamManagerPrefab, achievementManagerPrefab,
         playerDataPrefab, emoteWheelPrefab, scoreboardPrefab, countdownPrefab,
-        tankPrefab, tankViewPrefab, shellPrefab, explosionPrefab, afterlifePrefab;
+        tankPrefab, tankViewPrefab, shellPrefab, explosionPrefab, afterlifePrefab, networkManagerPrefab, networkedClientPrefab;
 
     /// <summary>Makes the assets and prefabs and registers every scene builder. Call again after EngineHost.Reset.</summary>
     public static void RegisterAll()
@@ -41,6 +44,23 @@ public static class Scenes
         EngineHost.RegisterScene(Credits, BuildCredits);
         EngineHost.RegisterScene(Tutorial, BuildTutorial);
         foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildArena);
+        foreach (Map m in targetPlaylist.maps) EngineHost.RegisterScene(m.scenePath, BuildTargetMap);
+        // what PhotonNetwork.Instantiate makes by name
+        EngineHost.RegisterResource("Player", tankPrefab);
+        EngineHost.RegisterResource("PlayerData", playerDataPrefab);
+        EngineHost.RegisterResource("PlayerShell", shellPrefab);
+        EngineHost.RegisterResource("NetworkManager", networkManagerPrefab);
+        EngineHost.RegisterResource("NetworkedClient", networkedClientPrefab);
+        RegisterServices();
+    }
+
+    /// <summary>The online service's set-up (the portal's): target times (best per player and map), online results
+    /// (summed) and the newest version, this build's.</summary>
+    public static void RegisterServices()
+    {
+        GameSparksHost.DefineLeaderboard("leBoTest", "LeaderEvent", "Time", true, GameSparksHost.Aggregate.Best, "Map");
+        GameSparksHost.DefineLeaderboard("onlineBoard", "onlineGameComplete", "gameWin", false, GameSparksHost.Aggregate.Sum);
+        GameSparksHost.SetProperty("newestVersion", new Dictionary<string, object> { { "versionNumber", Application.version } });
     }
 
     // =====================================================================================
@@ -280,6 +300,20 @@ public static class Scenes
             playlists[z] = p;
         }
 
+        targetPlaylist = Asset<Playlist>("Targets");
+        targetPlaylist.listName = "Targets";
+        for (int i = 1; i <= TargetMaps; i++)
+        {
+            Map m = Asset<Map>("Target_" + i);
+            m.scenePath = "Assets/Scenes/Targets/Target_" + i + ".unity";
+            m.mapName = m.displayName = "Target " + i;
+            m.zone = Map.Zone.RustValley;
+            m.targetMap = true;
+            m.medalTimes = new[] { 2000, 1500, 1000, 800 };
+            if (i == TargetMaps) m.unlockedAtLevel = LockedTargetLevel;
+            targetPlaylist.maps.Add(m);
+        }
+
         modObjects = new List<ModObject>();
         foreach (ModManager.Mod mod in Enum.GetValues(typeof(ModManager.Mod)))
         {
@@ -317,6 +351,7 @@ public static class Scenes
         Add<CircleCollider2D>(shellPrefab).radius = 0.3f;
         Add<PhotonView>(shellPrefab);
         var shell = Add<ShellScript>(shellPrefab);
+        Add<ShellSync>(shellPrefab);
         Parts(shell);
         foreach (GameObject part in new[] { shell.outline, shell.normalShadow, shell.dash, shell.lobber, shell.stickyLobber }) Add<SpriteRenderer>(part);
         shell.defaultExplosions = new[] { explosionPrefab, explosionPrefab, explosionPrefab };
@@ -374,7 +409,14 @@ public static class Scenes
         Add<PhotonView>(tankPrefab);
         Add<BoxCollider2D>(tankPrefab).size = new Vector2(3f, 1.5f);
         var player = Add<Player>(tankPrefab);
-        Add<PlayerSync>(tankPrefab);
+        // its sync, with the body that plays a bump out
+        var sync = Add<PlayerSync>(tankPrefab);
+        sync.predictorPrefab = EngineHost.CreatePrefab("BumpPredictor");
+        Add<Rigidbody2D>(sync.predictorPrefab);
+        sync.glompDelay = 0.1f;
+        sync.desyncLerpStart = 2f;
+        sync.desyncLerpEnd = 10f;
+        sync.maxBumpLerpTime = 1f;
         player.settings = Asset<PlayerOptions>("PlayerOptions");
         player.terrainLayer = player.staticTerrainLayer = player.grappleMask = terrain;
         player.laserLayer = player.shotPredictMask = player.shadowPredictMask = terrain;
@@ -534,6 +576,24 @@ public static class Scenes
         Add<TextMeshProUGUI>(countdownPrefab);
 
         guiManagerPrefab = MakeGUIManagerPrefab();
+
+        networkManagerPrefab = EngineHost.CreatePrefab("NetworkManager");
+        SetUp(Add<NetworkManager>(networkManagerPrefab));
+        networkedClientPrefab = EngineHost.CreatePrefab("NetworkedClient");
+        networkedClientPrefab.tag = "Client";
+        Add<PhotonView>(networkedClientPrefab);
+        Add<NetworkedClient>(networkedClientPrefab);
+    }
+
+    static NetworkManager SetUp(NetworkManager nm)
+    {
+        Add<PhotonView>(nm.gameObject);
+        nm.minPlayers = 4;
+        nm.maxPlayers = 4;
+        nm.duelFallbackTime = 5f;
+        nm.regionFallbackTime_min = nm.regionFallbackTime_max = 60f;
+        nm.kickedCodes = new List<string>();
+        return nm;
     }
 
     static void SetField(object o, string field, object value)
@@ -659,7 +719,6 @@ public static class Scenes
         var lobby = Option<LobbyOption>("Lobby", main);
         lobby.text = lobby.GetComponentInChildren<TextMeshProUGUI>(true);
         lobby.localizedText = Add<LocalizedText>(lobby.text.gameObject);
-        lobby.localizedText.doNotAutoSet = true;
         pause.options = new GameObject[]
         {
             Option<ResumeOption>("Resume", main).gameObject,
@@ -824,9 +883,17 @@ public static class Scenes
         return s;
     }
 
-    /// <summary>The objects the main menu scene's jobs read: title, start menu, extras, the lobby with its panels,
-    /// the map selector and the modifiers manager.</summary>
+    /// <summary>The main menu scene: the lobby's objects (BuildLobbyRoom) and the online screens.</summary>
     public static void BuildLobby()
+    {
+        BuildLobbyRoom();
+        MakeOnlineMenus();
+    }
+
+    /// <summary>The objects the main menu scene's jobs read: title, start menu, extras, the lobby with its panels,
+    /// the map selector, the modifiers manager and menu, the network manager, the target menu and the experience
+    /// panel; all but the online screens, as the online lobby ("LobbyOnline") holds them too.</summary>
+    public static void BuildLobbyRoom()
     {
         Managers();
         Camera("Main Camera", CamSettings(true));
@@ -878,8 +945,7 @@ public static class Scenes
             Option<DiscordOption>("Discord", extras.transform, "DISCORD"),
         };
 
-        // the screens of jobs this start does not build (online play, break the targets) only go back to the title
-        Menu<BasicMenu>("OnlineMenu", null, MainMenuManager.Screens.onlineOptions, MainMenuManager.Screens.title);
+        // the target screen's menu only goes back to the title; the target wheel (MakeTargetMenu) takes the rest
         Menu<BasicMenu>("BreakTheTargetsMenu", null, MainMenuManager.Screens.breakTheTargets, MainMenuManager.Screens.title);
 
         // the first username, asked before online play or break the targets when Steam gives none (Start keeps it)
@@ -898,6 +964,231 @@ public static class Scenes
         MakeLobbyManager();
         mmm.mapSelect = MakeMapSelector();
         Ground("Floor", new Vector2(0f, -1f), new Vector2(80f, 2f));
+        var terrain = Make<TerrainManager>("TerrainManager");
+        terrain.terrain = Asset<TerrainObject>("Lobby");
+        terrain.terrain.grassParticle = Mat("GrassParticle");
+        terrain.mask = LayerMask.GetMask("Terrain");
+        SetUp(Make<NetworkManager>("NetworkManager"));
+
+        var button = Obj("ModButton");
+        Anim(button);
+        Add<ModButton>(button).manager = UnityEngine.Object.FindObjectOfType<LobbyManager>();
+        MakeMutatorMenu();
+        MakeMapOptions();
+        MakeTargetMenu();
+        MakeExpMenu();
+    }
+
+    /// <summary>The online screen (host, matchmaking, join by code) and the join panel.</summary>
+    static void MakeOnlineMenus()
+    {
+        var online = Menu<BasicMenu>("OnlineOptions", null, MainMenuManager.Screens.onlineOptions, MainMenuManager.Screens.title);
+        online.options = new MenuOption[]
+        {
+            Make<PrivateOption>("Host", online.transform),
+            Make<CrapshootOption>("Matchmaking", online.transform),
+            Make<JoinFriendOption>("JoinByCode", online.transform),
+        };
+
+        var join = Menu<JoinLobbyMenu>("LobbyJoinMenu", null, MainMenuManager.Screens.joinLobby, MainMenuManager.Screens.onlineOptions);
+        join.currentMode = JoinLobbyMenu.mode.joinOptions;
+        join.code = Field("Code", join);
+        join.password = Field("Password", join);
+        join.options = new MenuOption[] { join.code, join.password };
+        join.errorText = Label("Error", join.transform);
+        join.joinStuff = Obj("Join", join.transform);
+        join.connectingStuff = Obj("Connecting", join.transform);
+        join.connectingText = Label("Text", join.connectingStuff.transform);
+        join.connectedStuff = Obj("Connected", join.transform);
+        join.connectedText = Label("Text", join.connectedStuff.transform);
+        join.failedStuff = Obj("Failed", join.transform);
+        join.failedText = Label("Text", join.failedStuff.transform);
+        join.connectingBackOutButton = Obj("BackOut", join.transform);
+        join.activePos = Vector3.zero;
+        join.hiddenPos = new Vector3(0f, -1200f, 0f);
+    }
+
+    static RoomCode Field(string name, BasicMenu menu)
+    {
+        var code = Add<RoomCode>(Make<TMP_InputField>(name, menu.transform).gameObject);
+        code.menu = menu;
+        return code;
+    }
+
+    /// <summary>The map on/off grid: one row of fifteen tiles (the playlists hold two maps each).</summary>
+    static void MakeMapOptions()
+    {
+        var root = Obj("MapOptions", null, false);
+        var menu = Add<MapOptionsMenu>(root);
+        menu.playlists = playlists;
+        menu.panel = (RectTransform)Obj("Panel", root.transform).transform;
+        menu.pivot = (RectTransform)Obj("Pivot", root.transform).transform;
+        menu.name = Label("MapName", root.transform);
+        menu.selector = Obj("Selector", root.transform);
+        Add<Selector>(menu.selector).clickSize = 1.2f;
+        menu.mapOptionsUI = Obj("MapOptionsPrompt", root.transform);
+        menu.hiddenPos = new Vector3(0f, -1200f, 0f);
+        var row = Obj("Row", menu.panel);
+        Add<HorizontalLayoutGroup>(row);
+        for (int i = 0; i < 15; i++)
+        {
+            var tile = Make<MapOption>("Tile" + i, row.transform);
+            Add<Image>(tile.gameObject);
+            tile.selectedColor = Color.gray;
+        }
+        root.SetActive(true);
+    }
+
+    /// <summary>The modifiers menu: a row each of modes, reloads, crates, blitz, save slots and presets.</summary>
+    static void MakeMutatorMenu()
+    {
+        var root = Obj("MutatorMenu", null, false);
+        var menu = Add<MutatorMenu>(root);
+        menu.hiddenPos = new Vector3(0f, -1200f, 0f);
+        menu.panel = Obj("Panel", root.transform);
+        Transform t = menu.panel.transform;
+        menu.selector = Make<Selector>("Selector", t);
+        menu.selector.clickSize = 1.2f;
+        menu.selectorX = Img("X", t);
+        menu.description = Label("Description", t).gameObject;
+        menu.descriptionPanelColor = Img("DescriptionPanel", t);
+        menu.titleText = Label("Title", t);
+        menu.nameText = Label("Name", t);
+        menu.mutatorPrompt = Obj("MutatorPrompt", t);
+        menu.savePrompt = Obj("SavePrompt", t);
+        menu.loadPrompt = Obj("LoadPrompt", t);
+        menu.top = Img("Top", t);
+        menu.mid = Img("Mid", t);
+        menu.bottom = Img("Bottom", t);
+        menu.darkSkin = palettes[11];
+        menu.lightSkin = palettes[0];
+
+        var M = ModManager.Mod.NONE;
+        MutatorOption[] modes = Row(t, "Modes", Mutator<GameModeOption>(t, "Survivor", M), Mutator<GameModeOption>(t, "Headhunter", M));
+        ((GameModeOption)modes[0]).mode = ModManager.GameMode.Survivor;
+        ((GameModeOption)modes[1]).mode = ModManager.GameMode.Headhunter;
+        Group(t, modes);
+        Group(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
+            Mutator<MutatorOption>(t, "Normal", ModManager.Mod.NormalReload), Mutator<MutatorOption>(t, "Fast", ModManager.Mod.FastReload)));
+        MutatorOption[] crates = Row(t, "Crates", Mutator<MutatorOption>(t, "Crates", ModManager.Mod.Crates),
+            Mutator<MutatorOption>(t, "Low", ModManager.Mod.LowCrates), Mutator<MutatorOption>(t, "Medium", ModManager.Mod.MediumCrates),
+            Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack));
+        Group(t, crates[1], crates[2], crates[3]);
+
+        var deathmatch = (DeathmatchOption)Mutator<DeathmatchOption>(t, "Blitz", M);
+        deathmatch.mode = ModManager.GameMode.Deathmatch;
+        Parts(deathmatch);
+        var left = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzLeft", M);
+        var right = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzRight", M);
+        Row(t, "Blitz", deathmatch, left, right);
+        var display = Make<BlitzTimerSelectDisplay>("BlitzDisplay", deathmatch.transform.parent);
+        Label("Value", display.transform);
+        display.maxStocks = 5; display.minTime = 60; display.maxTime = 300; display.timeInterval = 30;
+        left.display = right.display = display;
+        right.direction = BlitzTimeArrow.Direction.Right;
+        deathmatch.deathmatchObjects = new[] { left.gameObject, right.gameObject, display.gameObject };
+
+        Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M));
+        var preset = (DevSaveModifiersOption)Mutator<DevSaveModifiersOption>(t, "Rockets", M);
+        preset.activeMods = new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload, ModManager.Mod.MediumCrates, ModManager.Mod.NormalGrav };
+        preset.activeGameMode = ModManager.GameMode.Survivor;
+        preset.mutatorNameIndex = 160;
+        Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M));
+        menu.rows = menu.panel.GetComponentsInChildren<OptionRow>(true);
+        menu.devSaves = menu.rows[menu.rows.Length - 1];
+        root.SetActive(true);
+    }
+
+    static MutatorOption Mutator<T>(Transform parent, string name, ModManager.Mod type) where T : MutatorOption
+    {
+        var o = Make<T>(name, parent);
+        o.type = type;
+        o.selectedColor = Color.yellow;
+        Add<Image>(o.gameObject);
+        Img("Icon", o.transform);
+        return o;
+    }
+
+    static MutatorOption[] Row(Transform parent, string name, params MutatorOption[] options)
+    {
+        var row = Obj(name, parent);
+        Add<Image>(row);
+        foreach (MutatorOption o in options) o.transform.SetParent(row.transform, false);
+        Add<OptionRow>(row).label = name;
+        return options;
+    }
+
+    static void Group(Transform parent, params MutatorOption[] options)
+    {
+        var g = Make<MutatorGroup>("Group", parent);
+        g.exclusive = true;
+        g.mutators = options;
+    }
+
+    /// <summary>Eight rows of a leaderboard (rank, name, time) under <paramref name="parent"/>.</summary>
+    static GameObject Board(Transform parent)
+    {
+        for (int i = 0; i < 8; i++)
+        {
+            var row = Make<LeaderboardPanel>("Row" + i, parent);
+            row.rankText = Label("Rank", row.transform);
+            row.nameText = Label("Name", row.transform);
+            row.timeText = Label("Time", row.transform);
+        }
+        return parent.gameObject;
+    }
+
+    /// <summary>The target menu: a wheel of map options (each with its four medal tiers), the chosen map's name,
+    /// best time and medals, and its leaderboard.</summary>
+    static void MakeTargetMenu()
+    {
+        var root = Obj("BreakTheTargets");
+        var menu = Add<BreakTheTargetsMenu>(Obj("TargetWheel", root.transform));
+        menu.targetPlaylist = targetPlaylist;
+        menu.title = Label("Title", root.transform);
+        menu.bestLocalTime = Label("BestTime", root.transform);
+        menu.medals = new Image[4];
+        for (int i = 0; i < 4; i++) menu.medals[i] = Img("Medal" + i, root.transform);
+        menu.regularMenu = Obj("Regular", root.transform);
+        menu.leaderboard = Board(Obj("Leaderboard", root.transform).transform);
+        menu.leaderboardTitle = Label("BoardTitle", menu.leaderboard.transform);
+        menu.leaderboardType = Label("BoardType", menu.leaderboard.transform);
+        // the wheel's children are its options only: it turns by moving its first and last child
+        for (int i = 0; i < TargetMaps; i++)
+        {
+            var o = Make<TargetMapOption>("Map" + i, menu.transform);
+            Add<Image>(o.gameObject);
+            o.lockSprite = new Sprite { name = "Lock" };
+            var tiers = Obj("Medals", o.transform);
+            for (int k = 0; k < 4; k++) Obj("Tier" + k, tiers.transform);
+        }
+        var shown = Make<ShownOnScreen>("TargetMenuAnimation");
+        shown.screen = MainMenuManager.Screens.breakTheTargets;
+        shown.target = root;
+        root.SetActive(false);
+    }
+
+    /// <summary>The experience panel: level numbers, the bar, the level-up texts and a reward for each level
+    /// (level LockedTargetLevel unlocks a target map, the others a modifier).</summary>
+    static void MakeExpMenu()
+    {
+        var go = Obj("ExpMenu", null, false);
+        Anim(go);
+        var e = Add<ExpMenu>(go);
+        e.hiddenPos = new Vector3(0f, -1000f, 0f);
+        e.expPos = new Vector3(0f, -300f, 0f);
+        e.levelupPos = Vector3.zero;
+        e.fillSpeed = 2f;
+        e.greyColor = Color.gray;
+        e.blackColor = Color.black;
+        e.fade = UnityEngine.Object.FindObjectOfType<Fade>();
+        e.levelDisplay = Make<DisplayLevelNum>("LevelNum", go.transform);
+        Add<TextMeshProUGUI>(e.levelDisplay.gameObject);
+        e.rewards = new Reward[10];
+        for (int i = 0; i < e.rewards.Length; i++)
+            e.rewards[i] = new Reward { type = i == LockedTargetLevel ? Reward.RewardType.Target : Reward.RewardType.Mod, rewardImage = new Sprite { name = "Reward" + i } };
+        Parts(e);
+        go.SetActive(true);
     }
 
     /// <summary>The controls screen: the first player's keyboard keys (the options rebind them), over the lobby.</summary>
@@ -1119,6 +1410,42 @@ public static class Scenes
         line.size = new Vector2(2f, 10f);
     }
 
+    /// <summary>A target map: the level, a pit (a hazard), the run's clock and end panel, and the targets
+    /// in a row above the ground.</summary>
+    public static void BuildTargetMap()
+    {
+        BuildArena();
+        var pit = new GameObject("Pit") { tag = "Hazard" };
+        pit.transform.position = new Vector3(40f, -10f, 0f);
+        pit.AddComponent<BoxCollider2D>().isTrigger = true;
+        var go = Obj("TargetManager", null, false);
+        var tm = Add<TargetManager>(go);
+        tm.activePos = Vector3.zero;
+        tm.hiddenPos = new Vector3(0f, -1200f, 0f);
+        tm.timeScale = 1f;
+        tm.medalColors = new[] { new Color(0.8f, 0.5f, 0.2f), Color.gray, Color.yellow, new Color(0f, 1f, 1f) };
+        tm.medals = new Image[4];
+        tm.targetUI = Obj("TargetIcons", go.transform).transform;
+        for (int i = 0; i < TargetsPerMap; i++) Obj("Icon" + i, tm.targetUI);
+        tm.endPanel = Obj("EndPanel", go.transform);
+        for (int i = 0; i < 4; i++) tm.medals[i] = Img("Medal" + i, tm.endPanel.transform);
+        tm.leaderboardCanvas = Board(Obj("LeaderboardCanvas", tm.endPanel.transform, false).transform);
+        tm.playerIcons = new GameObject[characters.Length];
+        for (int i = 0; i < tm.playerIcons.Length; i++)
+        {
+            tm.playerIcons[i] = EngineHost.CreatePrefab("PlayerIcon" + i);
+            tm.playerIcons[i].AddComponent<RectTransform>();
+        }
+        Parts(tm);
+        go.SetActive(true);
+        for (int i = 0; i < TargetsPerMap; i++)
+        {
+            var t = Make<TargetModeTarget>("Target" + i);
+            t.transform.position = new Vector3(-15f + 6f * i, 12f, 0f);
+            t.gameObject.AddComponent<CircleCollider2D>().radius = 1f;
+        }
+    }
+
     /// <summary>A map of the playlists: the level, with four spawn points.</summary>
     public static void BuildArena()
     {
@@ -1187,5 +1514,17 @@ public class ClipEvent : MonoBehaviour
             sent = true;
             SendMessage(message);
         }
+    }
+}
+
+/// <summary>Host side (not a game class): the menu animation's part, which shows an object on one screen only.</summary>
+public class ShownOnScreen : MonoBehaviour
+{
+    public MainMenuManager.Screens screen;
+    public GameObject target;
+
+    void LateUpdate()
+    {
+        target.SetActive(MainMenuManager.currentScreen == screen);
     }
 }

@@ -30,7 +30,6 @@ namespace Game.Tests
         {
             Console.SetOut(console);
             base.Dispose();
-            ResetStatics();
         }
 
         /// <summary>The game's statics as a new process has them, and the start's scenes.</summary>
@@ -39,21 +38,6 @@ namespace Game.Tests
             ResetStatics();
             LocalizedText.localizedText = null;
             Scenes.RegisterAll();
-        }
-
-        /// <summary>Also on leaving: the engine's frame count starts again at 0, a rebind's frame must not match it.</summary>
-        static void ResetStatics()
-        {
-            MainMenuManager.initialized = false;
-            MainMenuManager.currentScreen = MainMenuManager.startingScreen = MainMenuManager.Screens.title;
-            ExpMenu.LevellingUp = false;
-            GameManager.quitting = false;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            BasicMenu.optionsDirty = false;
-            PickPlayerOption.playerID = PickPlayerOption.layoutID = 0;
-            Shader.globalMaximumLOD = int.MaxValue;
-            InputPoller.mapper.Stop();
-            typeof(InputPoller).GetField("lastMappedFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
         }
 
         /// <summary>The game quits and starts again, on the files in folder.</summary>

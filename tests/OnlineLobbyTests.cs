@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using Rewired;
 using TMPro;
@@ -366,60 +365,11 @@ namespace Game.Tests
     {
         protected OnlineTest()
         {
-            ResetStatics();
             Scenes.RegisterAll();
-            EngineHost.RegisterScene(Scenes.Lobby, () => { Scenes.BuildLobby(); BuildOnlineMenus(); });
             EngineHost.RegisterScene("LobbyOnline", BuildOnlineLobby);
-            EngineHost.RegisterResource("PlayerData", Scenes.playerDataPrefab);
-            EngineHost.RegisterResource("Player", Scenes.tankPrefab);
             EngineHost.RegisterScene("Winner", BuildWinner);
-            GameObject networkManagerPrefab = EngineHost.CreatePrefab("NetworkManager");
-            SetUp(Scenes.Add<NetworkManager>(networkManagerPrefab));
-            EngineHost.RegisterResource("NetworkManager", networkManagerPrefab);
-            GameObject clientPrefab = EngineHost.CreatePrefab("NetworkedClient");
-            clientPrefab.tag = "Client";
-            Scenes.Add<PhotonView>(clientPrefab);
-            Scenes.Add<NetworkedClient>(clientPrefab);
-            EngineHost.RegisterResource("NetworkedClient", clientPrefab);
             SaveData.current = null;
             Assert.True(SaveLoad.Load());
-        }
-
-        /// <summary>The game's statics are left as a new start has them, for the tests that follow (a load or a search
-        /// may still be running when a test ends).</summary>
-        public override void Dispose()
-        {
-            base.Dispose();
-            ResetStatics();
-        }
-
-        static void ResetStatics()
-        {
-            SceneLoader.loading = false;
-            foreach (string e in new[] { "OnLevelInitialized", "OnDataSpawned", "OnRoundStarted", "OnClientsConnected" })
-                typeof(EventManager).GetField(e, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(ModManager).GetField("mods", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            TeamManager.captains = new PlayerData[2];
-            GameManager.currentPlaylist = null;
-            GameManager.roundLengthOverride = 0;
-            MainMenuManager.initialized = false;
-            MainMenuManager.currentScreen = MainMenuManager.startingScreen = MainMenuManager.Screens.title;
-            ExpMenu.LevellingUp = false;
-            JoinLobbyMenu.instance = null;
-            LobbyManager.instance = null;
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
-            NetworkManager.clientList = null;
-            NetworkManager.roomOptions = null;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            NetworkManager.status = NetworkManager.Status.Disconnected;
-            NetworkManager.selectedPlayerMode = NetworkManager.currentPlayerMode = NetworkManager.PlayerMode.Random;
-            NetworkManager.preferredMap = Map.Zone.Random;
-            NetworkManager.password = null;
-            NetworkManager.connecting = NetworkManager.searching = NetworkManager.acceptingRandoms = false;
-            NetworkManager.regionReset = NetworkManager.homeRegionAssigned = false;
-            NetworkManager.numClients = 0;
-            foreach (string f in new[] { "backupRegions", "currentBackupRegions" })
-                typeof(NetworkManager).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         // ---- scenes ----
@@ -437,63 +387,11 @@ namespace Game.Tests
             return m;
         }
 
-        static NetworkManager MakeNetworkManager() => SetUp(Make<NetworkManager>("NetworkManager"));
-
-        static NetworkManager SetUp(NetworkManager nm)
-        {
-            Scenes.Add<PhotonView>(nm.gameObject);
-            nm.minPlayers = 4;
-            nm.maxPlayers = 4;
-            nm.duelFallbackTime = 5f;
-            nm.regionFallbackTime_min = nm.regionFallbackTime_max = 60f;
-            nm.kickedCodes = new List<string>();
-            return nm;
-        }
-
-        /// <summary>The main menu's online screen (host, matchmaking, join by code) and the join panel.</summary>
-        static void BuildOnlineMenus()
-        {
-            MakeNetworkManager();
-            var online = Menu<BasicMenu>("OnlineOptions", MainMenuManager.Screens.onlineOptions, MainMenuManager.Screens.title);
-            online.options = new MenuOption[]
-            {
-                Make<PrivateOption>("Host", online.transform),
-                Make<CrapshootOption>("Matchmaking", online.transform),
-                Make<JoinFriendOption>("JoinByCode", online.transform),
-            };
-
-            var join = Menu<JoinLobbyMenu>("LobbyJoinMenu", MainMenuManager.Screens.joinLobby, MainMenuManager.Screens.onlineOptions);
-            join.currentMode = JoinLobbyMenu.mode.joinOptions;
-            join.code = Field("Code", join);
-            join.password = Field("Password", join);
-            join.options = new MenuOption[] { join.code, join.password };
-            join.errorText = Scenes.Label("Error", join.transform);
-            join.joinStuff = Scenes.Obj("Join", join.transform);
-            join.connectingStuff = Scenes.Obj("Connecting", join.transform);
-            join.connectingText = Scenes.Label("Text", join.connectingStuff.transform);
-            join.connectedStuff = Scenes.Obj("Connected", join.transform);
-            join.connectedText = Scenes.Label("Text", join.connectedStuff.transform);
-            join.failedStuff = Scenes.Obj("Failed", join.transform);
-            join.failedText = Scenes.Label("Text", join.failedStuff.transform);
-            join.connectingBackOutButton = Scenes.Obj("BackOut", join.transform);
-            join.activePos = Vector3.zero;
-            join.hiddenPos = new Vector3(0f, -1200f, 0f);
-        }
-
-        static RoomCode Field(string name, BasicMenu menu)
-        {
-            var input = Make<TMP_InputField>(name, menu.transform);
-            var code = Scenes.Add<RoomCode>(input.gameObject);
-            code.menu = menu;
-            return code;
-        }
-
         /// <summary>The online lobby: the menu scene's lobby, map selector and managers, plus the network manager,
         /// the roster screen, the kick menu and the matchmaking boards.</summary>
         static void BuildOnlineLobby()
         {
-            Scenes.BuildLobby();
-            MakeNetworkManager();
+            Scenes.BuildLobbyRoom();
 
             var screen = Make<OnlineLobbyScreen>("OnlineLobbyScreen");
             screen.users = new OnlineScreenName[4];

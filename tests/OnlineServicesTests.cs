@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Facepunch.Steamworks;
 using Rewired;
 using UnityEngine;
@@ -19,7 +18,6 @@ namespace Game.Tests
     {
         public AchievementTests()
         {
-            Services.ResetStatics();
             Scenes.RegisterAll();
             Assert.True(SaveLoad.Load());
             SceneManager.LoadScene(Scenes.Lobby);
@@ -135,10 +133,7 @@ namespace Game.Tests
 
         public GameSparksTests()
         {
-            Services.ResetStatics();
-            // the portal's set-up: target times (best per player and map) and online results (summed)
-            GameSparksHost.DefineLeaderboard("leBoTest", "LeaderEvent", "Time", true, GameSparksHost.Aggregate.Best, "Map");
-            GameSparksHost.DefineLeaderboard("onlineBoard", "onlineGameComplete", "gameWin", false, GameSparksHost.Aggregate.Sum);
+            Scenes.RegisterServices();
             EngineHost.RegisterScene(Map, () => { });
         }
 
@@ -505,22 +500,7 @@ namespace Game.Tests
 
         public static void Start()
         {
-            Services.ResetStatics();
-            NetworkManager.clientList = null;
-            NetworkManager.roomOptions = null;
-            NetworkManager.status = NetworkManager.Status.Disconnected;
-            NetworkManager.connecting = NetworkManager.searching = NetworkManager.acceptingRandoms = NetworkManager.regionReset = false;
-            NetworkManager.password = null;
             Scenes.RegisterAll();
-            Scenes.Add<ShellSync>(Scenes.shellPrefab);
-            EngineHost.RegisterResource("PlayerData", Scenes.playerDataPrefab);
-            EngineHost.RegisterResource("Player", Scenes.tankPrefab);
-            EngineHost.RegisterResource("PlayerShell", Scenes.shellPrefab);
-            GameObject client = EngineHost.CreatePrefab("NetworkedClient");
-            client.tag = "Client";
-            Scenes.Add<PhotonView>(client);
-            Scenes.Add<NetworkedClient>(client);
-            EngineHost.RegisterResource("NetworkedClient", client);
             GameObject prop = EngineHost.CreatePrefab("Prop");
             Scenes.Add<PhotonView>(prop);
             Scenes.Add<Rigidbody2D>(prop);
@@ -539,21 +519,12 @@ namespace Game.Tests
                 return shape;
             }).ToArray();
             EngineHost.RegisterResource("NetworkedTerrainDestroy", blast);
-            // the tank's sync as its prefab sets it up, with the body that plays a bump out
-            GameObject predictor = EngineHost.CreatePrefab("BumpPredictor");
-            Scenes.Add<Rigidbody2D>(predictor);
-            PlayerSync sync = Scenes.tankPrefab.GetComponent<PlayerSync>();
-            sync.predictorPrefab = predictor;
-            sync.glompDelay = 0.1f;
-            sync.desyncLerpStart = 2f;
-            sync.desyncLerpEnd = 10f;
-            sync.maxBumpLerpTime = 1f;
             PlayerOptions settings = Scenes.tankPrefab.GetComponent<Player>().settings;
             settings.minHitStunTime = 0.3f;
             settings.maxHitStunTime = 1f;
             settings.maxHitVelocity = 30f;
-            // the menu holds the network manager, which sets PUN up and answers the room callbacks
-            EngineHost.RegisterScene(Scenes.Lobby, () => { Scenes.BuildLobby(); Scenes.Add<PhotonView>(Scenes.Make<NetworkManager>("NetworkManager").gameObject); });
+            // the menu holds the network manager, which sets PUN up and answers the room callbacks (joined here, not by its join menu)
+            EngineHost.RegisterScene(Scenes.Lobby, Scenes.BuildLobbyRoom);
             Assert.True(SaveLoad.Load());
             SceneManager.LoadScene(Scenes.Lobby);
             Frames(3);
@@ -608,28 +579,6 @@ namespace Game.Tests
         public static void Read(Action<PhotonStream, PhotonMessageInfo> serialize, object[] values)
         {
             serialize(new PhotonStream(false, values), default(PhotonMessageInfo));
-        }
-    }
-
-    /// <summary>The game's statics these jobs touch, as at a new start of the game.</summary>
-    static class Services
-    {
-        public static void ResetStatics()
-        {
-            foreach (string e in new[] { "OnLevelInitialized", "OnDataSpawned", "OnRoundStarted", "OnClientsConnected" })
-                typeof(EventManager).GetField(e, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(ModManager).GetField("mods", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            TeamManager.captains = new PlayerData[2];
-            GameManager.currentPlaylist = null;
-            GameManager.roundLengthOverride = 0;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            MainMenuManager.initialized = false;
-            MainMenuManager.currentScreen = MainMenuManager.startingScreen = MainMenuManager.Screens.title;
-            ExpMenu.LevellingUp = false;
-            AchievementManager.disableAchievements = false;
-            SteamManager.steamActive = false;
-            foreach (string f in new[] { "ID", "name" })
-                typeof(GameSparksManager).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, "");
         }
     }
 }

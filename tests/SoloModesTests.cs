@@ -18,15 +18,6 @@ namespace Game.Tests
         protected SoloTest()
         {
             Console.SetOut(log);
-            MainMenuManager.initialized = false;
-            MainMenuManager.currentScreen = MainMenuManager.startingScreen = MainMenuManager.Screens.title;
-            ExpMenu.LevellingUp = false;
-            GameManager.queuedExp = 0;
-            GameManager.quitting = false;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
-            SinglePlayerPanel.singlePlayerChar = 0;
-            typeof(BreakTheTargetsMenu).GetField("lastSelection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
             SoloScenes.RegisterAll();
         }
 
