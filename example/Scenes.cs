@@ -1492,7 +1492,8 @@ public static class Scenes
         tm.xBoundsOffset = tm.yBoundsOffset = 2f;
         tm.referenceSize = 14f;
         Parts(Make<BlastZone>("BlastZone"));
-        Ground("Ground", new Vector2(0f, -1f), new Vector2(80f, 2f));
+        // Solid down to the bottom bound, as a level's island is, so nothing spawns under it.
+        Ground("Ground", new Vector2(0f, -6f), new Vector2(80f, 12f));
         return cam;
     }
 }
