@@ -2,6 +2,7 @@
 // built in code and registered with the engine stand-in. The tests reuse these builders.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -43,6 +44,7 @@ public static class Scenes
         EngineHost.RegisterScene(Lobby, BuildLobby);
         EngineHost.RegisterScene(Credits, BuildCredits);
         EngineHost.RegisterScene(Tutorial, BuildTutorial);
+        EngineHost.RegisterScene("Winner", BuildWinner);
         foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildArena);
         foreach (Map m in targetPlaylist.maps) EngineHost.RegisterScene(m.scenePath, BuildTargetMap);
         // what PhotonNetwork.Instantiate makes by name
@@ -265,7 +267,9 @@ public static class Scenes
             c.lockedPalette = palettes[11];
             c.camoTexture = new Texture2D { name = names[i] + "Camo" };
             c.portrait = new Sprite { name = names[i] + "Portrait" };
-            c.portraitSmall = c.portraitSmallLose = c.shadowPortrait = c.portrait;
+            c.portraitSmall = c.shadowPortrait = c.portrait;
+            c.portraitSmallLose = new Sprite { name = names[i] + "Lose" };
+            c.teamHueShift = new Vector3[6];
             c.stampColor = c.color;
             c.slideSparkColor = Color.white;
             c.tankPrefab = tankPrefab;
@@ -367,6 +371,7 @@ public static class Scenes
         bombTarget.spr = Make<SpriteRenderer>("Ring", bomb.transform);
         bombTarget.spr2 = Make<SpriteRenderer>("Ring2", bomb.transform);
         bombTarget.anim = Anim(bomb);
+        Parts(bombTarget, "daddy", "buddyTargetScript");
         afterlifePrefab = EngineHost.CreatePrefab("AfterlifeTarget");
         Add<Rigidbody2D>(afterlifePrefab);
         var afterlife = Add<AfterlifeTarget>(afterlifePrefab);
@@ -397,7 +402,6 @@ public static class Scenes
             view.activeAxles[i] = Obj("Axle" + i, tankViewPrefab.transform).transform;
         }
         Parts(view, "player", "particles", "champagne", "champagnePrefab");
-        view.champagnePrefab = Obj("Champagne", tankViewPrefab.transform, false);
 
         // the body
         tankPrefab = EngineHost.CreatePrefab("Tank");
@@ -418,6 +422,10 @@ public static class Scenes
         sync.desyncLerpEnd = 10f;
         sync.maxBumpLerpTime = 1f;
         player.settings = Asset<PlayerOptions>("PlayerOptions");
+        // a respawned tank stands with its pivot on the ground (no solver lifts it): the fail-safe only fires after its window
+        player.settings.failSafeFrames = 20;
+        player.settings.failSafeCheckRadius = 0.05f;
+        view.champagnePrefab = MakeChampagne(player.settings);
         player.terrainLayer = player.staticTerrainLayer = player.grappleMask = terrain;
         player.laserLayer = player.shotPredictMask = player.shadowPredictMask = terrain;
         player.shell = shellPrefab;
@@ -472,6 +480,26 @@ public static class Scenes
         Add<MeshRenderer>(Make<LittleStar>("Star", particles.dizzy.transform).gameObject);
     }
 
+    /// <summary>The bottle a tank carries with the Drinking mod and on the win screen: its cork is fired once.</summary>
+    static GameObject MakeChampagne(PlayerOptions settings)
+    {
+        GameObject go = EngineHost.CreatePrefab("Champagne");
+        var bottle = Add<Champagne>(go);
+        bottle.champyBurst = Make<ParticleSystem>("Burst", go.transform);
+        bottle.champySpray = Make<ParticleSystem>("Spray", go.transform);
+        bottle.cork = Make<Cork>("Cork", go.transform);
+        bottle.corkTF = bottle.cork.transform;
+        bottle.cork.corkRigid = Add<Rigidbody2D>(bottle.cork.gameObject);
+        bottle.cork.corkRigid.simulated = false;
+        Add<CircleCollider2D>(bottle.cork.gameObject).enabled = false;
+        Make<MeshRenderer>("Mesh", bottle.cork.transform).sharedMaterial = Mat("Cork");
+        Make<ParticleSystem>("Trail", bottle.cork.transform);
+        bottle.cork.settings = settings;
+        bottle.cork.maxSkipAngle = 20f;
+        bottle.cork.minSkipSpeed = 10f;
+        return go;
+    }
+
     // =====================================================================================
     // prefabs: the managers (each holds the game's own component and the children it reads)
     // =====================================================================================
@@ -521,7 +549,13 @@ public static class Scenes
         gm.spawner.game = gm;
         gm.spawner.spawnCastMask = LayerMask.GetMask("Terrain", "TerrainIsland");
         gm.teams = Add<TeamManager>(gameManagerPrefab);
+        gm.teams.game = gm;
+        // the hurry-up: after bombTime, bombs fall on each tank (the afterlife's bomb target)
         gm.bombs = Add<BombTimer>(gameManagerPrefab);
+        gm.bombs.bombTime = 30f;
+        gm.bombs.minTargetTime = gm.bombs.maxTargetTime = 2f;
+        gm.bombs.enabledModes = new List<ModManager.GameMode> { ModManager.GameMode.Survivor, ModManager.GameMode.Headhunter };
+        gm.bombs.bombTarget = afterlifePrefab.GetComponent<AfterlifeTarget>().targetPrefab;
         gm.characters = characters;
         gm.testChar = characters[0];
         gm.maxCharacters = 5;
@@ -533,6 +567,7 @@ public static class Scenes
         gm.deathmatchTime = 120;
         gm.deathmatchRounds = 3;
         gm.deathmatchStocks = 3;
+        gm.deathmatchRespawnTime = 1f;
         gm.deadZone = 0.3f;
         gm.deadZoneUI = 0.5f;
         gm.timeOutTime = 10f;
@@ -546,7 +581,7 @@ public static class Scenes
         pm.bumpSparks = Make<ParticleSystem>("BumpSparks", particleManagerPrefab.transform);
         Make<ParticleSystem>("Circle", pm.bumpSparks.transform);
         Parts(pm);
-        pm.explosion = new[] { Make<ParticleSystem>("Explosion0", pm.transform), Make<ParticleSystem>("Explosion1", pm.transform) };
+        pm.explosion = new[] { Make<ParticleSystem>("Explosion0", pm.transform), Make<ParticleSystem>("Explosion1", pm.transform), Make<ParticleSystem>("Explosion2", pm.transform) };
         pm.petals = new ParticleSystem[6];
         pm.spawnConfettis = new ParticleSystem[6];
         for (int i = 0; i < 6; i++)
@@ -572,7 +607,11 @@ public static class Scenes
 
         scoreboardPrefab = MakeScoreboardPrefab();
         countdownPrefab = EngineHost.CreatePrefab("CountdownNum");
-        Add<CountdownTextScript>(countdownPrefab);
+        var count = Add<CountdownTextScript>(countdownPrefab);
+        count.startColor = count.midColor = Color.white;
+        count.endColor = Color.clear;
+        count.delay = 0.4f;
+        count.scaleLerp = count.colorLerp = 10f;
         Add<TextMeshProUGUI>(countdownPrefab);
 
         guiManagerPrefab = MakeGUIManagerPrefab();
@@ -620,13 +659,31 @@ public static class Scenes
         var z = Add<ScoreZone>(zone);
         SetField(z, "point", Img("Point", zone.transform).gameObject);
         Label("Count", zone.transform);
-        z.x = Obj("X", zone.transform, false);
+        // the X stamped over a point taken back: a marker of its own kind
+        GameObject x = EngineHost.CreatePrefab("X");
+        x.AddComponent<RectTransform>();
+        Add<Image>(x);
+        var mark = Add<ScoreZone>(x);
+        mark.custom = true;
+        mark.startingColor = Color.red;
+        SetField(mark, "point", Img("Point", x.transform).gameObject);
+        Label("Count", x.transform);
+        z.x = x;
         z.startingColor = Color.gray;
         z.scaleLerp = z.colorLerp = 10f;
         z.crownScore = new Sprite { name = "Crown" };
         GameObject bkg = EngineHost.CreatePrefab("IconBkg");
         bkg.AddComponent<RectTransform>();
         Add<Image>(bkg);
+        // the "sip" prompt a row shows beside a drinker: the sip, the count and a reason for each drink
+        GameObject drink = EngineHost.CreatePrefab("DrinkPrompt");
+        drink.AddComponent<RectTransform>();
+        var prompt = Add<DrinkPrompt>(drink);
+        prompt.sip = Label("Sip", drink.transform, "SIP");
+        prompt.multiplier = Label("Multiplier", drink.transform);
+        Anim(prompt.multiplier.gameObject);
+        prompt.reasons = new[] { Label("Reason0", drink.transform, "CORKED"), Label("Reason1", drink.transform, "CORKED"), Label("Reason2", drink.transform, "CORKED") };
+        foreach (TextMeshProUGUI t in prompt.reasons.Concat(new[] { prompt.sip, prompt.multiplier })) t.gameObject.SetActive(false);
 
         sb.rows = new ScoreRow[4];
         sb.rowNames = new TextMeshProUGUI[4];
@@ -639,7 +696,7 @@ public static class Scenes
             row.zonePrefab = zone;
             row.bkgPrefab = bkg;
             row.iconBkg = Obj("IconBkg", row.transform);
-            row.drinkPrompt = Obj("DrinkPrompt", row.transform, false);
+            row.drinkPrompt = drink;
             row.bonus = Make<BonusPoint>("Bonus", row.transform);
             Add<Image>(row.bonus.gameObject);
             row.bonus.imgs = Sprites("Bonus", 3);
@@ -675,7 +732,20 @@ public static class Scenes
         gui.chatBox = Obj("ChatBox", canvas, false);
         gui.chatText = Label("ChatText", gui.chatBox.transform);
         gui.youreWatchingGoldRoom = Obj("WatchingGoldRoom", canvas, false);
-        gui.timerPlusMinus = Obj("TimerPlusMinus", canvas, false);
+        gui.timerPlusMinus = EngineHost.CreatePrefab("TimerPlusMinus");
+        gui.timerPlusMinus.AddComponent<RectTransform>();
+        Add<TimerPlusMinus>(gui.timerPlusMinus);
+        Label("Text", gui.timerPlusMinus.transform);
+        for (int i = 0; i < 4; i++)
+        {
+            // the stock HUD: a portrait per player and the count of stocks left
+            var stock = Make<StockPortrait>("Stock" + i, gui.stocksObj.transform);
+            Add<Animation>(stock.gameObject);
+            stock.background = Img("Background", stock.transform);
+            stock.portrait = Img("Portrait", stock.transform);
+            Make<Text>("Count", stock.transform);
+            gui.stockPortraits.Add(stock);
+        }
 
         var save = Obj("SaveIcon", canvas);
         gui.saveAnim = Anim(save);
@@ -1367,6 +1437,88 @@ public static class Scenes
         return ms;
     }
 
+    /// <summary>The win screen: four podium slots (a spawn point over a pillar, a stats panel and a speech
+    /// bubble each), the medals and the endgame manager.</summary>
+    public static void BuildWinner()
+    {
+        Level(Map.Zone.RustValley);
+        GameObject canvas = Obj("Canvas");
+        Add<UnityEngine.Canvas>(canvas);
+        var end = Make<EndgameManager>("EndgameManager");
+        end.canvas = canvas;
+        end.startDelay = 0.5f; end.endDelay = 0.5f; end.pillarMidDelay = 0.2f; end.assignTimeout = 2f;
+        end.maxPillarHeight = 5f; end.winnerPromptHeight = 200f;
+        end.drinkerPrompt = EngineHost.CreatePrefab("DrinkerPrompt");
+        end.drinkerPrompt.AddComponent<RectTransform>();
+        Make<Text>("Text", end.drinkerPrompt.transform);
+        end.defaultMedal = NewMedal("Participant", 0f, PlayerData.Stat.kills, 0f, false, true);
+        end.medals = new List<Medal>
+        {
+            NewMedal("Sharpshooter", 3f, PlayerData.Stat.kills, 1f, false, false),
+            NewMedal("Untouchable", 2f, PlayerData.Stat.deaths, 0f, true, false),
+            NewMedal("Survivor", 1f, PlayerData.Stat.deaths, 1f, true, true),
+        };
+        end.panels = new StatsPanel[4];
+        end.pillars = new ScorePillar[4];
+        end.bubbles = new SpeechBubble[4];
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 at = new Vector3(-15f + 10f * i, 8f, 0f);
+            GameObject s = Obj("PlayerSpawn" + i);
+            s.tag = "PlayerSpawn";
+            s.transform.position = at;
+            Add<SpriteRenderer>(s);
+            var spawn = Add<PlayerSpawnScript>(s);
+            spawn.num = i;
+            spawn.twoPlayerAllowed = spawn.threePlayerAllowed = spawn.fourPlayerAllowed = true;
+
+            // the pillar: its top is the floor the tank stands on; its trigger covers the tank above it
+            GameObject top = Ground("PillarTop" + i, at + new Vector3(0f, -4f, 0f), new Vector2(4f, 1f)).gameObject;
+            var pillar = Make<ScorePillar>("Pillar" + i);
+            pillar.transform.position = at + new Vector3(0f, -4f, 0f);
+            top.transform.SetParent(pillar.transform, true);
+            var trigger = Add<BoxCollider2D>(pillar.gameObject);
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(4f, 10f);
+            pillar.raiseTime = 0.5f; pillar.boopForce = 10f; pillar.chirpDelay = 0.1f;
+            Parts(pillar, "data");
+            end.pillars[i] = pillar;
+
+            var panel = Make<StatsPanel>("StatsPanel" + i, canvas.transform);
+            Anim(panel.gameObject);
+            panel.confirmPrompt = Prompt("Confirm", panel.transform, InputPrompt.Prompt.BottomButton).gameObject;
+            panel.bannerColors = Enumerable.Repeat(Color.white, 4).ToArray();
+            panel.pinSprites = panel.bannerBackSprites = Enumerable.Range(0, 4).Select(k => new Sprite()).ToArray();
+            panel.panels = Enumerable.Range(0, 6).Select(k => new Sprite()).ToArray();
+            panel.shadowColors = Enumerable.Repeat(Color.black, 6).ToArray();
+            Parts(panel, "data");
+            end.panels[i] = panel;
+
+            var bubble = Make<SpeechBubble>("Bubble" + i, canvas.transform);
+            Anim(bubble.gameObject);
+            bubble.color = Enumerable.Repeat(Color.white, 6).ToArray();
+            bubble.sprite = Enumerable.Range(0, 6).Select(k => Obj("Sprite" + k, bubble.transform, false)).ToArray();
+            bubble.winnerText = Obj("WinnerText", bubble.transform, false);
+            Make<ParticleSystem>("Confetti", bubble.winnerText.transform);
+            Parts(bubble, "data");
+            end.bubbles[i] = bubble;
+        }
+    }
+
+    static Medal NewMedal(string name, float coolness, PlayerData.Stat stat, float threshold, bool atMost, bool copies)
+    {
+        Medal m = Asset<Medal>(name);
+        m.medalName = name;
+        m.coolness = coolness;
+        m.stat = stat;
+        m.threshold = threshold;
+        m.atMost = atMost;
+        m.infiniteCopies = copies;
+        m.medalLocalizedIndex = 211;
+        m.sprite = new Sprite { name = name };
+        return m;
+    }
+
     /// <summary>The credits: the managers and the object that returns to the title.</summary>
     public static void BuildCredits()
     {
@@ -1451,6 +1603,13 @@ public static class Scenes
     {
         Level(GameManager.currentPlaylist ? GameManager.currentPlaylist.GetCurrentLevel().zone : Map.Zone.RustValley);
         SpawnPoints(-18f, 12f);
+        // the blast zone's edges on the terrain bounds (the zone sets the bounds from them)
+        TerrainManager tm = UnityEngine.Object.FindObjectOfType<TerrainManager>();
+        BlastZone zone = UnityEngine.Object.FindObjectOfType<BlastZone>();
+        zone.xMin.transform.position = new Vector3(tm.xMin - zone.buffer, 0f, 0f);
+        zone.xMax.transform.position = new Vector3(tm.xMax + zone.buffer, 0f, 0f);
+        zone.yMin.transform.position = new Vector3(0f, tm.yMin - zone.buffer, 0f);
+        zone.yMax.transform.position = new Vector3(0f, tm.yMax + zone.buffer, 0f);
     }
 
     /// <summary>Four spawn points in a row above the ground, the first at x0.</summary>

@@ -46,6 +46,9 @@ namespace Game.Tests
             typeof(ModManager).GetField("mods", Hidden).SetValue(null, null);
             ModManager.SetGameMode(ModManager.GameMode.Headhunter);
             MutatorMenu.modsTweaked = false;
+            ItemCrate.crateList.Clear();
+            MinePhysicsObject.mines.Clear();
+            Player.squanchCorpses.Clear();
             TeamManager.captains = new PlayerData[2];
             MainMenuManager.initialized = false;
             MainMenuManager.currentScreen = MainMenuManager.startingScreen = MainMenuManager.Screens.title;

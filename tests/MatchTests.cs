@@ -25,12 +25,6 @@ namespace Game.Tests
             MatchWorld.Register();
         }
 
-        public override void Dispose()
-        {
-            base.Dispose();
-            MatchWorld.Fresh();
-        }
-
         static string Active() { return SceneManager.GetActiveScene().name; }
 
         /// <summary>Runs frames until the condition holds (at most max frames); says whether it came.</summary>
@@ -321,86 +315,12 @@ namespace Game.Tests
     /// screen objects the match reads.</summary>
     static class MatchWorld
     {
-        static readonly Vector3[] podium = { new Vector3(-15f, 8f, 0f), new Vector3(-5f, 8f, 0f), new Vector3(5f, 8f, 0f), new Vector3(15f, 8f, 0f) };
-
-        /// <summary>The game's statics as a new launch has them.</summary>
-        public static void Fresh()
-        {
-            foreach (string e in new[] { "OnLevelInitialized", "OnDataSpawned", "OnRoundStarted", "OnClientsConnected" })
-                typeof(EventManager).GetField(e, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(ModManager).GetField("mods", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
-            TeamManager.captains = new PlayerData[2];
-            GameManager.currentPlaylist = null;
-            GameManager.roundLengthOverride = 0;
-            GameManager.queuedExp = 0;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            SceneLoader.loading = false;
-        }
-
         public static void Register()
         {
-            Fresh();
-            // the start's prefabs, with the inspector values and parts a match reads that they may still lack
             Scenes.RegisterAll();
             GameManager gm = Scenes.gameManagerPrefab.GetComponent<GameManager>();
-            gm.spawner.game = gm.teams.game = gm;
-            if (gm.spawner.spawnCastMask == 0) gm.spawner.spawnCastMask = LayerMask.GetMask("Terrain");
-            gm.deathmatchRespawnTime = 1f;
             gm.deathmatchTime = 8;
-            gm.bombs.bombTime = 30f;
-            gm.bombs.minTargetTime = gm.bombs.maxTargetTime = 2f;
-            gm.bombs.enabledModes = new List<ModManager.GameMode> { ModManager.GameMode.Survivor, ModManager.GameMode.Headhunter };
-            gm.bombs.bombTarget = EngineHost.CreatePrefab("BombTarget");   // a target that waits (its blast is another job's)
-            Scenes.Add<PhotonView>(gm.bombs.bombTarget);
-            var target = Scenes.Add<BombTarget>(gm.bombs.bombTarget);
-            target.initDelay = 60f;
-            Scenes.Parts(target, "daddy", "buddyTargetScript");
-            Scenes.Parts(Scenes.particleManagerPrefab.GetComponent<ParticleManager>(), "smokeMat");
-            GameObject gibs = Scenes.tankPrefab.GetComponentInChildren<PlayerParticles>(true).gibs;
-            if (!gibs.GetComponent<ParticleSystemRenderer>()) gibs.AddComponent<ParticleSystemRenderer>();
-            PlayerOptions options = Scenes.tankPrefab.GetComponent<Player>().settings;
-            // a respawned tank stands with its pivot on the ground (no solver lifts it): the fail-safe only fires after its window
-            options.failSafeFrames = Math.Max(options.failSafeFrames, 20);
-            if (options.failSafeCheckRadius <= 0f) options.failSafeCheckRadius = 0.05f;
-            foreach (TANKS.Character c in Scenes.characters)
-                if (c.teamHueShift == null || c.teamHueShift.Length < 6) c.teamHueShift = new Vector3[6];
-            CountdownTextScript count = Scenes.countdownPrefab.GetComponent<CountdownTextScript>();
-            if (count.endColor == count.startColor)
-            {
-                count.startColor = count.midColor = Color.white;
-                count.endColor = Color.clear;
-                count.delay = 0.4f;
-                count.scaleLerp = count.colorLerp = 10f;
-            }
-            foreach (ScoreRow row in Scenes.scoreboardPrefab.GetComponent<Scoreboard>().rows)
-                if (!row.drinkPrompt.GetComponent<DrinkPrompt>()) row.drinkPrompt = DrinkPrompt();
-            ScoreZone zone = Scenes.scoreboardPrefab.GetComponent<Scoreboard>().rows[0].zonePrefab.GetComponent<ScoreZone>();
-            if (!zone.x.GetComponent<ScoreZone>()) zone.x = CancelMark();
-            GUIManager gui = Scenes.guiManagerPrefab.GetComponent<GUIManager>();
-            if (!gui.timerPlusMinus.GetComponent<TimerPlusMinus>())
-            {
-                gui.timerPlusMinus = EngineHost.CreatePrefab("TimerPlusMinus");
-                gui.timerPlusMinus.AddComponent<RectTransform>();
-                Scenes.Add<TimerPlusMinus>(gui.timerPlusMinus);
-                Scenes.Label("Text", gui.timerPlusMinus.transform);
-            }
-            for (int i = gui.stockPortraits.Count; i < 4; i++)
-            {
-                // the stock HUD: a portrait per player and the count of stocks left
-                var stock = Scenes.Make<StockPortrait>("Stock" + i, gui.stocksObj.transform);
-                Scenes.Add<Animation>(stock.gameObject);
-                stock.background = Scenes.Img("Background", stock.transform);
-                stock.portrait = Scenes.Img("Portrait", stock.transform);
-                Scenes.Make<Text>("Count", stock.transform);
-                gui.stockPortraits.Add(stock);
-            }
-            foreach (TANKS.Character c in Scenes.characters)
-                if (c.portraitSmallLose == c.portraitSmall) c.portraitSmallLose = new Sprite { name = c.characterName + "Lose" };
-            TankViewUtility view = Scenes.tankViewPrefab.GetComponent<TankViewUtility>();
-            if (!view.champagnePrefab.GetComponent<Champagne>()) view.champagnePrefab = Champagne();
-            foreach (Map m in Scenes.maps) EngineHost.RegisterScene(m.scenePath, Arena);
-            EngineHost.RegisterScene("Winner", Winner);
+            gm.bombs.bombTarget.GetComponent<BombTarget>().initDelay = 60f;   // a target that waits (its blast is another job's)
         }
 
         /// <summary>The lobby with n players locked in (as their panels leave them), the mode and mods chosen, then the map launched.</summary>
@@ -426,153 +346,6 @@ namespace Game.Tests
             GameManager.instance.LaunchMap(0);
             for (int i = 0; i < 30 && (SceneManager.GetActiveScene().name == Scenes.Lobby || !GameManager.instance.levelInitialized); i++) EngineHost.RunFrame();
             return players;
-        }
-
-        /// <summary>The X stamped over a point taken back: a marker of its own kind.</summary>
-        static GameObject CancelMark()
-        {
-            GameObject go = EngineHost.CreatePrefab("X");
-            go.AddComponent<RectTransform>();
-            Scenes.Add<Image>(go);
-            var mark = Scenes.Add<ScoreZone>(go);
-            mark.custom = true;
-            mark.startingColor = Color.red;
-            typeof(ScoreZone).GetField("point", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mark, Scenes.Img("Point", go.transform).gameObject);
-            Scenes.Label("Count", go.transform);
-            return go;
-        }
-
-        /// <summary>The "sip" prompt a scoreboard row shows beside a drinker: the sip, the count and a reason for each drink.</summary>
-        static GameObject DrinkPrompt()
-        {
-            GameObject go = EngineHost.CreatePrefab("DrinkPrompt");
-            go.AddComponent<RectTransform>();
-            var prompt = Scenes.Add<DrinkPrompt>(go);
-            prompt.sip = Scenes.Label("Sip", go.transform, "SIP");
-            prompt.sip.gameObject.SetActive(false);
-            prompt.multiplier = Scenes.Label("Multiplier", go.transform);
-            Scenes.Anim(prompt.multiplier.gameObject);
-            prompt.multiplier.gameObject.SetActive(false);
-            prompt.reasons = Enumerable.Range(0, 3).Select(i => Scenes.Label("Reason" + i, go.transform, "CORKED")).ToArray();
-            foreach (TextMeshProUGUI r in prompt.reasons) r.gameObject.SetActive(false);
-            return go;
-        }
-
-        /// <summary>The bottle a tank carries with the Drinking mod and on the win screen: its cork is fired once.</summary>
-        static GameObject Champagne()
-        {
-            GameObject go = EngineHost.CreatePrefab("Champagne");
-            var bottle = Scenes.Add<Champagne>(go);
-            bottle.champyBurst = Scenes.Make<ParticleSystem>("Burst", go.transform);
-            bottle.champySpray = Scenes.Make<ParticleSystem>("Spray", go.transform);
-            bottle.cork = Scenes.Make<Cork>("Cork", go.transform);
-            bottle.corkTF = bottle.cork.transform;
-            bottle.cork.corkRigid = Scenes.Add<Rigidbody2D>(bottle.cork.gameObject);
-            bottle.cork.corkRigid.simulated = false;
-            Scenes.Add<CircleCollider2D>(bottle.cork.gameObject).enabled = false;
-            Scenes.Make<MeshRenderer>("Mesh", bottle.cork.transform).sharedMaterial = new Material((Shader)null) { name = "Cork" };
-            Scenes.Make<ParticleSystem>("Trail", bottle.cork.transform);
-            bottle.cork.settings = Scenes.tankPrefab.GetComponent<Player>().settings;
-            bottle.cork.maxSkipAngle = 20f;
-            bottle.cork.minSkipSpeed = 10f;
-            return go;
-        }
-
-        /// <summary>The start's map, its blast zone edges placed on the terrain bounds (the zone sets the bounds from them).</summary>
-        static void Arena()
-        {
-            Scenes.BuildArena();
-            TerrainManager tm = UnityEngine.Object.FindObjectOfType<TerrainManager>();
-            BlastZone zone = UnityEngine.Object.FindObjectOfType<BlastZone>();
-            if (zone.xMin.transform.position == zone.xMax.transform.position)
-            {
-                zone.xMin.transform.position = new Vector3(tm.xMin - zone.buffer, 0f, 0f);
-                zone.xMax.transform.position = new Vector3(tm.xMax + zone.buffer, 0f, 0f);
-                zone.yMin.transform.position = new Vector3(0f, tm.yMin - zone.buffer, 0f);
-                zone.yMax.transform.position = new Vector3(0f, tm.yMax + zone.buffer, 0f);
-            }
-        }
-
-        /// <summary>The win screen: four podium slots (a spawn point over a pillar, a stats panel and a speech
-        /// bubble each), the medals and the endgame manager.</summary>
-        static void Winner()
-        {
-            Scenes.Level(Map.Zone.RustValley);
-            GameObject canvas = Scenes.Obj("Canvas");
-            Scenes.Add<UnityEngine.Canvas>(canvas);
-            var end = Scenes.Make<EndgameManager>("EndgameManager");
-            end.canvas = canvas;
-            end.startDelay = 0.5f; end.endDelay = 0.5f; end.pillarMidDelay = 0.2f; end.assignTimeout = 2f;
-            end.maxPillarHeight = 5f; end.winnerPromptHeight = 200f;
-            end.drinkerPrompt = EngineHost.CreatePrefab("DrinkerPrompt");
-            end.drinkerPrompt.AddComponent<RectTransform>();
-            Scenes.Make<Text>("Text", end.drinkerPrompt.transform);
-            end.defaultMedal = NewMedal("Participant", 0f, PlayerData.Stat.kills, 0f, false, true);
-            end.medals = new List<Medal>
-            {
-                NewMedal("Sharpshooter", 3f, PlayerData.Stat.kills, 1f, false, false),
-                NewMedal("Untouchable", 2f, PlayerData.Stat.deaths, 0f, true, false),
-                NewMedal("Survivor", 1f, PlayerData.Stat.deaths, 1f, true, true),
-            };
-            end.panels = new StatsPanel[4];
-            end.pillars = new ScorePillar[4];
-            end.bubbles = new SpeechBubble[4];
-            for (int i = 0; i < 4; i++)
-            {
-                Vector3 at = podium[i];
-                GameObject s = Scenes.Obj("PlayerSpawn" + i);
-                s.tag = "PlayerSpawn";
-                s.transform.position = at;
-                Scenes.Add<SpriteRenderer>(s);
-                var spawn = Scenes.Add<PlayerSpawnScript>(s);
-                spawn.num = i;
-                spawn.twoPlayerAllowed = spawn.threePlayerAllowed = spawn.fourPlayerAllowed = true;
-
-                // the pillar: its top is the floor the tank stands on; its trigger covers the tank above it
-                GameObject top = Scenes.Ground("PillarTop" + i, at + new Vector3(0f, -4f, 0f), new Vector2(4f, 1f)).gameObject;
-                var pillar = Scenes.Make<ScorePillar>("Pillar" + i);
-                pillar.transform.position = at + new Vector3(0f, -4f, 0f);
-                top.transform.SetParent(pillar.transform, true);
-                var trigger = Scenes.Add<BoxCollider2D>(pillar.gameObject);
-                trigger.isTrigger = true;
-                trigger.size = new Vector2(4f, 10f);
-                pillar.raiseTime = 0.5f; pillar.boopForce = 10f; pillar.chirpDelay = 0.1f;
-                Scenes.Parts(pillar, "data");
-                end.pillars[i] = pillar;
-
-                var panel = Scenes.Make<StatsPanel>("StatsPanel" + i, canvas.transform);
-                Scenes.Anim(panel.gameObject);
-                panel.confirmPrompt = Scenes.Prompt("Confirm", panel.transform, InputPrompt.Prompt.BottomButton).gameObject;
-                panel.bannerColors = Enumerable.Repeat(Color.white, 4).ToArray();
-                panel.pinSprites = panel.bannerBackSprites = Enumerable.Range(0, 4).Select(k => new Sprite()).ToArray();
-                panel.panels = Enumerable.Range(0, 6).Select(k => new Sprite()).ToArray();
-                panel.shadowColors = Enumerable.Repeat(Color.black, 6).ToArray();
-                Scenes.Parts(panel, "data");
-                end.panels[i] = panel;
-
-                var bubble = Scenes.Make<SpeechBubble>("Bubble" + i, canvas.transform);
-                Scenes.Anim(bubble.gameObject);
-                bubble.color = Enumerable.Repeat(Color.white, 6).ToArray();
-                bubble.sprite = Enumerable.Range(0, 6).Select(k => Scenes.Obj("Sprite" + k, bubble.transform, false)).ToArray();
-                bubble.winnerText = Scenes.Obj("WinnerText", bubble.transform, false);
-                Scenes.Make<ParticleSystem>("Confetti", bubble.winnerText.transform);
-                Scenes.Parts(bubble, "data");
-                end.bubbles[i] = bubble;
-            }
-        }
-
-        static Medal NewMedal(string name, float coolness, PlayerData.Stat stat, float threshold, bool atMost, bool copies)
-        {
-            Medal m = Scenes.Asset<Medal>(name);
-            m.medalName = name;
-            m.coolness = coolness;
-            m.stat = stat;
-            m.threshold = threshold;
-            m.atMost = atMost;
-            m.infiniteCopies = copies;
-            m.medalLocalizedIndex = 211;
-            m.sprite = new Sprite { name = name };
-            return m;
         }
 
         /// <summary>What the engine's trigger contacts do on the win screen: each pillar feels the tank standing on it.</summary>

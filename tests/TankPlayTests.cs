@@ -73,14 +73,6 @@ namespace Game.Tests
         public static void Register()
         {
             Scenes.RegisterAll();
-            GameManager.currentPlaylist = null;
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
-            Player.squanchCorpses.Clear();
-            ItemCrate.crateList.Clear();
-            MinePhysicsObject.mines.Clear();
-            // The modifiers are the game's statics: each test starts from the defaults, as a new run does.
-            typeof(ModManager).GetField("mods", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             ModManager.ModsReady();
 
             settings = Scenes.Asset<PlayerOptions>("TankSettings");
@@ -89,22 +81,6 @@ namespace Game.Tests
             settings.maxHitVelocity = 30f;
             settings.failSafeFrames = 30;
 
-            Parts(Scenes.particleManagerPrefab.GetComponent<ParticleManager>());
-            var pm = Scenes.particleManagerPrefab.GetComponent<ParticleManager>();
-            pm.explosion = new ParticleSystem[3];
-            for (int i = 0; i < 3; i++) pm.explosion[i] = Part<ParticleSystem>(Scenes.particleManagerPrefab, "Explosion" + i);
-
-            var emote = EngineHost.CreatePrefab("EmoteWheel");
-            var wheel = Scenes.Add<EmoteWheel>(emote);
-            wheel.radialMenu = Child(emote, "Radial", default(Vector3), false);
-            wheel.radialMenuSlices = new SpriteRenderer[8];
-            wheel.radialMenuEmotes = new SpriteRenderer[8];
-            for (int i = 0; i < 8; i++)
-            {
-                wheel.radialMenuSlices[i] = Part<SpriteRenderer>(wheel.radialMenu, "Slice" + i);
-                wheel.radialMenuEmotes[i] = Part<SpriteRenderer>(wheel.radialMenu, "Emote" + i);
-            }
-            Scenes.playerDataPrefab.GetComponent<PlayerData>().emotePrefab = emote;
             brain = EngineHost.CreatePrefab("TorsaZo");
             var bot = Scenes.Add<TorsaZo>(brain);
             bot.shotDelayMin = 0.2f; bot.shotDelayMax = 0.5f;
