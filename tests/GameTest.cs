@@ -12,9 +12,13 @@ namespace Game.Tests
     public abstract class GameTest : IDisposable
     {
         protected readonly string dataFolder;
+        readonly TextWriter console = Console.Out;
+        /// <summary>What the game printed during the test (the engine writes logs and exceptions to the console).</summary>
+        protected readonly StringWriter log = new StringWriter();
 
         protected GameTest()
         {
+            Console.SetOut(log);
             EngineHost.Reset();
             dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataFolder);
@@ -29,6 +33,7 @@ namespace Game.Tests
             SaveData.current = null;
             ResetStatics();
             try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+            Console.SetOut(console);
         }
 
         /// <summary>The game's own statics as a new process has them (a load or a search may still be running when a

@@ -17,19 +17,9 @@ namespace Game.Tests
     /// </summary>
     public abstract class MenuTest : GameTest
     {
-        readonly TextWriter console = Console.Out;
-        protected readonly StringWriter log = new StringWriter();
-
         protected MenuTest()
         {
-            Console.SetOut(log);
             NewLaunch();
-        }
-
-        public override void Dispose()
-        {
-            Console.SetOut(console);
-            base.Dispose();
         }
 
         /// <summary>The game's statics as a new process has them, and the start's scenes.</summary>

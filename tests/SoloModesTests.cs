@@ -12,19 +12,9 @@ namespace Game.Tests
     /// state as at a new start, and the console (where the engine writes exceptions) kept for the asserts.</summary>
     public abstract class SoloTest : GameTest
     {
-        readonly TextWriter console = Console.Out;
-        protected readonly StringWriter log = new StringWriter();
-
         protected SoloTest()
         {
-            Console.SetOut(log);
             SoloScenes.RegisterAll();
-        }
-
-        public override void Dispose()
-        {
-            Console.SetOut(console);
-            base.Dispose();
         }
 
         protected string Scene => SceneManager.GetActiveScene().name;
