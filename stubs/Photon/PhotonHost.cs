@@ -106,22 +106,7 @@ public static class PhotonHost
     /// <summary>The RPCs this client sent while in an online room whose target includes other clients; Reset empties it.</summary>
     public static IReadOnlyList<SentRpc> SentRpcs => PunServer.sentRpcs;
 
-    /// <summary>A remote player's RaiseEvent reaching this client (OnEventCall).</summary>
-    public static void RemoteEvent(PhotonPlayer sender, byte eventCode, object content)
-    {
-        if (InIt(RemoteRoom(sender))) PunServer.DeliverEvent(eventCode, content, sender.ID);
-    }
 
-    /// <summary>The connection drops: OnConnectionFail(cause) (OnFailedToConnectToPhoton while connecting), then OnDisconnectedFromPhoton.</summary>
-    public static void DropConnection(DisconnectCause cause = DisconnectCause.DisconnectByServerTimeout)
-    {
-        if (PhotonNetwork.isOffline || PhotonNetwork.state == ClientState.PeerCreated || PhotonNetwork.state == ClientState.Disconnected) return;
-        bool wasConnecting = PhotonNetwork.initialConnect;
-        PhotonNetwork.generation++;
-        PhotonNetwork.FinishDisconnect();
-        PunServer.SendMonoMessage(wasConnecting ? "OnFailedToConnectToPhoton" : "OnConnectionFail", cause);
-        PunServer.SendMonoMessage("OnDisconnectedFromPhoton");
-    }
 
     static bool InIt(Room room) => PhotonNetwork.inRoom && ReferenceEquals(PhotonNetwork.currentRoom, room);
 

@@ -37,10 +37,6 @@ namespace Rewired
         /// <summary>The id of an action name, -1 if the game has no such action.</summary>
         public static int ActionId(string action) { return Array.IndexOf(actions, action); }
 
-        public static string ActionName(int actionId)
-        {
-            return actionId >= 0 && actionId < actions.Length ? actions[actionId] : null;
-        }
 
         internal sealed class HeldAction
         {

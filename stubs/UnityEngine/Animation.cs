@@ -14,7 +14,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
         public void SetInteger(string name, int value) => ints[name] = value;
-        public int GetInteger(string name) => ints.TryGetValue(name, out int i) ? i : 0;
         /// <summary>A trigger is a bool that stays set until a transition uses it; with no controller, until reset.</summary>
         public void SetTrigger(string name) => bools[name] = true;
 

@@ -189,7 +189,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => EngineHost.FindByName(name);
         public static GameObject FindWithTag(string tag) => EngineHost.ActiveObjects().FirstOrDefault(g => g.m_Tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineHost.ActiveObjects().Where(g => g.m_Tag == tag).ToArray();
     }
 
