@@ -12,24 +12,11 @@ namespace Game.Tests
     /// turn and loads each one, scrambling changes only the order, playlists unlock with the
     /// player's level, a medal goes only to players whose stat earns it.
     /// </summary>
-    [Collection("GameState")]
-    public class DataRulesTests : IDisposable
+    public class DataRulesTests : GameTest
     {
-        readonly string folder;
-
         public DataRulesTests()
         {
-            EngineHost.Reset();
-            folder = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("GAME_DATA", folder);
             SaveLoad.NewFile();
-        }
-
-        public void Dispose()
-        {
-            SaveData.current = null;
-            try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
         /// <summary>A map asset whose scene is registered with the host (an empty scene).</summary>

@@ -14,41 +14,12 @@ namespace Game.Tests
     /// and a character no other panel holds; the lobby is ready only when every assigned player has
     /// locked in; a back arrow acts only after its hold; a modifier preset saved in a slot loads back.
     /// </summary>
-    [Collection("GameState")]
-    public class LobbyRulesTests : IDisposable
+    public class LobbyRulesTests : GameTest
     {
-        readonly string folder;
-
         public LobbyRulesTests()
         {
-            EngineHost.Reset();
-            folder = Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("GAME_DATA", folder);
-            SaveData.current = null;
             Assert.True(SaveLoad.Load());
-            NetworkManager.currentMode = NetworkManager.Mode.None;
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
             MainMenuManager.currentScreen = MainMenuManager.Screens.lobby;
-            ExpMenu.LevellingUp = false;
-        }
-
-        public void Dispose()
-        {
-            EngineHost.Reset();
-            GameManager.instance = null;
-            GameSparksManager.instance = null;
-            ModManager.instance = null;
-            SaveData.current = null;
-            try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-
-        static void RunFrames(int count)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                EngineHost.RunFrame();
-            }
         }
 
         [Fact]
@@ -80,7 +51,7 @@ namespace Game.Tests
             InputHost.Tap(2, "DropIn");
             EngineHost.RunFrame();
             Assert.False(lobby.panels[2].assigned);
-            RunFrames(10);
+            Frames(10);
 
             // Return is the right half's drop-in key: the second keyboard player joins, and the first
             // keyboard player (whose solo keys include Return) is not locked in by the same press.
@@ -181,28 +152,28 @@ namespace Game.Tests
             // A playing controller's Cancel is its own (a locked-in player starts dropping out): the
             // arrow does not move.
             lobby.panels[0].player = new GameObject("Tank 0");
-            RunFrames(10);
+            Frames(10);
             InputHost.Press(2, "Cancel");
-            RunFrames(20);
+            Frames(20);
             Assert.False(animator.GetBool("backHeld"));
             InputHost.Release(2, "Cancel");
-            RunFrames(2);
+            Frames(2);
             Assert.True(lobby.panels[0].assigned);
 
             // The free keyboard holds Cancel for half the hold, lets go, then holds again: nothing yet.
             InputHost.Press(0, "Cancel");
-            RunFrames(30);
+            Frames(30);
             Assert.True(animator.GetBool("backHeld"));
             InputHost.Release(0, "Cancel");
-            RunFrames(2);
+            Frames(2);
             Assert.False(animator.GetBool("backHeld"));
             InputHost.Press(0, "Cancel");
-            RunFrames(40);
+            Frames(40);
             Assert.True(lobby.panels[0].assigned);
             Assert.Single(GameManager.instance.activePlayers);
 
             // Held past the full second, the lobby is left: every player is dropped.
-            RunFrames(25);
+            Frames(25);
             Assert.False(lobby.panels[0].assigned);
             Assert.Empty(GameManager.instance.activePlayers);
             Assert.False(animator.GetBool("backHeld"));

@@ -9,30 +9,8 @@ namespace Game.Tests
     /// Job 2: what one run saves (SaveLoad, SaveData, SettingsData) the next run reads back; a corrupt
     /// save makes Load answer false. Each test gets its own GAME_DATA folder.
     /// </summary>
-    [Collection("GameState")]
-    public class SaveTests : IDisposable
+    public class SaveTests : GameTest
     {
-        readonly string folder;
-
-        public SaveTests()
-        {
-            folder = NewFolder();
-            Environment.SetEnvironmentVariable("GAME_DATA", folder);
-            SaveData.current = null;
-        }
-
-        public void Dispose()
-        {
-            SaveData.current = null;
-            try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-
-        static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
 
         [Fact]
         public void NoFileMakesANewSaveOnDisk()
@@ -41,7 +19,7 @@ namespace Game.Tests
             Assert.True(SaveLoad.newSave);
             Assert.NotNull(SaveData.current);
             Assert.Equal(0, SaveData.current.GetCurrentLevel());
-            Assert.True(File.Exists(Path.Combine(folder, SaveLoad.fileName)));
+            Assert.True(File.Exists(Path.Combine(dataFolder, SaveLoad.fileName)));
             Assert.Equal(string.Empty, SaveData.GetString("username"));
             Assert.True(SaveData.mapStatuses[0, 0].enabled);
             Assert.True(SaveData.medleyStatuses[3, 10].enabled);
@@ -71,7 +49,7 @@ namespace Game.Tests
             SettingsData.Set("grassSetting", false);
             SaveLoad.Save();
 
-            string text = File.ReadAllText(Path.Combine(folder, SaveLoad.fileName));
+            string text = File.ReadAllText(Path.Combine(dataFolder, SaveLoad.fileName));
             Assert.StartsWith("SAVE 1", text);
             Assert.Contains("int kills 5", text);
             Assert.Contains("target 1234 Target_3", text);
@@ -80,10 +58,10 @@ namespace Game.Tests
             // The next run: nothing in memory, settings read from another folder meanwhile.
             SaveData.Reset();
             SaveData.current = null;
-            string other = NewFolder();
+            string other = Directory.CreateDirectory(Path.Combine(dataFolder, "other")).FullName;
             Environment.SetEnvironmentVariable("GAME_DATA", other);
             Assert.Equal(100, SettingsData.GetInt("musicVolSetting"));
-            Environment.SetEnvironmentVariable("GAME_DATA", folder);
+            Environment.SetEnvironmentVariable("GAME_DATA", dataFolder);
             Directory.Delete(other, true);
 
             Assert.True(SaveLoad.Load());
@@ -113,12 +91,12 @@ namespace Game.Tests
         [Fact]
         public void UnreadableFileMakesLoadFalse()
         {
-            File.WriteAllText(Path.Combine(folder, SaveLoad.fileName), "\u0001\u0002 not a save");
+            File.WriteAllText(Path.Combine(dataFolder, SaveLoad.fileName), "\u0001\u0002 not a save");
             Assert.False(SaveLoad.Load());
             Assert.Null(SaveData.current);
 
             // Cut short: the end line is missing.
-            File.WriteAllText(Path.Combine(folder, SaveLoad.fileName), "SAVE 1\nlevel 3\nexp 1");
+            File.WriteAllText(Path.Combine(dataFolder, SaveLoad.fileName), "SAVE 1\nlevel 3\nexp 1");
             Assert.False(SaveLoad.Load());
             Assert.Null(SaveData.current);
         }
@@ -157,7 +135,7 @@ namespace Game.Tests
 
             SettingsData.Set("languageSetting", 4);
             Assert.True(SettingsData.HasInt("languageSetting"));
-            Assert.Contains("int languageSetting 4", File.ReadAllText(Path.Combine(folder, SettingsData.fileName)));
+            Assert.Contains("int languageSetting 4", File.ReadAllText(Path.Combine(dataFolder, SettingsData.fileName)));
         }
 
         [Fact]
