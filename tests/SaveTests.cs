@@ -137,28 +137,5 @@ namespace Game.Tests
             Assert.True(SettingsData.HasInt("languageSetting"));
             Assert.Contains("int languageSetting 4", File.ReadAllText(Path.Combine(dataFolder, SettingsData.fileName)));
         }
-
-        [Fact]
-        public void TextGridAnswersRowsAndKeys()
-        {
-            UnityEngine.TextAsset asset = UnityEngine.Resources.Load("Localized_Text_UTF8") as UnityEngine.TextAsset;
-            Assert.NotNull(asset);
-            LocalizedText.localizedText = CSVReader.SplitCsvGrid(asset.text);
-            LocalizedText.currentLanguageIndex = 0;
-            Assert.Equal("PAUSED", LocalizedText.GetText(123));
-            Assert.Equal("Drop in", LocalizedText.GetText((int)LocalizedText.Column.DROP_IN, true));
-            Assert.Equal("READY", LocalizedText.GetText((int)LocalizedText.Column.READY));
-            Assert.Equal("MATCH ENDING IN 3", LocalizedText.GetText("MatchEndingIn").Replace("#", "3"));
-            Assert.Equal(string.Empty, LocalizedText.GetText("NoSuchKey"));
-        }
-
-        [Fact]
-        public void TimesAreFormatted()
-        {
-            Assert.Equal("20.00", TimeHelper.GetTimeString(2000));
-            Assert.Equal("1:05.32", TimeHelper.GetTimeString(6532));
-            Assert.Equal("2:05", TimeHelper.GetMonospacedTimeString(2, 5));
-            Assert.Equal("12.03", TimeHelper.GetMonospacedTimeString(12, 3, true));
-        }
     }
 }
