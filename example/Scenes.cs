@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     public const string Boot = "Boot", Lobby = "Lobby", Credits = "Credits", Tutorial = "Tutorial";
 
