@@ -1043,6 +1043,11 @@ public static partial class Scenes
         var button = Obj("ModButton");
         Anim(button);
         Add<ModButton>(button).manager = UnityEngine.Object.FindObjectOfType<LobbyManager>();
+        // the button's hold animation plays while its "buttonHeld" bool is on; its last frame calls Confirm
+        var hold = Add<ClipEvent>(button);
+        hold.time = 1f;
+        hold.message = "Confirm";
+        hold.whileBool = "buttonHeld";
         MakeMutatorMenu();
         MakeMapOptions();
         MakeTargetMenu();
@@ -1663,11 +1668,19 @@ public class ClipEvent : MonoBehaviour
 {
     public float time;
     public string message;
+    /// <summary>When set, the clip is the state that this animator bool plays: it starts over each time the bool turns on.</summary>
+    public string whileBool;
     float elapsed;
     bool sent;
 
     void Update()
     {
+        if (!string.IsNullOrEmpty(whileBool) && !GetComponent<Animator>().GetBool(whileBool))
+        {
+            elapsed = 0f;
+            sent = false;
+            return;
+        }
         elapsed += Time.deltaTime;
         if (!sent && elapsed >= time)
         {

@@ -7,11 +7,6 @@ using UnityEngine;
 /// </summary>
 public class BackgroundRandomizer : MonoBehaviour {
 
-	/// <summary>
-	/// Show only one child, picked at random.
-	/// </summary>
-	public bool pickOneChild = true;
-	public bool randomFlip = true;
 	public float minScale = 1;
 	public float maxScale = 1;
 
@@ -24,8 +19,9 @@ public class BackgroundRandomizer : MonoBehaviour {
 			scaleKept = true;
 		}
 
+		// Only one child is shown, picked at random.
 		int count = transform.childCount;
-		if(pickOneChild && count > 0) {
+		if(count > 0) {
 			int pick = rnd.Next(count);
 			for(int i = 0; i < count; i++) {
 				transform.GetChild(i).gameObject.SetActive(i == pick);
@@ -33,7 +29,7 @@ public class BackgroundRandomizer : MonoBehaviour {
 		}
 
 		float scale = Mathf.Lerp(minScale, maxScale, (float)rnd.NextDouble());
-		float flip = randomFlip && rnd.Next(2) == 1 ? -1 : 1;
+		float flip = rnd.Next(2) == 1 ? -1 : 1;
 		transform.localScale = new Vector3(baseScale.x * scale * flip, baseScale.y * scale, baseScale.z);
 	}
 }

@@ -14,16 +14,10 @@ public class GrappleLineRender : MonoBehaviour
     /// </summary>
     public Transform[] chain = new Transform[6];
     /// <summary>
-    /// The direction the hook flew in; the hook's tip is drawn that far into the surface it hit.
+    /// The direction the hook flew in; the hook's tip is drawn 0.2 along it, into the surface it hit.
     /// </summary>
     [HideInInspector]
     public Vector3 normal;
-    public float hookDepth = 0.2f;
-    /// <summary>
-    /// Points drawn between two chain entries, so the rope sags smoothly instead of in straight
-    /// pieces.
-    /// </summary>
-    public int smoothing = 4;
 
     bool attached;
     Vector3[] points = new Vector3[0];
@@ -82,12 +76,14 @@ public class GrappleLineRender : MonoBehaviour
             return;
         }
 
+        // Points drawn between two chain entries, so the rope sags smoothly instead of in straight pieces.
+        const int smoothing = 4;
         int total = (count - 1) * smoothing + 2;
         if (points.Length != total)
         {
             points = new Vector3[total];
         }
-        points[0] = anchors[0] + normal.normalized * hookDepth;
+        points[0] = anchors[0] + normal.normalized * 0.2f;
         int n = 1;
         for (int i = 0; i < count - 1; i++)
         {

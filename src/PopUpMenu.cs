@@ -24,13 +24,6 @@ public class PopUpMenu : BasicMenu {
         instance = this;
     }
 
-    /// <summary>
-    /// Shown only while enabled on its screen; Dismiss hides it for good.
-    /// </summary>
-    public override void UpdateActive() {
-        active = enabled && MainMenuManager.currentScreen == activeScreen;
-    }
-
     public void Dismiss() {
         enabled = false;
         active = false;

@@ -117,10 +117,6 @@ public class SaveData
     {
         if (current == null)
             return 0;
-        if (key == "level")
-            return current.level;
-        if (key == "exp")
-            return current.exp;
         int value;
         current.ints.TryGetValue(key, out value);
         return value;

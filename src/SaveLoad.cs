@@ -118,7 +118,9 @@ public static class SaveLoad
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         string temp = path + ".tmp";
         File.WriteAllLines(temp, lines.ToArray(), new UTF8Encoding(false));
-        File.Move(temp, path, true);
+        if (File.Exists(path))
+            File.Delete(path);
+        File.Move(temp, path);
     }
 
     static void WriteStatuses(List<string> lines, string name, MapStatus[,] statuses)

@@ -2,14 +2,13 @@ using UnityEngine;
 
 /// <summary>
 /// The options panel of the pause menu, also opened from the title. It holds menu tabs and passes
-/// its active state on to the tab it shows (MenuTab leaves its own active state alone). The pause
+/// its active state on to the tab it shows, the first (MenuTab leaves its own active state alone). The pause
 /// menu opens and closes it.
 /// </summary>
 public class TabbedMenu : MonoBehaviour
 {
     public bool active;
     public MenuTab[] tabs;
-    public int currentTab;
 
     void Awake()
     {
@@ -35,7 +34,7 @@ public class TabbedMenu : MonoBehaviour
         {
             if (tabs[i] != null)
             {
-                tabs[i].active = active && i == currentTab;
+                tabs[i].active = active && i == 0;
             }
         }
     }

@@ -12,10 +12,6 @@ public class TileGenerator : MonoBehaviour {
 	public int columns = 20;
 	public int rows = 12;
 	public Vector2 spacing = new Vector2(2, 2);
-	/// <summary>
-	/// Shifts every other row by half a tile, for a brick or honeycomb pattern.
-	/// </summary>
-	public bool offsetRows;
 
 	public void Rebuild() {
 		// The grid's old tiles go first; DestroyImmediate because this also runs in edit mode.
@@ -27,8 +23,7 @@ public class TileGenerator : MonoBehaviour {
 		}
 		for(int y = 0; y < rows; y++) {
 			for(int x = 0; x < columns; x++) {
-				float shift = offsetRows && y % 2 == 1 ? 0.5f : 0;
-				Vector3 local = new Vector3((x - (columns - 1) / 2f + shift) * spacing.x, (y - (rows - 1) / 2f) * spacing.y, 0);
+				Vector3 local = new Vector3((x - (columns - 1) / 2f) * spacing.x, (y - (rows - 1) / 2f) * spacing.y, 0);
 				GameObject t = Instantiate(tile, transform.TransformPoint(local), transform.rotation);
 				t.transform.SetParent(transform, true);
 				t.name = tile.name + " " + x + "," + y;

@@ -148,7 +148,6 @@ public partial class PhotonPlayer
     }
 
     public int ID => actorId;
-    public string NickName => nickName;
     public string UserId => userId;
     public Hashtable CustomProperties => props;
     public bool IsMasterClient => (isLocal && PhotonNetwork.offlineMode) || (room != null && room.masterClientId == actorId && room.players.Contains(this));

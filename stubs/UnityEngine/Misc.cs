@@ -67,7 +67,6 @@ namespace UnityEngine
         public static string version => "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
-        public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
 
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;

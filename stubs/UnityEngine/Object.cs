@@ -188,7 +188,6 @@ namespace UnityEngine
         public void SendMessageUpwards(string methodName, SendMessageOptions options) => Messages.Upwards(this, methodName, null, options);
 
         public static GameObject Find(string name) => EngineHost.FindByName(name);
-        public static GameObject FindWithTag(string tag) => EngineHost.ActiveObjects().FirstOrDefault(g => g.m_Tag == tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineHost.ActiveObjects().Where(g => g.m_Tag == tag).ToArray();
     }
 

@@ -205,9 +205,6 @@ namespace UnityEngine
         GradientColorKey[] m_Color = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_Alpha = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode = GradientMode.Blend;
-        public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_Color.Clone(); set { m_Color = Sorted(value, k => k.time); } }
-        public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_Alpha.Clone(); set { m_Alpha = Sorted(value, k => k.time); } }
-        static T[] Sorted<T>(T[] v, Func<T, float> time) { var c = (T[])(v ?? new T[0]).Clone(); Array.Sort(c, (a, b) => time(a).CompareTo(time(b))); return c; }
         float Sample<T>(T[] keys, Func<T, float> time, Func<T, float> val, float t)
         {
             if (keys.Length == 0) return 1f;
@@ -282,7 +279,6 @@ namespace UnityEngine
                 return new Vector3(Mathf.Cos(ang) * r, Mathf.Sin(ang) * r, z);
             }
         }
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(Next01(), 1f / 3f);
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 }
