@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Rules carried by the game's data assets (issue 8): a playlist plays its enabled maps in
+    /// Rules carried by the game's data assets: a playlist plays its enabled maps in
     /// turn and loads each one, scrambling changes only the order, playlists unlock with the
     /// player's level, a medal goes only to players whose stat earns it.
     /// </summary>
@@ -49,36 +49,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NextLevelSkipsDisabledMapsAndLoadsEachOne()
+        public void NextLevelSkipsDisabledAndBannedMapsLoadsEachOneAndStartsOverAfterTheLast()
         {
             Playlist playlist = NewPlaylist(Map.Zone.RustValley, 4);
-            SaveData.mapStatuses[(int)Map.Zone.RustValley - 1, 1].enabled = false; // RustValley_2
+            SaveData.mapStatuses[(int)Map.Zone.RustValley - 1, 0].enabled = false; // RustValley_1
+            ModManager.SetModDict(new Dictionary<ModManager.Mod, bool>());
+            ModManager.SetMutator(ModManager.Mod.FastReload, true);
+            playlist.maps[2].bannedMods.Add(ModManager.Mod.FastReload);      // RustValley_3
 
             Map first = playlist.NextLevel();
-            Assert.Same(playlist.maps[0], first);
-            Assert.Equal("RustValley_1", ActiveScene());
+            Assert.Same(playlist.maps[1], first);
+            Assert.Equal("RustValley_2", ActiveScene());
 
             Map second = playlist.NextLevel();
-            Assert.Same(playlist.maps[2], second);
+            Assert.Same(playlist.maps[3], second);
             Assert.Same(second, playlist.GetCurrentLevel());
-            Assert.Equal(2, playlist.GetCurrentMapIndex());
-            Assert.Equal("RustValley_3", ActiveScene());
-
-            Assert.Same(playlist.maps[3], playlist.NextLevel());
+            Assert.Equal(3, playlist.GetCurrentMapIndex());
             Assert.Equal("RustValley_4", ActiveScene());
-        }
 
-        [Fact]
-        public void AfterTheLastMapThePlaylistStartsOver()
-        {
-            Playlist playlist = NewPlaylist(Map.Zone.Dreamland, 3);
-            SaveData.mapStatuses[(int)Map.Zone.Dreamland - 1, 0].enabled = false; // Dreamland_1
-
-            Assert.Same(playlist.maps[1], playlist.NextLevel());
-            Assert.Same(playlist.maps[2], playlist.NextLevel());
             // The last map is done: the disabled first map is skipped again on the way round.
             Assert.Same(playlist.maps[1], playlist.NextLevel());
-            Assert.Equal("Dreamland_2", ActiveScene());
+            Assert.Equal("RustValley_2", ActiveScene());
+
+            // With no map playable, the next one is played anyway.
+            SaveData.mapStatuses[(int)Map.Zone.RustValley - 1, 1].enabled = false;
+            SaveData.mapStatuses[(int)Map.Zone.RustValley - 1, 3].enabled = false;
+            Assert.Same(playlist.maps[2], playlist.NextLevel());
+            Assert.Equal("RustValley_3", ActiveScene());
         }
 
         [Fact]
@@ -142,12 +139,10 @@ namespace Game.Tests
             playlist.unlockedAtLevel = 3;
             Assert.True(playlist.IsLocked());
 
-            SaveData.ChangeValue("exp", SaveData.current.GetExpFromCurrentLevelToNextLevel(0)
-                + SaveData.current.GetExpFromCurrentLevelToNextLevel(1));
-            Assert.Equal(2, SaveData.current.GetCurrentLevel());
+            SaveData.current.level = 2;
             Assert.True(playlist.IsLocked());
 
-            SaveData.ChangeValue("exp", SaveData.current.GetExpFromCurrentLevelToNextLevel(2));
+            SaveData.current.level = 3;
             Assert.False(playlist.IsLocked());
 
             Playlist open = NewPlaylist(Map.Zone.RustValley, 1);

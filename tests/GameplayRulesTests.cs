@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Rules carried by the game's own gameplay classes (issue 9): explosions set off what can be
+    /// Rules carried by the game's own gameplay classes: explosions set off what can be
     /// set off and credit the owner, the sniper beam kills the tanks it crosses, a blast cuts its
     /// shape out of destructible terrain.
     /// </summary>
@@ -64,12 +64,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnExplodableInTheBlastIsTriggeredWithTheOwnersNumber()
+        public void AnExplodableInTheBlastIsTriggeredWithTheOwnersNumberAndTheKillRadiusOnlyWithASplashMod()
         {
             PlayerData owner = NewPlayerData(2);
             ExplodableProbe near = NewProbe("Mine", new Vector3(1.5f, 0, 0));
             ExplodableProbe far = NewProbe("Far mine", new Vector3(12, 0, 0));
-            ExplosionScript explosion = NewExplosion(owner, Vector3.zero, 4, 2);
+            NewExplosion(owner, Vector3.zero, 4, 2);
 
             EngineHost.RunFrame();
 
@@ -77,18 +77,22 @@ namespace Game.Tests
             Assert.Equal(ExplosionScript.ExplosionType.BoopRadius, near.types[0]);
             Assert.All(near.players, p => Assert.Equal(2, p));
             // Without a splash mod the kill radius is dropped, so only the push reaches it.
-            Assert.Equal(explosion.splashActive, near.types.Contains(ExplosionScript.ExplosionType.KillRadius));
+            Assert.DoesNotContain(ExplosionScript.ExplosionType.KillRadius, near.types);
             Assert.Empty(far.types);
-        }
 
-        [Fact]
-        public void AnOwnerlessBlastTriggersWithMinusOne()
-        {
-            ExplodableProbe near = NewProbe("Mine", new Vector3(0, 1, 0));
-            NewExplosion(null, Vector3.zero, 3, 0);
-
+            // The owner's splash mod keeps the kill radius.
+            ModObject splash = ScriptableObject.CreateInstance<ModObject>();
+            splash.type = ModManager.Mod.SplashDamage;
+            owner.personalMods.Add(splash);
+            near.types.Clear();
+            NewExplosion(owner, Vector3.zero, 4, 2);
             EngineHost.RunFrame();
+            Assert.Contains(ExplosionScript.ExplosionType.KillRadius, near.types);
 
+            // An ownerless blast triggers with -1.
+            near.players.Clear();
+            NewExplosion(null, Vector3.zero, 3, 0);
+            EngineHost.RunFrame();
             Assert.Equal(new List<int> { -1 }, near.players);
         }
 

@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The local lobby, the modifiers and the map select (issue 13, jobs 6, 7, 8), run from the menu
+    /// The local lobby, the modifiers and the map select (jobs 6, 7, 8), run from the menu
     /// scene of the start with pads pressed through the Rewired stand-in.
     /// </summary>
     public class LobbyJobsTests : GameTest
@@ -223,6 +223,10 @@ namespace Game.Tests
             ModManager.SetGameMode(ModManager.GameMode.Headhunter);
             LobbyWorld.Tap(2, "Confirm");
             Assert.True(ModManager.ModActive(ModManager.Mod.FastReload));
+            Assert.Equal(ModManager.GameMode.Deathmatch, ModManager.GetCurrentMode());
+            // an empty slot loads nothing
+            LobbyWorld.Tap(2, "UIHorizontal", -1f);
+            LobbyWorld.Tap(2, "Confirm");
             Assert.Equal(ModManager.GameMode.Deathmatch, ModManager.GetCurrentMode());
 
             // closing applies the mods to the tank, keeps the preset, and back in the lobby
@@ -441,29 +445,6 @@ namespace Game.Tests
             LobbyWorld.Tap(2, "ContextAction4");
             Assert.True(tiles[0].isEnabled && tiles[1].isEnabled);
             Assert.True(SaveData.mapStatuses[0, 1].enabled);
-        }
-
-        [Fact]
-        public void APlaylistPlaysEachPlayableMapOnceBeforeStartingOver()
-        {
-            Assert.True(SaveLoad.Load());
-            Playlist p = Scenes.playlists[0];
-            Map first = p.maps[0], second = p.maps[1];
-            UnityEngine.Random.InitState(3);
-            p.Scramble();
-            Map a = p.NextLevel(), b = p.NextLevel();
-            Assert.NotSame(a, b);
-            Assert.Same(a, p.NextLevel());
-            Assert.Same(a, p.GetCurrentLevel());
-
-            // a map banned by an active mod is skipped; with none playable the next is played anyway
-            second.bannedMods.Add(ModManager.Mod.FastReload);
-            ModManager.SetMutator(ModManager.Mod.FastReload, true);
-            p.SetCurrentLevel(first);
-            Assert.Same(first, p.NextLevel());
-            SaveData.mapStatuses[0, 0].enabled = false;
-            p.SetCurrentLevel(first);
-            Assert.Same(second, p.NextLevel());
         }
     }
 

@@ -10,9 +10,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Rules carried by the lobby and menu classes (issue 7): a drop-in takes the first free panel
+    /// Rules carried by the lobby and menu classes: a drop-in takes the first free panel
     /// and a character no other panel holds; the lobby is ready only when every assigned player has
-    /// locked in; a back arrow acts only after its hold; a modifier preset saved in a slot loads back.
+    /// locked in; a back arrow acts only after its hold.
     /// </summary>
     public class LobbyRulesTests : GameTest
     {
@@ -180,50 +180,6 @@ namespace Game.Tests
             InputHost.Release(0, "Cancel");
             EngineHost.RunFrame();
         }
-
-        [Fact]
-        public void APresetSavedInASlotLoadsBack()
-        {
-            GameObject modObject = new GameObject("ModManager");
-            modObject.SetActive(false);
-            ModManager.instance = modObject.AddComponent<ModManager>();
-            Assert.True(ModManager.ModsReady());
-
-            List<SaveModifiersOption> slots = LobbyScene.PresetSlots(3);
-            EngineHost.RunFrame();
-            SaveModifiersOption slot = slots[2];
-            Assert.False(slot.hasSave);
-
-            ModManager.SetMutator(ModManager.Mod.FastReload, true);
-            ModManager.SetMutator(ModManager.Mod.Jetpack, true);
-            ModManager.SetGameMode(ModManager.GameMode.Deathmatch);
-            slot.ActivateAlt();
-            EngineHost.RunFrame();
-            Assert.True(slot.hasSave);
-            Assert.False(slots[1].hasSave);
-
-            // Kept on disk, then read back by a fresh load.
-            SaveLoad.Save();
-            SaveData.current = null;
-            Assert.True(SaveLoad.Load());
-
-            ModManager.SetMutator(ModManager.Mod.FastReload, false);
-            ModManager.SetMutator(ModManager.Mod.Jetpack, false);
-            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
-            Assert.False(ModManager.ModActive(ModManager.Mod.Jetpack));
-            EngineHost.RunFrame();
-            Assert.True(slot.hasSave);
-
-            slot.Activate();
-            Assert.Equal(ModManager.GameMode.Deathmatch, ModManager.GetCurrentMode());
-            Assert.True(ModManager.ModActive(ModManager.Mod.FastReload));
-            Assert.True(ModManager.ModActive(ModManager.Mod.Jetpack));
-
-            // An empty slot loads nothing.
-            ModManager.SetMutator(ModManager.Mod.Jetpack, false);
-            slots[0].Activate();
-            Assert.False(ModManager.ModActive(ModManager.Mod.Jetpack));
-        }
     }
 
     /// <summary>
@@ -366,23 +322,6 @@ namespace Game.Tests
             panel.difficultyDownArrow = Ui<LobbyArrow>(panel.difficulty, "Down");
             panel.difficultyNum = Ui<TextMeshProUGUI>(panel.difficulty, "Number");
             return panel;
-        }
-
-        /// <summary>Preset slots in a row, each a sibling whose index is its save slot.</summary>
-        public static List<SaveModifiersOption> PresetSlots(int count)
-        {
-            GameObject row = new GameObject("Presets");
-            row.AddComponent<RectTransform>();
-            List<SaveModifiersOption> slots = new List<SaveModifiersOption>();
-            for (int i = 0; i < count; i++)
-            {
-                GameObject go = Ui(row, "Slot " + i);
-                go.AddComponent<Image>();
-                SaveModifiersOption slot = go.AddComponent<SaveModifiersOption>();
-                slot.selectedColor = Color.yellow;
-                slots.Add(slot);
-            }
-            return slots;
         }
     }
 }

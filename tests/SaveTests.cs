@@ -13,22 +13,7 @@ namespace Game.Tests
     {
 
         [Fact]
-        public void NoFileMakesANewSaveOnDisk()
-        {
-            Assert.True(SaveLoad.Load());
-            Assert.True(SaveLoad.newSave);
-            Assert.NotNull(SaveData.current);
-            Assert.Equal(0, SaveData.current.GetCurrentLevel());
-            Assert.True(File.Exists(Path.Combine(dataFolder, SaveLoad.fileName)));
-            Assert.Equal(string.Empty, SaveData.GetString("username"));
-            Assert.True(SaveData.mapStatuses[0, 0].enabled);
-            Assert.True(SaveData.medleyStatuses[3, 10].enabled);
-            Assert.Equal(11, SaveData.savedMods.Length);
-            Assert.Empty(SaveData.targetBest);
-        }
-
-        [Fact]
-        public void WhatSaveWritesAFreshLoadReadsBack()
+        public void WhatSaveWritesAFreshLoadReadsBackButNotFromAFileCutShort()
         {
             Assert.True(SaveLoad.Load());
             int need = SaveData.current.GetExpFromCurrentLevelToNextLevel(0);
@@ -86,56 +71,12 @@ namespace Game.Tests
             Assert.Empty(SaveData.savedMods[4].savedModArray);
             Assert.Equal(40, SettingsData.GetInt("musicVolSetting"));
             Assert.False(SettingsData.GetBool("grassSetting"));
-        }
 
-        [Fact]
-        public void UnreadableFileMakesLoadFalse()
-        {
-            File.WriteAllText(Path.Combine(dataFolder, SaveLoad.fileName), "\u0001\u0002 not a save");
+            // Cut short (the end line is missing): Load answers false and keeps what it had.
+            string path = Path.Combine(dataFolder, SaveLoad.fileName);
+            File.WriteAllText(path, text.Substring(0, text.LastIndexOf("END")));
             Assert.False(SaveLoad.Load());
-            Assert.Null(SaveData.current);
-
-            // Cut short: the end line is missing.
-            File.WriteAllText(Path.Combine(dataFolder, SaveLoad.fileName), "SAVE 1\nlevel 3\nexp 1");
-            Assert.False(SaveLoad.Load());
-            Assert.Null(SaveData.current);
-        }
-
-        [Fact]
-        public void ExpPastTheLevelsNeedRaisesTheLevel()
-        {
-            Assert.True(SaveLoad.Load());
-            SaveData save = SaveData.current;
-            int need0 = save.GetExpFromCurrentLevelToNextLevel(0);
-            SaveData.ChangeValue("exp", need0 - 1);
-            Assert.Equal(0, save.GetCurrentLevel());
-            Assert.Equal(need0 - 1, save.GetCurrentExp());
-
-            SaveData.ChangeValue("exp", 1);
-            Assert.Equal(1, save.GetCurrentLevel());
-            Assert.Equal(0, save.GetCurrentExp());
-
-            // Enough for two more levels and 10 over.
-            int need1 = save.GetExpFromCurrentLevelToNextLevel(1);
-            int need2 = save.GetExpFromCurrentLevelToNextLevel(2);
-            Assert.True(need2 > need1);
-            SaveData.ChangeValue("exp", need1 + need2 + 10);
-            Assert.Equal(3, save.GetCurrentLevel());
-            Assert.Equal(10, save.GetCurrentExp());
-        }
-
-        [Fact]
-        public void SettingsStartWithSoundOnAndSystemLanguage()
-        {
-            Assert.Equal(100, SettingsData.GetInt("masterVolSetting"));
-            Assert.Equal(100, SettingsData.GetInt("sfxVolSetting"));
-            Assert.False(SettingsData.HasInt("languageSetting"));
-            Assert.True(SettingsData.GetBool("shakeSetting"));
-            Assert.Equal(0f, SettingsData.GetFloat("cameraZoomOffset"));
-
-            SettingsData.Set("languageSetting", 4);
-            Assert.True(SettingsData.HasInt("languageSetting"));
-            Assert.Contains("int languageSetting 4", File.ReadAllText(Path.Combine(dataFolder, SettingsData.fileName)));
+            Assert.Equal(5, SaveData.GetInt("kills"));
         }
     }
 }

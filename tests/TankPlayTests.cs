@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// A tank match as the game holds it (issue 14): the lobby leaves player data behind, an arena
+    /// A tank match as the game holds it: the lobby leaves player data behind, an arena
     /// scene with ground, spawn points and the terrain bounds is loaded, the round starts, and the
     /// tanks are driven by pressed actions or by their bot brains.
     /// </summary>
