@@ -45,6 +45,7 @@ public static partial class Scenes
         EngineHost.RegisterScene(Credits, BuildCredits);
         EngineHost.RegisterScene(Tutorial, BuildTutorial);
         EngineHost.RegisterScene("Winner", BuildWinner);
+        RegisterOnline();
         foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildArena);
         foreach (Map m in targetPlaylist.maps) EngineHost.RegisterScene(m.scenePath, BuildTargetMap);
         // what PhotonNetwork.Instantiate makes by name
@@ -958,6 +959,8 @@ public static partial class Scenes
     {
         BuildLobbyRoom();
         MakeOnlineMenus();
+        MakeLobbySettings();
+        MakeOutdatedPrompt();
     }
 
     /// <summary>The objects the main menu scene's jobs read: title, start menu, extras, the lobby with its panels,
@@ -1053,6 +1056,8 @@ public static partial class Scenes
     static void MakeOnlineMenus()
     {
         var online = Menu<BasicMenu>("OnlineOptions", null, MainMenuManager.Screens.onlineOptions, MainMenuManager.Screens.title);
+        online.contextAction = true;
+        online.contextScreen = MainMenuManager.Screens.lobbySettings;
         online.options = new MenuOption[]
         {
             Make<PrivateOption>("Host", online.transform),

@@ -7,6 +7,7 @@ using TMPro;
 /// </summary>
 public class OnlineLobbyScreen : MonoBehaviour {
     public OnlineScreenName[] users;
+    public TextMeshPro roomCode;
     /// <summary>
     /// Room for four slots; more than four users in the inspector throws in Awake.
     /// </summary>
@@ -35,6 +36,8 @@ public class OnlineLobbyScreen : MonoBehaviour {
     }
 
     void Update() {
+        // The code a friend types to join (JoinLobbyMenu.ConnectToRegion): the region's two digits and the room's name.
+        roomCode.text = NetworkManager.currentMode == NetworkManager.Mode.Private && PhotonNetwork.inRoom ? NetworkManager.GetRegionCode(PhotonNetwork.CloudRegion) + PhotonNetwork.room.Name : string.Empty;
         if (LobbyManager.instance != null && LobbyManager.instance.infoList != null) {
             for (int i = 0; i < LobbyManager.instance.infoList.Length; i++) {
                 // Empty and disconnected slots are cleared, including any gold room win count.

@@ -124,33 +124,6 @@ namespace Game.Tests
             Assert.True(bot.assigned);
             Assert.NotNull(bot.player);
         }
-
-        [Fact]
-        public void TheRoomPasswordIsKeptOnlyWhenTheSettingsAreConfirmed()
-        {
-            NetworkManager.password = null;
-            LobbyWorld.Open();
-            LobbySettingsMenu settings = LobbyWorld.LobbySettings();
-            Frames(2);
-            TMP_InputField field = settings.passwordOption.GetComponent<TMP_InputField>();
-
-            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.lobbySettings);
-            Frames(2);
-            Assert.True(field.isFocused);
-            field.text = "9999";
-            LobbyWorld.Tap(2, "Cancel");
-            Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
-            Assert.Null(NetworkManager.password);
-
-            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.lobbySettings);
-            Frames(2);
-            field.text = "4321";
-            Frames(1);
-            LobbyWorld.Tap(2, "Start");
-            Assert.Equal("4321", NetworkManager.password);
-            Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
-            Assert.Equal(string.Empty, settings.errorText.text);
-        }
     }
 
     /// <summary>The modifiers: the menu opened from the lobby's hold button, what ModManager's rules read.</summary>
@@ -510,25 +483,6 @@ namespace Game.Tests
             InputHost.Release(pad, "ContextAction1");
             for (int i = 0; i < 30; i++) EngineHost.RunFrame();
             Assert.True(MutatorMenu.instance.isActive);
-        }
-
-        /// <summary>The online room's settings screen (opened from the lobby): the password field.</summary>
-        public static LobbySettingsMenu LobbySettings()
-        {
-            GameObject root = Scenes.Obj("LobbySettings", null, false);
-            var menu = Scenes.Add<LobbySettingsMenu>(root);
-            menu.activeScreen = MainMenuManager.Screens.lobbySettings;
-            menu.previousScreen = MainMenuManager.Screens.lobby;
-            menu.pointer = Scenes.Obj("Pointer", root.transform);
-            menu.localPointer = true;
-            menu.errorText = Scenes.Label("Error", root.transform, "WRONG");
-            GameObject field = Scenes.Obj("Password", root.transform);
-            Scenes.Add<TMP_InputField>(field);
-            menu.passwordOption = Scenes.Add<RoomCode>(field);
-            menu.passwordOption.menu = menu;
-            menu.options = new MenuOption[] { menu.passwordOption };
-            root.SetActive(true);
-            return menu;
         }
 
         /// <summary>The seconds a tank takes to reload a shell.</summary>

@@ -21,14 +21,33 @@ namespace Game.Tests
         [Fact]
         public void HostingMakesARoomWithAFourDigitCodeAndTheRosterListsTheClients()
         {
+            // the room's settings (the online screen's context prompt): a password is kept only when confirmed
             GoToOnlineOptions();
-            NetworkManager.password = "tank";
+            PressMenu("ContextAction1");
+            Assert.Equal(MainMenuManager.Screens.lobbySettings, MainMenuManager.currentScreen);
+            RoomCode password = UnityEngine.Object.FindObjectOfType<LobbySettingsMenu>().passwordOption;
+            Assert.True(password.input.isFocused);
+            password.input.text = "9999";
+            PressMenu("Cancel");
+            Assert.Equal(MainMenuManager.Screens.onlineOptions, MainMenuManager.currentScreen);
+            Assert.Null(NetworkManager.password);
+            PressMenu("ContextAction1");
+            password.input.text = "tank";
+            Frames(1);
+            PressMenu("Start");
+            Assert.Equal("tank", NetworkManager.password);
+            Assert.Equal(MainMenuManager.Screens.onlineOptions, MainMenuManager.currentScreen);
+
             PressMenu("Confirm");                                   // the first online option: host a private room
             RunUntil(() => SceneManager.GetActiveScene().name == "LobbyOnline", 60);
             Frames(5);
 
+            // the host is shown the code a friend types: the region's code (Europe's, 14) and the room's four digits
             Room room = PhotonNetwork.room;
             Assert.Matches("^[0-9]{4}$", room.Name);
+            var screen = UnityEngine.Object.FindObjectOfType<OnlineLobbyScreen>();
+            Assert.Equal(CloudRegionCode.eu, PhotonNetwork.CloudRegion);
+            Assert.Equal("14" + room.Name, screen.roomCode.text);
             Assert.True(PhotonNetwork.isMasterClient);
             Assert.True((bool)room.CustomProperties["openToFriends"]);
             Assert.False((bool)room.CustomProperties["openToRandoms"]);
@@ -36,7 +55,6 @@ namespace Game.Tests
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Assert.Single(NetworkManager.clientList);
 
-            var screen = UnityEngine.Object.FindObjectOfType<OnlineLobbyScreen>();
             TextMeshPro[] names = screen.users.Select(u => u.playerName).ToArray();
             Assert.Equal(Facepunch.Steamworks.Client.Instance.Username, names[0].text);
             Assert.True(screen.users[0].crown.enabled);
@@ -93,6 +111,10 @@ namespace Game.Tests
             // the wrong password
             Assert.Equal(LocalizedText.GetText(233), TryJoin("144321", "nope"));
             Assert.Equal(1, PhotonHost.PlayersIn(room).Length);
+            // the room is closed while its host picks a map
+            room.IsOpen = false;
+            Assert.Equal(LocalizedText.GetText(264), TryJoin("144321", "pw"));
+            room.IsOpen = true;
 
             Assert.Null(TryJoin("144321", "pw"));
             RunUntil(() => SceneManager.GetActiveScene().name == "LobbyOnline", 30);
@@ -101,6 +123,24 @@ namespace Game.Tests
             Assert.False(PhotonNetwork.isMasterClient);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Assert.Equal(2, NetworkManager.clientList.Count);
+        }
+
+        [Fact]
+        public void TheGoldRoomsNameJoinsTheGoldRoomWhenItIsOpen()
+        {
+            GoToOnlineOptions();
+            PressMenu("UIVertical", 0, 2);
+            PressMenu("Confirm");
+            Assert.Equal(LocalizedText.GetText(276), TryJoin("gold", ""));
+
+            Room gold = PhotonHost.CreateRemoteRoom(NetworkManager.goldRoomName, FriendsRoomOptions(""), region: NetworkManager.goldRoomRegion);
+            Assert.Null(TryJoin("gold", ""));
+            RunUntil(() => SceneManager.GetActiveScene().name == "GOLDROOM", 30);
+            Frames(5);
+            Assert.True(NetworkManager.inGoldRoom);
+            Assert.Equal(2, PhotonHost.PlayersIn(gold).Length);
+            Assert.NotNull(LobbyManager.instance);
+            Assert.Same(GameManager.instance.GetComponent<GoldRoomManager>().profile, CameraController.GetCamera().GetComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile);
         }
 
         [Fact]
@@ -254,7 +294,7 @@ namespace Game.Tests
             EndgameManager end = EndgameManager.instance;
             Assert.True(end.panelsAssigned);
             Assert.Equal("Sharpshooter", end.panels[0].medalName);
-            Assert.Equal(LocalizedText.GetText(7), end.panels[1].medalText.text);
+            Assert.Equal(LocalizedText.GetText(end.medals.Single(m => m.medalName == "Survivor").medalLocalizedIndex), end.panels[1].medalText.text);
             Assert.Null(end.panels[2].GetMedal());
 
             // when the win screen is done (EndgameManager.Finish), both leave the room: back in the matchmaking lobby, a new search
@@ -359,140 +399,14 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Base of the online tests: the game's statics as at a new start, the menu, online lobby and win
-    /// scenes, and the prefabs PhotonNetwork.Instantiate makes.</summary>
+    /// <summary>Base of the online tests: the game's statics as at a new start, the start's scenes and prefabs.</summary>
     public abstract class OnlineTest : GameTest
     {
         protected OnlineTest()
         {
             Scenes.RegisterAll();
-            EngineHost.RegisterScene("LobbyOnline", BuildOnlineLobby);
-            EngineHost.RegisterScene("Winner", BuildWinner);
             SaveData.current = null;
             Assert.True(SaveLoad.Load());
-        }
-
-        // ---- scenes ----
-
-        protected static T Make<T>(string name, Transform parent = null) where T : Component => Scenes.Make<T>(name, parent);
-
-        static T Menu<T>(string name, MainMenuManager.Screens screen, MainMenuManager.Screens previous) where T : BasicMenu
-        {
-            var m = Make<T>(name);
-            m.activeScreen = screen;
-            m.previousScreen = previous;
-            m.contextScreen = screen;
-            m.pointer = Scenes.Obj("Pointer", m.transform);
-            m.localPointer = true;
-            return m;
-        }
-
-        /// <summary>The online lobby: the menu scene's lobby, map selector and managers, plus the network manager,
-        /// the roster screen, the kick menu and the matchmaking boards.</summary>
-        static void BuildOnlineLobby()
-        {
-            Scenes.BuildLobbyRoom();
-
-            var screen = Make<OnlineLobbyScreen>("OnlineLobbyScreen");
-            screen.users = new OnlineScreenName[4];
-            for (int i = 0; i < 4; i++)
-            {
-                var u = Make<OnlineScreenName>("User" + i, screen.transform);
-                u.playerName = Make<TextMeshPro>("Name", u.transform);
-                u.status = Make<TextMeshPro>("Status", u.transform);
-                u.crown = Make<SpriteRenderer>("Crown", u.transform);
-                u.flag = Make<SpriteRenderer>("Flag", u.transform);
-                u.ping = Make<SpriteRenderer>("Ping", u.transform);
-                screen.users[i] = u;
-            }
-            screen.pingLevels = new[] { 50, 100, 200 };
-            screen.pingSprites = Enumerable.Range(0, 4).Select(i => new Sprite { name = "Ping" + i }).ToArray();
-
-            // the lobby's context prompt opens the kick menu, whose arrow is held to kick the chosen client
-            var lobby = Menu<BasicMenu>("LobbyContext", MainMenuManager.Screens.lobby, MainMenuManager.Screens.lobby);
-            lobby.contextAction = true;
-            lobby.contextScreen = MainMenuManager.Screens.kickMenu;
-            var kick = Menu<KickMenu>("KickMenu", MainMenuManager.Screens.kickMenu, MainMenuManager.Screens.lobby);
-            kick.options = new MenuOption[3];
-            for (int i = 0; i < 3; i++)
-            {
-                var option = Make<KickOption>("Kick" + i, kick.transform);
-                option.text = Scenes.Label("Name", option.transform);
-                kick.options[i] = option;
-            }
-            Make<KickArrow>("KickArrow", kick.transform).holdTime = 1f;
-
-            // on the modifiers screen of matchmaking: the host's mode and map picker, and the betting board
-            var picker = Make<OnlineModeMenu>("OnlineModeMenu");
-            picker.panel = Scenes.Obj("Panel", picker.transform);
-            picker.selector = Scenes.Obj("Selector", picker.transform);
-            Scenes.Add<Selector>(picker.selector).clickSize = 1.2f;
-            picker.description = Scenes.Obj("Description", picker.transform);
-            Scenes.Label("Text", picker.description.transform);
-            picker.rows = new[]
-            {
-                PickerRow(picker.transform, "Modes", Enum.GetValues(typeof(NetworkManager.PlayerMode)).Cast<NetworkManager.PlayerMode>().Select(m => (m, Map.Zone.Random, false))),
-                PickerRow(picker.transform, "Maps", new[] { Map.Zone.Random, Map.Zone.RustValley, Map.Zone.Dreamland }.Select(z => (NetworkManager.PlayerMode.Random, z, true))),
-            };
-            var board = Make<CrapsBoardMenu>("CrapsBoard");
-            board.panel = Scenes.Obj("Panel", board.transform);
-            board.selector = Scenes.Obj("Selector", board.transform);
-            Scenes.Add<Selector>(board.selector).clickSize = 1.2f;
-            board.categoryLeft = Make<Text>("Left", board.transform).gameObject;
-            board.categoryRight = Make<Text>("Right", board.transform).gameObject;
-            var row = Make<OptionRow>("Bets", board.transform);
-            for (int i = 0; i < 2; i++)
-            {
-                var bet = Make<CrapshootModOption>("Bet" + i, row.transform);
-                Scenes.Add<Image>(bet.gameObject);
-                bet.type = ModManager.Mod.Crates;
-                bet.chipText = Make<Text>("Chips", bet.transform);
-            }
-            board.rows = new[] { row };
-        }
-
-        static OptionRow PickerRow(Transform menu, string name, IEnumerable<(NetworkManager.PlayerMode mode, Map.Zone map, bool isMap)> cells)
-        {
-            var row = Make<OptionRow>(name, menu);
-            Transform holder = Scenes.Obj("Cells", row.transform).transform;
-            foreach (var c in cells)
-            {
-                var o = Scenes.Add<OnlineModeOption>(Scenes.Img(c.isMap ? c.map.ToString() : c.mode.ToString(), holder).gameObject);
-                o.mode = c.mode;
-                o.map = c.map;
-                o.mapOption = c.isMap;
-                o.selectedColor = Color.yellow;
-            }
-            return row;
-        }
-
-        /// <summary>The win screen's part that shows medals: the panels and the medals they can show.</summary>
-        static void BuildWinner()
-        {
-            Scenes.Managers();
-            Scenes.Camera("Main Camera", Scenes.Asset<CameraSettings>("Camera"));
-            Make<UIControls>("UIControls");
-            var end = Make<EndgameManager>("EndgameManager");
-            end.assignTimeout = 1f;
-            end.pillars = new ScorePillar[0];
-            end.medals = new List<Medal>();
-            string[] names = { "Sharpshooter", "Survivor" };
-            for (int i = 0; i < names.Length; i++)
-            {
-                var m = Scenes.Asset<Medal>(names[i]);
-                m.medalName = names[i];
-                m.medalLocalizedIndex = 6 + i;
-                m.sprite = new Sprite { name = names[i] };
-                end.medals.Add(m);
-            }
-            end.panels = new StatsPanel[4];
-            for (int i = 0; i < 4; i++)
-            {
-                var panel = Make<StatsPanel>("StatsPanel" + i);
-                panel.confirmPrompt = Scenes.Prompt("Confirm", panel.transform, InputPrompt.Prompt.BottomButton).gameObject;
-                Scenes.Parts(panel, "data");
-                end.panels[i] = panel;
-            }
         }
 
         // ---- remote side ----

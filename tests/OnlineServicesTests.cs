@@ -151,13 +151,17 @@ namespace Game.Tests
         [Fact]
         public void SigningInGivesTheSteamUserAndItsWinsAndAnOutdatedBuildShowsThePrompt()
         {
+            // the menu scene's managers sign in; its prompt shows the banner once the service names a newer version
+            Scenes.RegisterAll();
             GameSparksHost.SetProperty("newestVersion", new Dictionary<string, object> { { "versionNumber", "9.9" } });
-            var prompt = new GameObject("OutdatedPrompt").AddComponent<OutdatedPrompt>();
-            prompt.obj = new GameObject("Banner");
-            GameSparksManager gs = SignIn(1);
+            Assert.True(SaveLoad.Load());
+            SceneManager.LoadScene(Scenes.Lobby);
+            OutdatedPrompt prompt = UnityEngine.Object.FindObjectOfType<OutdatedPrompt>();
+            Frames(1);
             Assert.False(prompt.obj.activeSelf);                    // the newest version is not known yet
             Frames(5);
             Assert.True(prompt.obj.activeSelf);
+            GameSparksManager gs = GameSparksManager.instance;
             Assert.Matches("^[0-9a-f]{24}$", GameSparksManager.GetID());
             Assert.Equal(Client.Instance.Username, GameSparksManager.GetName());
             Assert.Equal(-1, gs.playerWins);                        // no online game yet
