@@ -527,10 +527,9 @@ namespace Game.Tests
             settings.minHitStunTime = 0.3f;
             settings.maxHitStunTime = 1f;
             settings.maxHitVelocity = 30f;
-            // the menu holds the network manager, which sets PUN up and answers the room callbacks (joined here, not by its join menu)
-            EngineHost.RegisterScene(Scenes.Lobby, Scenes.BuildLobbyRoom);
+            // the online lobby holds the network manager, which sets PUN up and answers the room callbacks (joined here)
             Assert.True(SaveLoad.Load());
-            SceneManager.LoadScene(Scenes.Lobby);
+            SceneManager.LoadScene(Scenes.OnlineLobby);
             Frames(3);
             var props = new ExitGames.Client.Photon.Hashtable { { "openToFriends", true }, { "openToRandoms", false } };
             Room room = PhotonHost.CreateRemoteRoom("1234", new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props });
