@@ -126,12 +126,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheGoldRoomsNameJoinsTheGoldRoomWhenItIsOpen()
+        public void TheGoldRoomsNameJoinsTheGoldRoomWhenItExists()
         {
             GoToOnlineOptions();
             PressMenu("UIVertical", 0, 2);
             PressMenu("Confirm");
-            Assert.Equal(LocalizedText.GetText(276), TryJoin("gold", ""));
+            Assert.Equal(LocalizedText.GetText(276), TryJoin("gold", ""));  // no gold room open: refused with its message
 
             Room gold = PhotonHost.CreateRemoteRoom(NetworkManager.goldRoomName, FriendsRoomOptions(""), region: NetworkManager.goldRoomRegion);
             Assert.Null(TryJoin("gold", ""));
