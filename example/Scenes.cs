@@ -28,6 +28,11 @@ public static partial class Scenes
     /// <summary>Break the targets: the target maps (the last unlocks at level LockedTargetLevel, the reward of that level).</summary>
     public const int TargetMaps = 7, TargetsPerMap = 6, LockedTargetLevel = 1;
     public static Playlist targetPlaylist;
+    /// <summary>The modifier locked until a level (the reward of that level).</summary>
+    public const int JetpackLevel = 5;
+    /// <summary>The last level the game counts to (SaveData.IncrementLevelTo30, the level achievements).</summary>
+    public const int MaxLevel = 30;
+    public static PostProcessingProfile cameraProfile, guiCameraProfile;
 
     // ---- prefabs made by RegisterAll ----
     public static GameObject gameManagerPrefab, guiManagerPrefab, particleManagerPrefab, musicManagerPrefab,
@@ -327,6 +332,11 @@ public static partial class Scenes
             o.crateWeight = 1f;
             modObjects.Add(o);
         }
+        modObjects.First(o => o.type == ModManager.Mod.Jetpack).unlockedAtLevel = JetpackLevel;
+
+        // the post-processing profiles, one asset each that every scene's camera (and every GUI camera) shares
+        cameraProfile = Asset<PostProcessingProfile>("Profile");
+        guiCameraProfile = Asset<PostProcessingProfile>("GUIProfile");
     }
 
     // =====================================================================================
@@ -775,6 +785,9 @@ public static partial class Scenes
     /// <summary>The pause menu with its options screen: the title's "options" screen is this one (PauseMenu.GoToOptionsFromTitle).</summary>
     static PauseMenu MakePauseMenu(Transform parent)
     {
+        // the options screen's objects start with the scene (the saved settings apply at once), before the
+        // pause menu's Start hides the screen
+        GameObject optionsScreen = MakeOptionsScreen(parent);
         var pause = Make<PauseMenu>("PauseMenu", parent);
         pause.centerPos = Vector2.zero;
         pause.startPos = new Vector2(0f, 1200f);
@@ -799,7 +812,7 @@ public static partial class Scenes
             Option<QuitOption>("Quit", main).gameObject,
         };
 
-        pause.optionsMenu = MakeOptionsScreen(pause.transform);
+        pause.optionsMenu = optionsScreen;
 
         var reconnect = Make<ReconnectPlayerPanel>("ReconnectPanel", pause.transform, false);
         pause.reconnectPanel = reconnect.gameObject;
@@ -839,13 +852,19 @@ public static partial class Scenes
         list.Add(foliage);
         list.Add(ValueOption<MonoOption>("Surround", t, out value)); ((MonoOption)list[list.Count - 1]).text = value;
         list.Add(ValueOption<OnlineEmoteTextOption>("OnlineEmoteText", t, out value)); ((OnlineEmoteTextOption)list[list.Count - 1]).text = value;
+        var language = ValueOption<LanguageOption>("Language", t, out value);
+        language.text = value;
+        language.languageNameIndex = 384;
+        list.Add(language);
+        list.Add(ValueOption<ScreenshakeOption>("Screenshake", t, out value)); ((ScreenshakeOption)list[list.Count - 1]).text = value;
+        list.Add(ValueOption<RumbleOption>("Rumble", t, out value)); ((RumbleOption)list[list.Count - 1]).text = value;
         var username = Option<UsernameOption>("Username", t);
         Add<TMP_InputField>(username.gameObject);
         username.menu = menu;
         menu.usernameOption = username;
         list.Add(username);
-        // the keyboard's keys: whose keys they are, a key per action, the default keys; the context action
-        // (ContextAction1) shows them on the controls screen
+        // the keyboard's keys: whose keys they are, a key per action, the default keys (the lobby's context action
+        // shows them on the controls screen)
         var pick = Option<PickPlayerOption>("PickPlayer", t);
         pick.players = new[] { 0, 0, 1 };
         pick.layouts = new[] { 0, 1, 0 };
@@ -861,8 +880,6 @@ public static partial class Scenes
             list.Add(rebind);
         }
         list.Add(Option<DefaultControlsOption>("DefaultControls", t));
-        menu.contextAction = true;
-        menu.contextScreen = MainMenuManager.Screens.controls;
         menu.options = list.ToArray();
         SetTabs(tabs, menu);
         return tabs.gameObject;
@@ -921,7 +938,7 @@ public static partial class Scenes
         var cam = Add<UnityEngine.Camera>(go);
         cam.orthographic = true;
         cam.orthographicSize = 14f;
-        Add<PostProcessingBehaviour>(go).profile = Asset<PostProcessingProfile>("Profile");
+        Add<PostProcessingBehaviour>(go).profile = cameraProfile;
         Add<CameraFit>(go);
         CameraController cc = null;
         if (settings != null)
@@ -936,7 +953,7 @@ public static partial class Scenes
 
         var gui = Obj("GUI Camera");
         Add<UnityEngine.Camera>(gui).orthographic = true;
-        Add<PostProcessingBehaviour>(gui).profile = Asset<PostProcessingProfile>("GUIProfile");
+        Add<PostProcessingBehaviour>(gui).profile = guiCameraProfile;
         Add<GUICameraScript>(gui);
         return cc;
     }
@@ -1254,11 +1271,24 @@ public static partial class Scenes
         e.fade = UnityEngine.Object.FindObjectOfType<Fade>();
         e.levelDisplay = Make<DisplayLevelNum>("LevelNum", go.transform);
         Add<TextMeshProUGUI>(e.levelDisplay.gameObject);
-        e.rewards = new Reward[10];
+        // a reward for each level up to the last the game counts (its level achievements go to 30), of the kind
+        // that unlocks at that level; chips where nothing does
+        e.rewards = new Reward[MaxLevel + 1];
         for (int i = 0; i < e.rewards.Length; i++)
-            e.rewards[i] = new Reward { type = i == LockedTargetLevel ? Reward.RewardType.Target : Reward.RewardType.Mod, rewardImage = new Sprite { name = "Reward" + i } };
+            e.rewards[i] = new Reward { type = RewardAt(i), rewardImage = new Sprite { name = "Reward" + i } };
         Parts(e);
         go.SetActive(true);
+    }
+
+    /// <summary>What unlocks at a level among the start's characters, playlists, maps and modifiers.</summary>
+    static Reward.RewardType RewardAt(int level)
+    {
+        if (level > 0 && characters.Any(c => c.unlockedAtLevel == level)) return Reward.RewardType.Santi;
+        if (level > 0 && playlists.Any(p => p.unlockedAtLevel == level)) return Reward.RewardType.Zone;
+        if (level > 0 && targetPlaylist.maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Target;
+        if (level > 0 && maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Map;
+        if (level > 0 && modObjects.Any(o => o.unlockedAtLevel == level)) return Reward.RewardType.Mod;
+        return Reward.RewardType.Chips;
     }
 
     /// <summary>The controls screen: the first player's keyboard keys (the options rebind them), over the lobby.</summary>

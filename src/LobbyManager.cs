@@ -48,6 +48,7 @@ public class LobbyManager : Photon.PunBehaviour
 
     private const int infoSlots = 4;
     private const string dropInAction = "DropIn";
+    private const string controlsAction = "ContextAction2";
 
     private float dropInsLockedUntil = -1f;
     private int dropInFrame = -1;
@@ -86,6 +87,32 @@ public class LobbyManager : Photon.PunBehaviour
         }
     }
 
+    /// <summary>
+    /// Players back from a match keep their PlayerData (it outlives the scene): each takes the next
+    /// panel again, in player order, with its character and CPU difficulty, and its tank spawns on
+    /// it without the lock-in chirp. Going back to the title, the menu has dropped them already.
+    /// </summary>
+    void Start()
+    {
+        if (NetworkManager.Online() || GameManager.instance == null)
+        {
+            return;
+        }
+
+        int next = 0;
+        foreach (PlayerData d in GameManager.instance.activePlayers.ToArray())
+        {
+            if (d == null || d.miniMe || d.character == null || d.panel != null || next >= panels.Length)
+            {
+                continue;
+            }
+
+            LobbyPanel panel = panels[next++];
+            panel.Assign(d);
+            panel.Spawn(null, false);
+        }
+    }
+
     void OnDestroy()
     {
         if (instance == this)
@@ -105,6 +132,14 @@ public class LobbyManager : Photon.PunBehaviour
 
         SplitKeyboard();
         TestDropIn(false);
+
+        // The lobby's context action shows the controls screen, which backs out to the lobby again
+        // on Cancel or the same action. (The mods button takes a held ContextAction1 here.)
+        if (active && !SceneLoader.loading && UIControls.instance != null && UIControls.instance.controls.GetButtonDown(controlsAction))
+        {
+            FMODUnity.RuntimeManager.PlayOneShot("event:/UI_Soft_Confirm");
+            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.controls);
+        }
 
         if (justSpawned)
         {

@@ -672,7 +672,7 @@ public class LobbyPanel : Photon.PunBehaviour
 
             // lockSpawn (0.1 s after Assign) stops the same press that assigned the panel from
             // also cancelling or confirming.
-            if (!lockSpawn && data.controller.GetButtonDown("Cancel") && assigned && player == null)
+            if (!lockSpawn && assigned && player == null && data.controller.GetButtonDown("Cancel"))
             {
                 Unassign();
                 dropOutAmount = 0f;

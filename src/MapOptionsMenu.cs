@@ -328,6 +328,11 @@ public class MapOptionsMenu : MonoBehaviour {
         {
             FMODUnity.RuntimeManager.PlayOneShot("event:/UI_Soft_Confirm");
             MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.maps);
+            if (mapsTweaked)
+            {
+                mapsTweaked = false;
+                SaveLoad.Save();
+            }
         }
         if (UIControls.instance.controls.GetButtonDown("ContextAction4"))
         {

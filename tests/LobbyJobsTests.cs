@@ -479,7 +479,6 @@ namespace Game.Tests
             ModManager.SetModDict(new Dictionary<ModManager.Mod, bool>());
 
             Scenes.RegisterAll();
-            Scenes.modObjects.First(o => o.type == ModManager.Mod.Jetpack).unlockedAtLevel = 5;
         }
 
         /// <summary>Loads the save and the menu scene, back at the lobby screen.</summary>

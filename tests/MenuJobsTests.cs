@@ -347,8 +347,12 @@ namespace Game.Tests
             Key(KeyCode.B);
             Assert.Equal("B", Value(dropIn));
 
-            // the controls screen shows the first player's keys, the new one in its short box
-            Tap("ContextAction1");
+            // the lobby's context action shows the first player's keys on the controls screen, the new one in its
+            // short box; Cancel goes back to the lobby
+            Tap("Cancel");
+            Choose(Start, Entry<MultiplayerOption>(Start));
+            Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
+            Tap("ContextAction2");
             Assert.Equal(MainMenuManager.Screens.controls, MainMenuManager.currentScreen);
             ControlsScreen controls = UnityEngine.Object.FindObjectOfType<ControlsScreen>();
             Assert.True(controls.visuals.activeSelf);
@@ -380,9 +384,12 @@ namespace Game.Tests
             OpenOptions();
             Choose(Options, Entry<DefaultControlsOption>(Options));
             Assert.Equal("Space", Value(dropIn));
-            Tap("ContextAction1");
+            Tap("Cancel");
+            Choose(Start, Entry<MultiplayerOption>(Start));
+            Tap("ContextAction2");
             Assert.Equal("Space", KeyShown(controls, "KeyDropIn"));
             Tap("Cancel");
+            Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Key(KeyCode.B);
             Assert.False(first.assigned);
         }
