@@ -83,6 +83,15 @@ namespace Game.Tests
             Assert.True(aTank == null);
             Assert.True(a.dropInPrompt.gameObject.activeSelf);
             Assert.Equal(2, GameManager.instance.activePlayers.Count);
+            Assert.DoesNotContain("Exception:", log.ToString());
+
+            // the pad drops in again on the freed panel, and drops out before locking in
+            LobbyWorld.Tap(2, "DropIn");
+            Frames(10);
+            Assert.True(a.assigned);
+            LobbyWorld.Tap(2, "Cancel");
+            Assert.False(a.assigned);
+            Assert.Equal(2, GameManager.instance.activePlayers.Count);
 
             // b locks in: everyone left is in, and the map screen opens
             LobbyWorld.Tap(3, "DropIn");
@@ -123,6 +132,20 @@ namespace Game.Tests
             Assert.False(human.assigned);
             Assert.True(bot.assigned);
             Assert.NotNull(bot.player);
+
+            // back in the lobby from a match, the CPU takes a panel again as a CPU of its difficulty, its tank spawned
+            PlayerData cpu = bot.data;
+            int character = bot.charNum;
+            GameManager.instance.ReturnToLobby();
+            for (int i = 0; i < 300 && (LobbyManager.instance == lobby || LobbyManager.instance == null); i++) EngineHost.RunFrame();
+            Frames(10);
+            LobbyPanel again = LobbyManager.instance.panels[0];
+            Assert.Same(cpu, again.data);
+            Assert.True(again.assigned && again.botMode);
+            Assert.Equal(character, again.charNum);
+            Assert.Equal(cpu.botDifficulty, again.botDifficulty);
+            Assert.Same(cpu, again.player.GetComponent<Player>().data);
+            Assert.IsType<TANKS.PlayerControlsBot>(cpu.controls);
         }
 
         [Fact]
@@ -361,6 +384,8 @@ namespace Game.Tests
             Assert.Equal(Color.gray, first.GetComponent<Image>().color);
             LobbyWorld.Tap(2, "Cancel");
             Assert.Equal(MainMenuManager.Screens.maps, MainMenuManager.currentScreen);
+            // leaving the grid after the change saves it, so a game quit here keeps the map off
+            Assert.Contains("map 0 0 0 0", System.IO.File.ReadAllText(SaveLoad.GetPath()));
             Frames(10);
 
             // launched, the playlist plays its first map still on

@@ -263,6 +263,27 @@ namespace Game.Tests
             Frames(5);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.startingScreen);
             Assert.All(players, p => Assert.Equal(0, p.score));
+
+            // back in the lobby each player sits on a panel again, its tank spawned; a pad nobody holds still
+            // drops in, but a returning player's does not take a second panel
+            LobbyPanel[] panels = LobbyManager.instance.panels;
+            for (int i = 0; i < players.Count; i++)
+            {
+                Assert.Same(players[i], panels[i].data);
+                Assert.Equal(i, panels[i].charNum);
+                Assert.NotNull(panels[i].player);
+                Assert.Same(players[i].player.gameObject, panels[i].player);
+            }
+            InputHost.Tap(2, "DropIn");
+            Frames(2);
+            Assert.False(panels[3].assigned);
+
+            // everyone is in: the maps open, and the same players play the next match
+            Assert.True(Until(() => MainMenuManager.currentScreen == MainMenuManager.Screens.maps && MapSelector.instance.active));
+            Assert.True(PressUntil(0, "Confirm", () => Active() != Scenes.Lobby && GameManager.instance.levelInitialized));
+            Assert.Equal(players, GameManager.instance.activePlayers);
+            Play(players);
+            Assert.DoesNotContain("Exception:", log.ToString());
             SaveData.current = null;
             Assert.True(SaveLoad.Load());
             Assert.Equal(1, SaveData.GetInt("gamesPlayed"));
