@@ -67,6 +67,9 @@ namespace Game.Tests
             BasicMenu.optionsDirty = false;
             PickPlayerOption.playerID = PickPlayerOption.layoutID = 0;
             Shader.globalMaximumLOD = int.MaxValue;
+            LocalizedText.currentLanguageIndex = 0;
+            ShakeManager.shakeEnabled = true;
+            Player.rumblerEnabled = false;
             InputPoller.mapper.Stop();
             typeof(InputPoller).GetField("lastMappedFrame", Hidden).SetValue(null, -1);
             AchievementManager.disableAchievements = false;

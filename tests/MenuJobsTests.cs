@@ -93,6 +93,17 @@ namespace Game.Tests
             Assert.Equal(MainMenuManager.Screens.options, MainMenuManager.currentScreen);
         }
 
+        /// <summary>The scene's camera and the GUI camera smooth with the highest FXAA preset.</summary>
+        protected static void AssertHighAntialiasing()
+        {
+            foreach (Camera c in new[] { CameraController.GetCamera(), GUICameraScript.instance.cam })
+            {
+                AntialiasingModel model = c.GetComponent<PostProcessingBehaviour>().profile.antialiasing;
+                Assert.True(model.enabled);
+                Assert.Equal(AntialiasingModel.FxaaPreset.ExtremeQuality, model.settings.fxaaSettings.preset);
+            }
+        }
+
         protected static float Volume(Bus bus)
         {
             bus.getVolume(out float v);
@@ -156,7 +167,11 @@ namespace Game.Tests
             Choose(Options, music);
             Tap("Confirm");
             Choose(Options, Entry<FrameCapOption>(Options));
+            Choose(Options, Entry<AntialiasingOption>(Options));
             Choose(Options, Entry<AnimatedGrassOption>(Options));
+            Choose(Options, Entry<LanguageOption>(Options));
+            Choose(Options, Entry<ScreenshakeOption>(Options));
+            Choose(Options, Entry<RumbleOption>(Options));
             UsernameOption name = Entry<UsernameOption>(Options);
             Choose(Options, name);
             name.input.text = "Ann Lee";
@@ -178,7 +193,21 @@ namespace Game.Tests
             Assert.Equal(0.1f, Volume(MusicManager.instance.musicBus), 3);
             Assert.Equal(90, Application.targetFrameRate);
             Assert.Equal(AnimatedGrassOption.lowLOD, Shader.globalMaximumLOD);
+            Assert.Equal(LocalizedText.Language.Spanish, LocalizedText.GetCurrentLanguage());
+            Assert.False(ShakeManager.shakeEnabled);
+            Assert.False(Player.rumblerEnabled);
+            // high anti-aliasing on the menu's cameras before the options open, and on the next scene's
+            AssertHighAntialiasing();
+            SceneManager.LoadScene(Scenes.Credits);
+            Frames(2);
+            AssertHighAntialiasing();
+            SceneManager.LoadScene(Scenes.Lobby);
+            Frames(30);
             OpenOptions();
+            Assert.Equal("HIGH", Value(Entry<AntialiasingOption>(Options)));
+            Assert.Equal("SPANISH", Value(Entry<LanguageOption>(Options)));
+            Assert.Equal("OFF", Value(Entry<ScreenshakeOption>(Options)));
+            Assert.Equal("OFF", Value(Entry<RumbleOption>(Options)));
             Assert.Equal("OFF", Value(Entry<AnimatedGrassOption>(Options)));
             music = Options.options.OfType<VolumeOption>().First(v => v.type == VolumeOption.VolumeType.Music);
             Assert.Equal("10%", Value(music));
@@ -274,12 +303,7 @@ namespace Game.Tests
             AntialiasingOption aa = Entry<AntialiasingOption>(Options);
             Choose(Options, aa);
             Assert.Equal("HIGH", Value(aa));
-            foreach (Camera c in new[] { cam, GUICameraScript.instance.cam })
-            {
-                AntialiasingModel model = c.GetComponent<PostProcessingBehaviour>().profile.antialiasing;
-                Assert.True(model.enabled);
-                Assert.Equal(AntialiasingModel.FxaaPreset.ExtremeQuality, model.settings.fxaaSettings.preset);
-            }
+            AssertHighAntialiasing();
             Tap("Confirm");
             Assert.Equal("OFF", Value(aa));
             Assert.False(cam.GetComponent<PostProcessingBehaviour>().profile.antialiasing.enabled);
@@ -310,6 +334,25 @@ namespace Game.Tests
             GUIManager.instance.AddToChat("BOB", 0, 1);
             Assert.False(GUIManager.instance.chatBox.activeSelf);
 
+            // the language steps from English to Spanish: the texts shown are read from its column
+            LanguageOption language = Entry<LanguageOption>(Options);
+            Assert.Equal("ENGLISH", Value(language));
+            Choose(Options, language);
+            Assert.Equal(LocalizedText.Language.Spanish, LocalizedText.GetCurrentLanguage());
+            Assert.Equal("SPANISH", Value(language));
+
+            // screen shake off: a blast no longer moves the camera
+            Choose(Options, Entry<ScreenshakeOption>(Options));
+            Assert.Equal("OFF", Value(Entry<ScreenshakeOption>(Options)));
+            ShakeManager shake = cam.GetComponent<ShakeManager>();
+            shake.Shake(2f);
+            Assert.Equal(Vector2.zero, shake.GetShakeVector());
+
+            // rumble off: a pad player's tank no longer shakes the pad
+            Choose(Options, Entry<RumbleOption>(Options));
+            Assert.Equal("OFF", Value(Entry<RumbleOption>(Options)));
+            Assert.False(Player.rumblerEnabled);
+
             // the name field emptied: closing the options saves (the save icon shows) but keeps the old name
             UsernameOption name = Entry<UsernameOption>(Options);
             Tap("UIVertical");
@@ -325,7 +368,8 @@ namespace Game.Tests
             Assert.Contains("string username Ann", File.ReadAllText(SaveLoad.GetPath()));
             string settings = File.ReadAllText(SettingsData.GetPath());
             foreach (string line in new[] { "int masterVolSetting 10", "int frameCapSetting -1", "int antiAliasSetting 0",
-                         "bool grassSetting 0", "bool surroundSetting 0", "bool onlineEmoteTextSetting 0" })
+                         "bool grassSetting 0", "bool surroundSetting 0", "bool onlineEmoteTextSetting 0",
+                         "int languageSetting 1", "bool shakeSetting 0", "bool rumbleSetting 0" })
                 Assert.Contains(line, settings);
         }
     }

@@ -332,7 +332,26 @@ namespace Game.Tests
             Assert.Equal(0, SaveData.current.GetCurrentExp());
             Assert.Equal(0, GameManager.queuedExp);
 
-            // at level 9 of 10 rewards nothing further is shown, kept or taken from the queue
+            // past level 9 the levels go on: level 10 shows its reward, the character it unlocks, and the first
+            // level achievement unlocks
+            SaveData.current.level = 9;
+            GameManager.queuedExp = SaveData.current.GetExpFromCurrentLevelToNextLevel(9);
+            ExpMenu.LevellingUp = false;
+            SceneManager.LoadScene(Scenes.Lobby);
+            Frames(2);
+            Assert.True(ExpMenu.LevellingUp);
+            Assert.Equal(10, SaveData.current.GetCurrentLevel());
+            Assert.True(Facepunch.Steamworks.Client.Instance.Achievements.Find("Pilot's License").State);
+            Assert.False(Facepunch.Steamworks.Client.Instance.Achievements.Find("Certified Skydog").State);
+            Assert.True(Until(() => Panel.skipButton.activeSelf, 600));
+            Assert.Equal(LocalizedText.GetText(236), Panel.levelUpText.text);
+            Assert.True(Panel.santiReward.activeSelf);
+            Tap("Confirm");
+            Assert.False(ExpMenu.LevellingUp);
+
+            // at the last level the game counts (the last level achievement's), nothing further is shown, kept or
+            // taken from the queue
+            Assert.Equal(Scenes.MaxLevel + 1, Panel.rewards.Length);
             SaveData.current.level = Panel.rewards.Length - 1;
             GameManager.queuedExp = 100;
             ExpMenu.LevellingUp = false;
