@@ -123,6 +123,15 @@ public class LobbyManager : Photon.PunBehaviour
 
     void Update()
     {
+        // The lobby's context action shows the controls screen, which backs out to the lobby again
+        // on Cancel or the same action (the mods button takes a held ContextAction1 here). It reads
+        // last frame's active, so the press that backed out of the controls screen does not reopen it.
+        if (active && !SceneLoader.loading && UIControls.instance != null && UIControls.instance.controls.GetButtonDown(controlsAction))
+        {
+            FMODUnity.RuntimeManager.PlayOneShot("event:/UI_Soft_Confirm");
+            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.controls);
+        }
+
         active = MainMenuManager.currentScreen == MainMenuManager.Screens.lobby && !ExpMenu.LevellingUp;
 
         if (NetworkManager.Online() && PhotonNetwork.isMasterClient)
@@ -132,14 +141,6 @@ public class LobbyManager : Photon.PunBehaviour
 
         SplitKeyboard();
         TestDropIn(false);
-
-        // The lobby's context action shows the controls screen, which backs out to the lobby again
-        // on Cancel or the same action. (The mods button takes a held ContextAction1 here.)
-        if (active && !SceneLoader.loading && UIControls.instance != null && UIControls.instance.controls.GetButtonDown(controlsAction))
-        {
-            FMODUnity.RuntimeManager.PlayOneShot("event:/UI_Soft_Confirm");
-            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.controls);
-        }
 
         if (justSpawned)
         {

@@ -432,7 +432,7 @@ namespace Game.Tests
             Choose(Start, Entry<MultiplayerOption>(Start));
             Tap("ContextAction2");
             Assert.Equal("Space", KeyShown(controls, "KeyDropIn"));
-            Tap("Cancel");
+            Tap("ContextAction2");
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Key(KeyCode.B);
             Assert.False(first.assigned);
