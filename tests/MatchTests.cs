@@ -15,7 +15,8 @@ namespace Game.Tests
     /// A local match (issue 13, jobs 9, 10, 26): launched from the lobby, the players spawn on the
     /// map, the countdown frees them, kills and last-man-standing score, the scoreboard stamps the
     /// points, the match ends at the score to win, the win screen raises the podium, hands out
-    /// medals and experience and goes back to the lobby; with the Drinking mod the corked players
+    /// medals and experience and goes back to the lobby, where the same players sit on their panels and
+    /// play again; with the Drinking mod the corked players
     /// are told to drink.
     /// </summary>
     public class MatchTests : GameTest
@@ -264,8 +265,8 @@ namespace Game.Tests
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.startingScreen);
             Assert.All(players, p => Assert.Equal(0, p.score));
 
-            // back in the lobby each player sits on a panel again, its tank spawned; a pad nobody holds still
-            // drops in, but a returning player's does not take a second panel
+            // back in the lobby each player sits on a panel again, its tank spawned; a returning player's pad
+            // takes no second panel
             LobbyPanel[] panels = LobbyManager.instance.panels;
             for (int i = 0; i < players.Count; i++)
             {
