@@ -15,7 +15,8 @@ namespace Game.Tests
     /// A local match (jobs 9, 10, 26): launched from the lobby, the players spawn on the
     /// map, the countdown frees them, kills and last-man-standing score, the scoreboard stamps the
     /// points, the match ends at the score to win, the win screen raises the podium, hands out
-    /// medals and experience and goes back to the lobby; with the Drinking mod the corked players
+    /// medals and experience and goes back to the lobby, where the same players sit on their panels and
+    /// play again; with the Drinking mod the corked players
     /// are told to drink.
     /// </summary>
     public class MatchTests : GameTest
@@ -263,6 +264,27 @@ namespace Game.Tests
             Frames(5);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.startingScreen);
             Assert.All(players, p => Assert.Equal(0, p.score));
+
+            // back in the lobby each player sits on a panel again, its tank spawned; a returning player's pad
+            // takes no second panel
+            LobbyPanel[] panels = LobbyManager.instance.panels;
+            for (int i = 0; i < players.Count; i++)
+            {
+                Assert.Same(players[i], panels[i].data);
+                Assert.Equal(i, panels[i].charNum);
+                Assert.NotNull(panels[i].player);
+                Assert.Same(players[i].player.gameObject, panels[i].player);
+            }
+            InputHost.Tap(2, "DropIn");
+            Frames(2);
+            Assert.False(panels[3].assigned);
+
+            // everyone is in: the maps open, and the same players play the next match
+            Assert.True(Until(() => MainMenuManager.currentScreen == MainMenuManager.Screens.maps && MapSelector.instance.active));
+            Assert.True(PressUntil(0, "Confirm", () => Active() != Scenes.Lobby && GameManager.instance.levelInitialized));
+            Assert.Equal(players, GameManager.instance.activePlayers);
+            Play(players);
+            Assert.DoesNotContain("Exception:", log.ToString());
             SaveData.current = null;
             Assert.True(SaveLoad.Load());
             Assert.Equal(1, SaveData.GetInt("gamesPlayed"));
