@@ -40,12 +40,13 @@ public static partial class Scenes
     {
         MakeAssets();
         MakePrefabs();
+        MakeMatchPrefabs();
         EngineHost.RegisterScene(Boot, BuildBoot);
         EngineHost.RegisterScene(Lobby, BuildLobby);
         EngineHost.RegisterScene(Credits, BuildCredits);
         EngineHost.RegisterScene(Tutorial, BuildTutorial);
         EngineHost.RegisterScene("Winner", BuildWinner);
-        foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildArena);
+        foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildMatchMap);
         foreach (Map m in targetPlaylist.maps) EngineHost.RegisterScene(m.scenePath, BuildTargetMap);
         // what PhotonNetwork.Instantiate makes by name
         EngineHost.RegisterResource("Player", tankPrefab);
@@ -341,10 +342,11 @@ public static partial class Scenes
         explosionPrefab = EngineHost.CreatePrefab("Explosion");
         var boom = Add<ExplosionScript>(explosionPrefab);
         boom.boopRadius = 6f;
-        boom.killRadius = 2f;
         boom.pushForce = 500f;
         boom.maxStunTime = 0.5f;
-        boom.boopLayers = LayerMask.GetMask("Default", "Parts", "DynamicCrate");
+        boom.killRadius = 3f;
+        // what a blast reaches: tank bodies (on layers 11 and 13 while they play), crates, props and destructible ground
+        boom.boopLayers = LayerMask.GetMask("Default", "Parts", "DynamicCrate", "KinematicCrate", "TerrainIsland", "Terrain") | (1 << TankNoClipLayer) | (1 << TankClipLayer);
         boom.killBlockLayers = terrain;
         Parts(boom);
 
@@ -1324,6 +1326,7 @@ public static partial class Scenes
         mods.medCrateSpawnTimeMin = 5f; mods.medCrateSpawnTimeMax = 8f;
         mods.highCrateSpawnTimeMin = 2f; mods.highCrateSpawnTimeMax = 4f;
         mods.crateInitialDelayMin = 2f; mods.crateInitialDelayMax = 4f;
+        mods.crateSettings = crateSettings;
         return mods;
     }
 

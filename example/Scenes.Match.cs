@@ -1,0 +1,189 @@
+// The host's part of the engine: what a match reads beyond the tank itself (Scenes.cs): the tank's cannon, shield,
+// laser and emotes, the stun values, the crates, mines and their settings, the destructible ground, the camera
+// zone and the prefabs online play instantiates by name.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    /// <summary>The layers a tank's body is put on while it plays (Player.UpdateClipping): no-clip 11, clip 13.</summary>
+    public const int TankNoClipLayer = 11, TankClipLayer = 13;
+
+    // ---- made by MakeMatchPrefabs ----
+    public static GameObject minePrefab, crateMinePrefab, tinyMinePrefab, itemCratePrefab, terrainDestroyPrefab;
+    public static ItemCrateSettings crateSettings;
+
+    /// <summary>The mods a crate can hold: those a tank picks up for itself.</summary>
+    public static readonly ModManager.Mod[] CrateMods =
+    {
+        ModManager.Mod.BigTanks, ModManager.Mod.LittleTanks, ModManager.Mod.FastTanks, ModManager.Mod.Jetpack,
+        ModManager.Mod.ShieldPickup, ModManager.Mod.BigShells, ModManager.Mod.DoubleShot, ModManager.Mod.BouncyShells,
+    };
+
+    /// <summary>A closed circle of n points, the outline a blast cuts out of destructible ground.</summary>
+    static Vector2[] Circle(float radius, int n = 16)
+    {
+        var points = new Vector2[n];
+        for (int i = 0; i < n; i++) points[i] = new Vector2(Mathf.Cos(i * 2f * Mathf.PI / n), Mathf.Sin(i * 2f * Mathf.PI / n)) * radius;
+        return points;
+    }
+
+    static void MakeMatchPrefabs()
+    {
+        int terrain = LayerMask.GetMask("Terrain", "TerrainIsland", "TerrainNoTexture", "TerrainShellPassthrough", "KinematicCrate", "DynamicCrate", "CrateNoStick");
+
+        // the blast's outline, a circle of its kill radius, is the shape it cuts out of destructible ground
+        var boom = explosionPrefab.GetComponent<ExplosionScript>();
+        var blast = Add<PolygonCollider2D>(explosionPrefab);
+        blast.isTrigger = true;
+        blast.points = Circle(boom.killRadius);
+
+        var player = tankPrefab.GetComponent<Player>();
+        PlayerOptions settings = player.settings;
+        settings.minHitStunTime = 0.3f;
+        settings.maxHitStunTime = 1f;
+        settings.maxHitVelocity = 30f;
+
+        var shell = shellPrefab.GetComponent<ShellScript>();
+        shell.settings = settings;
+        shell.physicalCollider = shellPrefab.GetComponent<CircleCollider2D>();
+        shell.explodeLayer = terrain;
+        shell.deadlyFrames = 3;
+        shell.defaultGrav = 1f;
+
+        // the cannon stands on the hull's top, the muzzle at its tip (Parts left both at the pivot, in the ground)
+        player.cannon.transform.localPosition = new Vector3(0f, 1f, 0f);
+        player.shellSpawn.SetParent(player.cannon.transform, false);
+        player.shellSpawn.localPosition = new Vector3(0f, 1.5f, 0f);
+        player.grappleSpawn.SetParent(player.cannon.transform, false);
+        player.grappleSpawn.localPosition = new Vector3(0f, 1.2f, 0f);
+        var view = tankViewPrefab.GetComponent<TankViewUtility>();
+        view.cannon.transform.localPosition = new Vector3(0f, 1f, 0f);
+        view.shellSpawn.localPosition = new Vector3(0f, 1.5f, 0f);
+
+        player.shieldPrefab = EngineHost.CreatePrefab("Shield");
+        Add<MeshRenderer>(player.shieldPrefab);
+        player.laser = EngineHost.CreatePrefab("Laser");
+        Add<LineRenderer>(player.laser);
+        Add<Laser>(player.laser);
+        var particles = tankPrefab.GetComponentInChildren<PlayerParticles>(true);
+        particles.emotesGameObject = EngineHost.CreatePrefab("Emotes");
+        var emotes = Add<Emotes>(particles.emotesGameObject);
+        emotes.emotesParticles = new ParticleSystem[8];
+        for (int i = 0; i < emotes.emotesParticles.Length; i++) emotes.emotesParticles[i] = Make<ParticleSystem>("Emote" + i, particles.emotesGameObject.transform);
+
+        // a CPU's brain also waits a while before it picks another target or runs from danger
+        foreach (GameObject b in playerDataPrefab.GetComponent<PlayerData>().botBrains)
+        {
+            var brain = b.GetComponent<TANKS.TorsaZo>();
+            brain.moveDelayMin = 0.2f; brain.moveDelayMax = 0.6f;
+            brain.escapeDelayMin = 0f; brain.escapeDelayMax = 0.1f;
+        }
+
+        // mines: a prop of the maps, and the crate's traps, which start armed
+        minePrefab = Mine("Mine", false);
+        crateMinePrefab = Mine("MineCrate", true);
+        tinyMinePrefab = Mine("MineCrateTiny", true);
+        tinyMinePrefab.transform.localScale = Vector3.one * 0.5f;
+
+        // the crate: its trigger, its traps, the label it pops and the mods it may hold
+        itemCratePrefab = EngineHost.CreatePrefab("ItemCrate");
+        Add<PhotonView>(itemCratePrefab);
+        Add<Rigidbody2D>(itemCratePrefab);
+        Add<BoxCollider2D>(itemCratePrefab).size = new Vector2(2f, 2f);
+        var crate = Add<ItemCrate>(itemCratePrefab);
+        crate.trigger = Make<BoxCollider2D>("Trigger", itemCratePrefab.transform);
+        crate.trigger.isTrigger = true;
+        crate.mine = crateMinePrefab;
+        crate.tinyMine = tinyMinePrefab;
+        crate.tinyMineSpots = new[] { Obj("Spot0", itemCratePrefab.transform).transform, Obj("Spot1", itemCratePrefab.transform).transform };
+        crate.tinyMineSpots[0].localPosition = new Vector3(-1f, 0f, 0f);
+        crate.tinyMineSpots[1].localPosition = new Vector3(1f, 0f, 0f);
+        crate.sprites = new[] { new Sprite { name = "Crate" } };
+        crate.spawnDelay = 0.5f;
+        crate.waterLayer = LayerMask.GetMask("Water");
+        crate.playerLayer = (1 << TankNoClipLayer) | (1 << TankClipLayer);
+        Parts(crate, "miniMeBrain", "POWExplosion", "targetPrefab");
+        Make<SpriteRenderer>("Icon", crate.textPrefab.transform);
+        Add<ItemText>(crate.textPrefab);
+        crate.POWExplosion = explosionPrefab;
+        crate.targetPrefab = afterlifePrefab.GetComponent<AfterlifeTarget>().targetPrefab;
+        crateSettings = Asset<ItemCrateSettings>("CrateSettings");
+        crateSettings.badCrateChance = 0.2f;
+        crateSettings.crateMods = new List<ModObject>();
+        foreach (ModManager.Mod m in CrateMods) crateSettings.crateMods.Add(modObjects.Find(o => o.type == m));
+        crate.settings = crateSettings;
+        var gm = gameManagerPrefab.GetComponent<GameManager>();
+        gm.itemCrate = itemCratePrefab;
+        gm.crateSpawnBlockerLayers = terrain;
+        gm.maxCrateSpawnHeight = 100f;
+
+        // what online play cuts out of the ground, by size (radius 2.5, 3.5, 7)
+        terrainDestroyPrefab = EngineHost.CreatePrefab("NetworkedTerrainDestroy");
+        Add<PhotonView>(terrainDestroyPrefab);
+        var cut = Add<NetworkedTerrainDestroy>(terrainDestroyPrefab);
+        cut.destructibleLayers = LayerMask.GetMask("TerrainIsland");
+        cut.colliders = new PolygonCollider2D[3];
+        float[] radii = { 2.5f, 3.5f, 7f };
+        for (int i = 0; i < 3; i++)
+        {
+            cut.colliders[i] = Make<PolygonCollider2D>("Size" + i, terrainDestroyPrefab.transform);
+            cut.colliders[i].isTrigger = true;
+            cut.colliders[i].points = Circle(radii[i]);
+        }
+
+        // the playlists' maps are framed by the tracking camera
+        foreach (Map m in maps) m.cameraTracking = true;
+
+        // what PhotonNetwork.Instantiate makes by name in a match
+        GameObject bombTarget = afterlifePrefab.GetComponent<AfterlifeTarget>().targetPrefab;
+        EngineHost.RegisterResource("ItemCrate", itemCratePrefab);
+        EngineHost.RegisterResource("MineCrate", crateMinePrefab);
+        EngineHost.RegisterResource("MineCrateTiny", tinyMinePrefab);
+        EngineHost.RegisterResource("BombTarget", bombTarget);
+        EngineHost.RegisterResource("PlayerBombTarget", bombTarget);
+        EngineHost.RegisterResource("NetworkedTerrainDestroy", terrainDestroyPrefab);
+    }
+
+    static GameObject Mine(string name, bool armed)
+    {
+        GameObject go = EngineHost.CreatePrefab(name);
+        go.tag = "PhysicsObject";
+        Add<PhotonView>(go);
+        Add<Rigidbody2D>(go);
+        Anim(go);
+        Add<CircleCollider2D>(go).radius = 0.5f;
+        Add<SpriteRenderer>(go);
+        var mine = Add<MinePhysicsObject>(go);
+        mine.explosion = explosionPrefab;
+        mine.startActive = armed;
+        return go;
+    }
+
+    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine and a camera zone.</summary>
+    public static void BuildMatchMap()
+    {
+        BuildArena();
+        // the snow between the middle spawn points, on the ground
+        var snow = new GameObject("Snow");
+        snow.transform.position = new Vector3(0f, 0f, 0f);
+        snow.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(-3f, -1f), new Vector2(3f, -1f), new Vector2(3f, 1f), new Vector2(-3f, 1f) };
+        snow.AddComponent<MeshFilter>();
+        snow.AddComponent<MeshRenderer>();
+        snow.AddComponent<BezierPolygon>();
+        snow.AddComponent<DestructibleColliderToMesh>().notSnow = true;
+
+        var mine = UnityEngine.Object.Instantiate(minePrefab, new Vector3(12f, 0.5f, 0f), Quaternion.identity);
+        mine.name = "Mine";
+
+        // at the left end, the camera holds its height
+        var zone = Make<CameraZone>("CameraZone");
+        zone.transform.position = new Vector3(-26f, 5f, 0f);
+        var area = Add<BoxCollider2D>(zone.gameObject);
+        area.isTrigger = true;
+        area.size = new Vector2(8f, 20f);
+        zone.lockY = true;
+        zone.lockedPosition = new Vector3(0f, 10f, 0f);
+        zone.offset = new Vector3(3f, 0f, -14f);
+    }
+}
