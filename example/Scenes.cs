@@ -530,6 +530,7 @@ public static partial class Scenes
         Add<PhotonView>(playerDataPrefab);
         var data = Add<PlayerData>(playerDataPrefab);
         data.emotePrefab = emoteWheelPrefab;
+        data.settings = tankPrefab.GetComponent<Player>().settings;   // the shell tuning a champagne cork reads
         // a CPU player's brain per difficulty (1 to 3): slower and less precise at the easy end
         data.botBrains = new GameObject[3];
         for (int i = 0; i < 3; i++)
@@ -940,6 +941,7 @@ public static partial class Scenes
         Add<UnityEngine.Camera>(gui).orthographic = true;
         Add<PostProcessingBehaviour>(gui).profile = Asset<PostProcessingProfile>("GUIProfile");
         Add<GUICameraScript>(gui);
+        if (cc != null) cc.GUICam = gui.GetComponent<UnityEngine.Camera>();   // Australia turns it with the main camera
         return cc;
     }
 
@@ -1111,7 +1113,7 @@ public static partial class Scenes
         root.SetActive(true);
     }
 
-    /// <summary>The modifiers menu: a row each of modes, reloads, crates, blitz, save slots and presets.</summary>
+    /// <summary>The modifiers menu: a row each of modes, reloads, crates, the mods (MakeModRows), blitz, save slots and presets.</summary>
     static void MakeMutatorMenu()
     {
         var root = Obj("MutatorMenu", null, false);
@@ -1136,33 +1138,41 @@ public static partial class Scenes
         menu.lightSkin = palettes[0];
 
         var M = ModManager.Mod.NONE;
-        MutatorOption[] modes = Row(t, "Modes", Mutator<GameModeOption>(t, "Survivor", M), Mutator<GameModeOption>(t, "Headhunter", M));
+        MutatorOption[] modes = Row(t, "Modes", Mutator<GameModeOption>(t, "Survivor", M), Mutator<GameModeOption>(t, "Headhunter", M),
+            Mutator<GameModeOption>(t, "TeamAttack", M), Mutator<MutatorOption>(t, "FreezeTag", ModManager.Mod.FreezeTag));
         ((GameModeOption)modes[0]).mode = ModManager.GameMode.Survivor;
         ((GameModeOption)modes[1]).mode = ModManager.GameMode.Headhunter;
-        Group(t, modes);
+        ((GameModeOption)modes[2]).mode = ModManager.GameMode.TeamAttack;
+        Group(t, modes[0], modes[1], modes[2]);
         Group(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
             Mutator<MutatorOption>(t, "Normal", ModManager.Mod.NormalReload), Mutator<MutatorOption>(t, "Fast", ModManager.Mod.FastReload)));
         MutatorOption[] crates = Row(t, "Crates", Mutator<MutatorOption>(t, "Crates", ModManager.Mod.Crates),
             Mutator<MutatorOption>(t, "Low", ModManager.Mod.LowCrates), Mutator<MutatorOption>(t, "Medium", ModManager.Mod.MediumCrates),
-            Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack));
+            Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack),
+            Mutator<MutatorOption>(t, "Accumulate", ModManager.Mod.AccumulateCrates), Mutator<MutatorOption>(t, "Bad", ModManager.Mod.BadCrates));
         Group(t, crates[1], crates[2], crates[3]);
+        MakeModRows(t);
 
         var deathmatch = (DeathmatchOption)Mutator<DeathmatchOption>(t, "Blitz", M);
         deathmatch.mode = ModManager.GameMode.Deathmatch;
         Parts(deathmatch);
         var left = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzLeft", M);
         var right = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzRight", M);
-        Row(t, "Blitz", deathmatch, left, right);
+        MutatorOption[] blitz = Row(t, "Blitz", deathmatch, left, right, Mutator<MutatorOption>(t, "Stocks", ModManager.Mod.DeathmatchStocks),
+            Mutator<MutatorOption>(t, "Timer", ModManager.Mod.DeathmatchTimer), Mutator<MutatorOption>(t, "Teams", ModManager.Mod.DeathmatchTeams));
+        Group(t, blitz[3], blitz[4]);
         var display = Make<BlitzTimerSelectDisplay>("BlitzDisplay", deathmatch.transform.parent);
         Label("Value", display.transform);
         display.maxStocks = 5; display.minTime = 60; display.maxTime = 300; display.timeInterval = 30;
         left.display = right.display = display;
         right.direction = BlitzTimeArrow.Direction.Right;
-        deathmatch.deathmatchObjects = new[] { left.gameObject, right.gameObject, display.gameObject };
+        deathmatch.deathmatchObjects = blitz.Skip(1).Select(o => o.gameObject).Append(display.gameObject).ToArray();
 
         Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M));
         var preset = (DevSaveModifiersOption)Mutator<DevSaveModifiersOption>(t, "Rockets", M);
-        preset.activeMods = new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload, ModManager.Mod.MediumCrates, ModManager.Mod.NormalGrav };
+        // one of each exclusive group (the menu turns on the first of a group left with none)
+        preset.activeMods = ModGroups.Select(g => g[0]).Except(new[] { ModManager.Mod.NormalReload })
+            .Concat(new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload }).ToArray();
         preset.activeGameMode = ModManager.GameMode.Survivor;
         preset.mutatorNameIndex = 160;
         Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M));
@@ -1317,6 +1327,7 @@ public static partial class Scenes
     {
         var mods = Make<ModManager>("ModManager");
         mods.modObjects = new List<ModObject>(modObjects);
+        mods.groups = MakeModGroups();
         mods.matchmakingMods = new List<ModObject>();
         mods.defaultGrav = 1f; mods.lowGrav = 0.5f; mods.highGrav = 2f;
         mods.defaultReload = 1f; mods.slowReload = 1.5f; mods.fastReload = 0.5f;

@@ -50,6 +50,7 @@ public class LobbyManager : Photon.PunBehaviour
     private const string dropInAction = "DropIn";
 
     private float dropInsLockedUntil = -1f;
+    private bool teamsActive;
     private int dropInFrame = -1;
 
     /// <summary>
@@ -105,6 +106,14 @@ public class LobbyManager : Photon.PunBehaviour
 
         SplitKeyboard();
         TestDropIn(false);
+
+        // Blitz teams come on with a mod, not a mode (SetGameMode builds TeamAttack's): the lobby
+        // builds the teams and their captains when teams turn on, and clears them when they go.
+        if (ModManager.TeamsActive() != teamsActive)
+        {
+            teamsActive = !teamsActive;
+            if (teamsActive) { UpdateTeams(); } else { RemoveTeams(); }
+        }
 
         if (justSpawned)
         {

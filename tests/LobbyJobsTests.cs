@@ -203,8 +203,8 @@ namespace Game.Tests
             Assert.False(ModManager.ModActive(ModManager.Mod.Jetpack));
             Assert.Contains("5", menu.description.GetComponent<TextMeshProUGUI>().text);
 
-            // blitz row: deathmatch on, its lives arrows show; one more life
-            LobbyWorld.Tap(2, "UIVertical");
+            // blitz row (down past the mods' rows): deathmatch on, its lives arrows show; one more life
+            for (int row = 2; row < menu.rows.Length - 3; row++) LobbyWorld.Tap(2, "UIVertical");
             LobbyWorld.Tap(2, "Confirm");
             Frames(2);
             Assert.Equal(ModManager.GameMode.Deathmatch, ModManager.GetCurrentMode());
