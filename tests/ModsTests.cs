@@ -98,12 +98,14 @@ namespace Game.Tests
                 LobbyWorld.Tap(2, "Cancel");
                 string mods = string.Join(", ", added);
 
-                // the first playlist launched; a round: a shot, then the second tank falls until the board shows the point
+                // the first playlist launched; a round: a jump and shots, then the second tank falls until the board shows the point
                 GameManager.roundLengthOverride = 5;
                 GameManager.instance.LaunchMap(0);
                 for (int i = 0; i < 60 && (SceneManager.GetActiveScene().name == Scenes.Lobby || !GameManager.instance.levelInitialized); i++) Frames(1, Step);
                 for (int i = 0; i < 600 && !players.All(p => p.player && p.player._active && !p.player.invincible); i++) Frames(1, Step);
+                InputHost.Tap(2, "Jump");
                 InputHost.Tap(2, "Fire");
+                InputHost.Tap(3, "Fire");
                 Frames(10, Step);
                 for (int i = 0; i < 900 && !GUIManager.instance.displayingScoreboard; i++)
                 {
