@@ -14,8 +14,8 @@
 // through a menu. End of input, or the game quitting (Application.Quit), ends the run.
 // Output: the game's own Debug.Log lines, plus "[scene] Name" when the active scene changes, "[screen] name"
 // when the main menu's current screen changes and "[cursor] Option value" when the chosen entry of the menu in
-// use, or the value it shows, changes. Saves and settings go to $GAME_DATA (else the user's local
-// application data folder).
+// use (in the mods menu: "mods Entry on" or "off"), or the value it shows, changes. Saves and settings go to
+// $GAME_DATA (else the user's local application data folder).
 using System;
 using System.Globalization;
 using Rewired;
@@ -174,6 +174,12 @@ public static class Program
         if (pause != null && pause.active && pause.mainMenu.activeSelf)
             foreach (GameObject entry in pause.options)
                 if (entry.activeSelf && entry.GetComponent<MenuOption>().selected) return "pause " + entry.name;
+        MutatorMenu mods = MutatorMenu.instance;
+        if (mods != null && mods.isActive && mods.GetSelection() != null)
+        {
+            MenuOption option = mods.GetSelection();
+            return "mods " + option.gameObject.name + (option is MutatorOption && !(option is BlitzTimeArrow) ? (option.selected ? " on" : " off") : "");
+        }
         foreach (BasicMenu menu in UnityEngine.Object.FindObjectsOfType<BasicMenu>())
         {
             if (!menu.active || menu.options == null || menu.options.Length == 0) continue;
