@@ -52,14 +52,14 @@ public static partial class Scenes
         shell.defaultGrav = 1f;
 
         // the cannon stands on the hull's top, the muzzle at its tip (Parts left both at the pivot, in the ground)
-        player.cannon.transform.localPosition = new Vector3(0f, 1f, 0f);
+        player.cannon.transform.localPosition = new Vector3(0f, 2f, 0f);
         player.shellSpawn.SetParent(player.cannon.transform, false);
-        player.shellSpawn.localPosition = new Vector3(0f, 1.5f, 0f);
+        player.shellSpawn.localPosition = new Vector3(0f, 6f, 0f);
         player.grappleSpawn.SetParent(player.cannon.transform, false);
-        player.grappleSpawn.localPosition = new Vector3(0f, 1.2f, 0f);
+        player.grappleSpawn.localPosition = new Vector3(0f, 5f, 0f);
         var view = tankViewPrefab.GetComponent<TankViewUtility>();
-        view.cannon.transform.localPosition = new Vector3(0f, 1f, 0f);
-        view.shellSpawn.localPosition = new Vector3(0f, 1.5f, 0f);
+        view.cannon.transform.localPosition = new Vector3(0f, 2f, 0f);
+        view.shellSpawn.localPosition = new Vector3(0f, 6f, 0f);
 
         player.shieldPrefab = EngineHost.CreatePrefab("Shield");
         Add<MeshRenderer>(player.shieldPrefab);
@@ -160,14 +160,22 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine and a camera zone.</summary>
+    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine, a tesla ball and a camera zone.</summary>
     public static void BuildMatchMap()
     {
         BuildArena();
-        // the snow between the middle spawn points, on the ground
+        // a tank that falls into the blast zone's edges is lost
+        BlastZone blastZone = UnityEngine.Object.FindObjectOfType<BlastZone>();
+        foreach (BoxCollider2D edge in new[] { blastZone.xMin, blastZone.xMax, blastZone.yMin, blastZone.yMax }) edge.tag = "Hazard";
+        // walls of untextured terrain just past both ends of the bounds: a grapple holds on them, the
+        // respawns (SpawnManager.spawnCastMask) never use them
+        foreach (float x in new[] { -31f, 31f })
+            Ground(x < 0f ? "WallLeft" : "WallRight", new Vector2(x, 15f), new Vector2(2f, 50f)).gameObject.layer = LayerMask.NameToLayer("TerrainNoTexture");
+
+        // a layer of snow on the ground between the middle spawn points
         var snow = new GameObject("Snow");
         snow.transform.position = new Vector3(0f, 0f, 0f);
-        snow.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(-3f, -1f), new Vector2(3f, -1f), new Vector2(3f, 1f), new Vector2(-3f, 1f) };
+        snow.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(-4f, -1f), new Vector2(4f, -1f), new Vector2(4f, 0.3f), new Vector2(-4f, 0.3f) };
         snow.AddComponent<MeshFilter>();
         snow.AddComponent<MeshRenderer>();
         snow.AddComponent<BezierPolygon>();
@@ -176,9 +184,26 @@ public static partial class Scenes
         var mine = UnityEngine.Object.Instantiate(minePrefab, new Vector3(12f, 0.5f, 0f), Quaternion.identity);
         mine.name = "Mine";
 
-        // at the left end, the camera holds its height
+        // a tesla ball floating over the right end: shot, it is the shooter's, and its field drains the others
+        var ball = Obj("TeslaBall", null, false);
+        ball.tag = "PhysicsObject";
+        ball.layer = LayerMask.NameToLayer("Terrain");
+        ball.transform.position = new Vector3(22f, 6f, 0f);
+        Add<Rigidbody2D>(ball).gravityScale = 0f;
+        Anim(ball);
+        Add<CircleCollider2D>(ball).radius = 1f;
+        var tesla = Add<LightningBall>(ball);
+        tesla.trigger = Make<CircleCollider2D>("Field", ball.transform);
+        tesla.trigger.isTrigger = true;
+        tesla.trigger.radius = 6f;
+        tesla.megaLightning = Add<MegaLightning>(Make<LineRenderer>("MegaLightning", ball.transform).gameObject);
+        tesla.megaLightningTime = 2f;
+        Parts(tesla);
+        ball.SetActive(true);
+
+        // near the left end, the camera holds its height
         var zone = Make<CameraZone>("CameraZone");
-        zone.transform.position = new Vector3(-26f, 5f, 0f);
+        zone.transform.position = new Vector3(-23f, 5f, 0f);
         var area = Add<BoxCollider2D>(zone.gameObject);
         area.isTrigger = true;
         area.size = new Vector2(8f, 20f);

@@ -413,7 +413,8 @@ public static partial class Scenes
         rb.mass = 1f;
         Add<SpriteRenderer>(tankPrefab);
         Add<PhotonView>(tankPrefab);
-        Add<BoxCollider2D>(tankPrefab).size = new Vector2(3f, 1.5f);
+        // the hull, in the tank's own units (the game scales a tank by Player.DEFAULT_SCALE, about 0.135)
+        Add<BoxCollider2D>(tankPrefab).size = new Vector2(12f, 6f);
         var player = Add<Player>(tankPrefab);
         // its sync, with the body that plays a bump out
         var sync = Add<PlayerSync>(tankPrefab);
@@ -438,23 +439,25 @@ public static partial class Scenes
         for (int i = 0; i < 4; i++)
         {
             player.wheelsGO[i] = Obj("Wheel" + i, tankPrefab.transform);
-            player.wheelsGO[i].transform.localPosition = new Vector3(-1.5f + i, -0.75f, 0f);
-            Add<CircleCollider2D>(player.wheelsGO[i]).radius = 0.4f;
+            player.wheelsGO[i].transform.localPosition = new Vector3(-4.5f + 3f * i, -3f, 0f);
+            Add<CircleCollider2D>(player.wheelsGO[i]).radius = 1.5f;
         }
         var ground = Make<GroundDetector>("Ground", tankPrefab.transform);
-        ground.transform.localPosition = new Vector3(0f, -1f, 0f);
+        ground.transform.localPosition = new Vector3(0f, -5f, 0f);
         var groundTrigger = Add<BoxCollider2D>(ground.gameObject);
         groundTrigger.isTrigger = true;
-        groundTrigger.size = new Vector2(3f, 0.5f);
+        groundTrigger.size = new Vector2(10f, 2f);
         ground.player = player;
         ground.mask = terrain;
         ground.watermask = LayerMask.GetMask("Water");
         ground.kinematicMask = LayerMask.GetMask("KinematicCrate");
         player.ground = ground;
         player.top = Make<TopDetector>("Top", tankPrefab.transform);
+        player.top.transform.localPosition = new Vector3(0f, 4f, 0f);
         Add<BoxCollider2D>(player.top.gameObject).isTrigger = true;
         player.squanchDetector = Make<SquanchDetector>("Squanch", tankPrefab.transform);
         player.squanchDetector.player = player;
+        player.squanchDetector.minVelocity = 5f;
         Add<BoxCollider2D>(player.squanchDetector.gameObject).isTrigger = true;
         player.nameObject = Obj("Name", tankPrefab.transform);
         Make<TextMeshPro>("Text", player.nameObject.transform);
@@ -949,9 +952,11 @@ public static partial class Scenes
         s.noTracking = noTracking;
         s.scrollCoefX = s.scrollCoefY = s.scrollCoefZ = 4f;
         s.zoomCoef = 1f;
-        s.minZoom = 10f;
+        // the view is never narrower than 12 either side; one tank alone is framed from a little above
+        s.minZoom = -12f;
         s.margin = 1f;
         s.playerMarginX = s.playerMarginY = 3f;
+        s.singlePlayerOffset = new Vector3(0f, 2f, -14f);
         return s;
     }
 
@@ -1318,7 +1323,7 @@ public static partial class Scenes
         var mods = Make<ModManager>("ModManager");
         mods.modObjects = new List<ModObject>(modObjects);
         mods.matchmakingMods = new List<ModObject>();
-        mods.defaultGrav = 1f; mods.lowGrav = 0.5f; mods.highGrav = 2f;
+        mods.defaultGrav = 9.81f; mods.lowGrav = 4f; mods.highGrav = 20f;
         mods.defaultReload = 1f; mods.slowReload = 1.5f; mods.fastReload = 0.5f;
         mods.slowTime = 0.75f; mods.fastTime = 1.25f;
         mods.lowCrateSpawnChance = 0.5f;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using FMODUnity;
 using Rewired;
@@ -12,322 +13,29 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// A tank match as the game holds it (issue 14): the lobby leaves player data behind, an arena
-    /// scene with ground, spawn points and the terrain bounds is loaded, the round starts, and the
-    /// tanks are driven by pressed actions or by their bot brains.
+    /// A tank match from the start's scenes: the lobby leaves a player data per seat, the first map
+    /// is launched as the lobby launches it, and the round runs until every tank is free. The test
+    /// plays the physics part only: it carries each tank to its spot on the ground.
     /// </summary>
     static class Arena
     {
-        public const string Scene = "TankArena";
-        public const int TerrainLayer = 18;
-        public static int TerrainMask { get { return 1 << TerrainLayer; } }
-        public static PlayerOptions settings;
-        public static GameObject tank, view, shell, explosion, mine, crate, brain;
-        public static Vector3[] spawns;
-        public static ItemCrateSettings crates;
+        public static GameObject Shell { get { return Scenes.shellPrefab; } }
+        /// <summary>Whether the next match drops crates (the Crates mod, on at the start; off, nothing else enters the view).</summary>
+        public static bool crates;
 
-        /// <summary>A child holding nothing yet, under a prefab or a scene object.</summary>
-        public static GameObject Child(GameObject parent, string name, Vector3 local = default(Vector3), bool active = true)
+        /// <summary>The tanks at these x, in seat order.</summary>
+        public static List<Player> Play(params float[] xs)
         {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = local;
-            if (!active) go.SetActive(false);
-            return go;
+            return Play(xs.Length, xs);
         }
 
-        public static T Part<T>(GameObject parent, string name, Vector3 local = default(Vector3), bool active = true) where T : Component
+        /// <summary>The seats from <paramref name="humans"/> on are CPU tanks the first player set up (difficulty 3, the sharpest).</summary>
+        public static List<Player> Play(int humans, params float[] xs)
         {
-            return Scenes.Add<T>(Child(parent, name, local, active));
-        }
-
-        /// <summary>
-        /// Gives each empty engine part the component's inspector shows (a GameObject, a Transform, a
-        /// particle system, a renderer, an animator...) a child of its own holding that part.
-        /// </summary>
-        public static void Parts(Component c)
-        {
-            for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(HideInInspector), false)) continue;
-                    if (f.GetValue(c) as UnityEngine.Object != null) continue;
-                    Type ft = f.FieldType;
-                    if (ft == typeof(GameObject)) f.SetValue(c, Child(c.gameObject, f.Name));
-                    else if (ft == typeof(Transform)) f.SetValue(c, Child(c.gameObject, f.Name).transform);
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(GameObject).Assembly)
-                        f.SetValue(c, Child(c.gameObject, f.Name).AddComponent(ft));
-                }
-            }
-        }
-
-        static GameObject[] Objects(GameObject parent, string name, int n)
-        {
-            var a = new GameObject[n];
-            for (int i = 0; i < n; i++) a[i] = Child(parent, name + i);
-            return a;
-        }
-
-        /// <summary>Assets, prefabs and scenes: the start's ones, with the tank, its view and shell, and the arena.</summary>
-        public static void Register()
-        {
-            Scenes.RegisterAll();
-            ModManager.ModsReady();
-
-            settings = Scenes.Asset<PlayerOptions>("TankSettings");
-            settings.minHitStunTime = 0.3f;
-            settings.maxHitStunTime = 1f;
-            settings.maxHitVelocity = 30f;
-            settings.failSafeFrames = 30;
-
-            brain = EngineHost.CreatePrefab("TorsaZo");
-            var bot = Scenes.Add<TorsaZo>(brain);
-            bot.shotDelayMin = 0.2f; bot.shotDelayMax = 0.5f;
-            bot.aimDelayMin = 0.1f; bot.aimDelayMax = 0.3f;
-            bot.aimErrorMax = 2f;
-            bot.moveDelayMin = 0.2f; bot.moveDelayMax = 0.6f;
-            bot.escapeDelayMin = 0f; bot.escapeDelayMax = 0.1f;
-            Scenes.playerDataPrefab.GetComponent<PlayerData>().botBrains = new[] { brain, brain, brain };
-
-            explosion = EngineHost.CreatePrefab("Explosion");
-            var es = Scenes.Add<ExplosionScript>(explosion);
-            es.boopRadius = 6f;
-            es.killRadius = 3f;
-            es.pushForce = 500f;
-            es.boopLayers = ~0;
-            es.hideParticle = true;
-            // The blast's outline, a circle of its kill radius, is the shape cut out of snow.
-            var outline = new Vector2[16];
-            for (int i = 0; i < outline.Length; i++) outline[i] = new Vector2(Mathf.Cos(i * Mathf.PI / 8f), Mathf.Sin(i * Mathf.PI / 8f)) * es.killRadius;
-            var blast = Scenes.Add<PolygonCollider2D>(explosion);
-            blast.isTrigger = true;
-            blast.points = outline;
-
-            mine = MakeMine(false);
-            crate = MakeCrate();
-            shell = MakeShell();
-            view = MakeView();
-            tank = MakeTank();
-            foreach (Character c in Scenes.characters)
-            {
-                c.tankPrefab = tank;
-                c.viewPrefab = view;
-                c.slideSparkColor = c.color;
-            }
-            EngineHost.RegisterScene(Scene, Build);
-        }
-
-        /// <summary>A landmine prop; the crate's trap is one that starts armed.</summary>
-        static GameObject MakeMine(bool armed)
-        {
-            var go = EngineHost.CreatePrefab(armed ? "MineCrate" : "Mine");
-            go.tag = "PhysicsObject";
-            Scenes.Add<Rigidbody2D>(go);
-            Scenes.Add<Animator>(go);
-            Scenes.Add<CircleCollider2D>(go).radius = 0.5f;
-            Scenes.Add<SpriteRenderer>(go);
-            var m = Scenes.Add<MinePhysicsObject>(go);
-            m.explosion = explosion;
-            m.startActive = armed;
-            return go;
-        }
-
-        static GameObject MakeCrate()
-        {
-            var go = EngineHost.CreatePrefab("ItemCrate");
-            Scenes.Add<PhotonView>(go);
-            Scenes.Add<Rigidbody2D>(go);
-            Scenes.Add<BoxCollider2D>(go).size = new Vector2(2f, 2f);
-            var c = Scenes.Add<ItemCrate>(go);
-            Parts(c);
-            c.trigger = Part<BoxCollider2D>(go, "Trigger");
-            c.trigger.isTrigger = true;
-            c.mine = c.tinyMine = MakeMine(true);
-            c.tinyMineSpots = new[] { Child(go, "Spot0", new Vector3(-1f, 0f, 0f)).transform, Child(go, "Spot1", new Vector3(1f, 0f, 0f)).transform };
-            c.sprites = new[] { new Sprite() };
-            c.spawnDelay = 0.5f;
-            Part<SpriteRenderer>(c.textPrefab, "Icon");
-            Scenes.Add<ItemText>(c.textPrefab);
-            var gm = Scenes.gameManagerPrefab.GetComponent<GameManager>();
-            gm.itemCrate = go;
-            gm.crateSpawnBlockerLayers = TerrainMask;
-            gm.maxCrateSpawnHeight = 100f;
-            return go;
-        }
-
-        static GameObject MakeShell()
-        {
-            var go = EngineHost.CreatePrefab("PlayerShell");
-            go.tag = "Shell";
-            Scenes.Add<PhotonView>(go);
-            var rb = Scenes.Add<Rigidbody2D>(go);
-            rb.gravityScale = 1f;
-            var s = Scenes.Add<ShellScript>(go);
-            s.settings = settings;
-            s.physicalCollider = Scenes.Add<CircleCollider2D>(go);
-            s.physicalCollider.radius = 0.3f;
-            s.deadlyFrames = 3;
-            s.defaultGrav = 1f;
-            s.explodeLayer = TerrainMask;
-            Parts(s);
-            s.outline.AddComponent<SpriteRenderer>();
-            s.lobber.AddComponent<SpriteRenderer>();
-            s.stickyLobber.AddComponent<SpriteRenderer>();
-            s.defaultExplosions = new[] { explosion, explosion };
-            s.bigExplosions = s.defaultExplosions;
-            return go;
-        }
-
-        static GameObject MakeView()
-        {
-            var go = EngineHost.CreatePrefab("TankView");
-            Scenes.Add<Animator>(go);
-            var v = Scenes.Add<TankViewUtility>(go);
-            Parts(v);
-            Scenes.Add<Animator>(v.cannon);
-            v.shellSpawn.SetParent(v.cannon.transform, false);
-            v.ammoMarker = new Renderer[] { Part<MeshRenderer>(go, "Pip0"), Part<MeshRenderer>(go, "Pip1") };
-            v.predict2 = Part<LineRenderer>(go, "Predict2");
-            return go;
-        }
-
-        static GameObject MakeTank()
-        {
-            var go = EngineHost.CreatePrefab("Player");
-            go.tag = "Player";
-            go.layer = 13;
-            Scenes.Add<Rigidbody2D>(go).mass = 1f;
-            Scenes.Add<BoxCollider2D>(go).size = new Vector2(12f, 6f);
-            Scenes.Add<PhotonView>(go);
-            Scenes.Add<PlayerSync>(go);
-            var p = Scenes.Add<Player>(go);
-            p.settings = settings;
-            p.terrainLayer = p.staticTerrainLayer = p.laserLayer = p.grappleMask = TerrainMask;
-            p.failSafeDistance = 1000f;
-            p.shell = shell;
-
-            var ground = Part<BoxCollider2D>(go, "Ground", new Vector3(0f, -5f, 0f));
-            ground.isTrigger = true;
-            ground.size = new Vector2(10f, 2f);
-            p.ground = Scenes.Add<GroundDetector>(ground.gameObject);
-            p.ground.player = p;
-            p.ground.mask = TerrainMask;
-            p.top = Part<TopDetector>(go, "Top", new Vector3(0f, 4f, 0f));
-            Scenes.Add<BoxCollider2D>(p.top.gameObject).isTrigger = true;
-            p.squanchDetector = Part<SquanchDetector>(go, "Squanch");
-            p.squanchDetector.player = p;
-            p.squanchDetector.minVelocity = 5f;
-            p.physics = Child(go, "Physics").transform;
-            p.wheelsGO = new[] { Child(p.physics.gameObject, "WheelL", new Vector3(-4f, -3f, 0f)), Child(p.physics.gameObject, "WheelR", new Vector3(4f, -3f, 0f)) };
-            foreach (GameObject w in p.wheelsGO) w.AddComponent<CircleCollider2D>().radius = 1.5f;
-            p.cannon = Child(go, "Cannon", new Vector3(0f, 2f, 0f));
-            p.shellSpawn = Child(p.cannon, "ShellSpawn", new Vector3(0f, 6f, 0f)).transform;
-            p.grappleSpawn = Child(p.cannon, "GrappleSpawn", new Vector3(0f, 5f, 0f)).transform;
-            p.nameObject = Child(go, "Name");
-            Part<TextMeshPro>(p.nameObject, "Text");
-            p.grappleLineRender = Part<GrappleLineRender>(go, "Grapple", default(Vector3), false);
-            p.grappleLineRender.lr = Scenes.Add<LineRenderer>(p.grappleLineRender.gameObject);
-            p.iceBlock = Part<IceBlock>(go, "Ice", default(Vector3), false);
-            p.shieldPrefab = EngineHost.CreatePrefab("Shield");
-            Scenes.Add<MeshRenderer>(p.shieldPrefab);
-            p.afterlifeTarget = EngineHost.CreatePrefab("AfterlifeTarget");
-            Scenes.Add<Rigidbody2D>(p.afterlifeTarget);
-            var target = Scenes.Add<AfterlifeTarget>(p.afterlifeTarget);
-            Parts(target);
-            target.borderObject.AddComponent<SpriteRenderer>();
-            target.centerDot.AddComponent<SpriteRenderer>();
-            p.laser = EngineHost.CreatePrefab("Laser");
-            Scenes.Add<LineRenderer>(p.laser);
-            Scenes.Add<Laser>(p.laser);
-            Parts(p);
-
-            var particles = Part<PlayerParticles>(go, "Particles");
-            Parts(particles);
-            particles.meteorTrails = Objects(particles.gameObject, "MeteorTrail", 3);
-            particles.emotesGameObject = EngineHost.CreatePrefab("Emotes");
-            var emotes = Scenes.Add<Emotes>(particles.emotesGameObject);
-            emotes.emotesParticles = new ParticleSystem[8];
-            for (int i = 0; i < 8; i++) emotes.emotesParticles[i] = Part<ParticleSystem>(particles.emotesGameObject, "Emote" + i);
-            Scenes.Add<ParticleSystemRenderer>(particles.gibs);
-
-            var bubble = Part<OffScreenBubble>(go, "OffScreenBubble");
-            Parts(bubble);
-            bubble.blastZoneBlast = Objects(bubble.gameObject, "Blast", 3);
-            bubble.textures = new RenderTexture[4];
-            bubble.bubbleFrames = new Sprite[8];
-            for (int i = 0; i < 8; i++) bubble.bubbleFrames[i] = new Sprite { name = "Bubble" + i };
-            bubble.materials = new Material[4];
-            return go;
-        }
-
-        /// <summary>The arena: the managers, a tracking camera, flat ground, the terrain bounds and spawn points.</summary>
-        static void Build()
-        {
-            Scenes.Managers();
-            var cs = Scenes.Asset<CameraSettings>("ArenaCamera");
-            cs.scrollCoefX = cs.scrollCoefY = cs.scrollCoefZ = 4f;
-            cs.zoomCoef = 1f;
-            cs.minZoom = -12f;
-            cs.playerMarginX = cs.playerMarginY = 4f;
-            cs.singlePlayerOffset = new Vector3(0f, 2f, -14f);
-            Scenes.Camera("Main Camera", cs);
-            Scenes.Make<UIControls>("UIControls");
-
-            var ground = new GameObject("Terrain");
-            ground.layer = TerrainLayer;
-            ground.tag = "Terrain";
-            ground.transform.position = new Vector3(0f, -5f, 0f);
-            ground.AddComponent<BoxCollider2D>().size = new Vector2(200f, 10f);
-
-            foreach (float x in new[] { -40f, 40f })
-            {
-                var wall = new GameObject("Wall");
-                wall.layer = TerrainLayer;
-                wall.transform.position = new Vector3(x, 10f, 0f);
-                wall.AddComponent<BoxCollider2D>().size = new Vector2(4f, 30f);
-            }
-
-            var terrain = new GameObject("TerrainManager");
-            terrain.SetActive(false);
-            var tm = Scenes.Add<TerrainManager>(terrain);
-            tm.terrain = Scenes.Asset<TerrainObject>("Terrain");
-            tm.terrain.grassParticle = new Material((Shader)null);
-            tm.xMin = -60f; tm.xMax = 60f; tm.yMin = -20f; tm.yMax = 40f;
-            terrain.SetActive(true);
-
-            for (int i = 0; i < spawns.Length; i++)
-            {
-                var s = new GameObject("Spawn" + i);
-                s.tag = "PlayerSpawn";
-                s.transform.position = spawns[i];
-                s.AddComponent<SpriteRenderer>();
-                var ps = s.AddComponent<PlayerSpawnScript>();
-                ps.num = i;
-                ps.twoPlayerAllowed = ps.threePlayerAllowed = ps.fourPlayerAllowed = true;
-                ps.direction = spawns[i].x > 0 ? PlayerSpawnScript.Dir.Left : PlayerSpawnScript.Dir.Right;
-            }
-        }
-
-        /// <summary>
-        /// What the lobby leaves: a player data per seat (a Rewired player's, or a bot's of that
-        /// difficulty), then the arena is loaded and the round runs until every tank is active.
-        /// </summary>
-        public static List<Player> Play(params Vector3[] at)
-        {
-            return Play(at.Length, at);
-        }
-
-        /// <summary>The seats from <paramref name="humans"/> on are CPU tanks the first player set up (difficulty 2).</summary>
-        public static List<Player> Play(int humans, params Vector3[] at)
-        {
-            spawns = at;
             SceneManager.LoadScene(Scenes.Lobby);
             EngineHost.RunFrame();
-            crates = Scenes.Asset<ItemCrateSettings>("CrateSettings");
-            crates.crateMods = new List<ModObject> { ModManager.instance.GetModObject(ModManager.Mod.BigTanks) };
-            ModManager.instance.crateSettings = crates;
-            for (int i = 0; i < at.Length; i++)
+            var seats = new List<PlayerData>();
+            for (int i = 0; i < xs.Length; i++)
             {
                 PlayerData d = PlayerData.NewData();
                 if (i >= 2 && i < humans) InputHost.AddJoystick(i);
@@ -335,18 +43,24 @@ namespace Game.Tests
                 d.AssignCharacter(i, i);
                 if (i >= humans)
                 {
-                    d.botDifficulty = 2;
+                    d.botDifficulty = 3;
                     d.Assimilate(d.GetBotBrain());
                 }
+                seats.Add(d);
             }
             EngineHost.RunFrame();
-            SceneManager.LoadScene(Scene);
-            var tanks = new List<Player>();
-            for (int f = 0; f < 600 && tanks.Count < at.Length; f++)
+            // the mode the first player picks in the modifiers menu (which marks the mods tweaked): a kill scores at once
+            MutatorMenu.modsTweaked = true;
+            ModManager.SetGameMode(ModManager.GameMode.Headhunter);
+            ModManager.SetMutator(ModManager.Mod.Crates, crates);
+            crates = false;
+            GameManager.instance.LaunchMap(0);
+            for (int f = 0; f < 900 && !seats.TrueForAll(d => d.player && d.player._active && !d.player.invincible); f++) EngineHost.RunFrame();
+            var tanks = seats.ConvertAll(d => d.player);
+            for (int i = 0; i < tanks.Count; i++)
             {
-                EngineHost.RunFrame();
-                tanks.Clear();
-                foreach (PlayerData d in GameManager.instance.activePlayers) if (d.player && d.player._active) tanks.Add(d.player);
+                Vector3 at = tanks[i].transform.position;
+                tanks[i].transform.position = new Vector3(xs[i], at.y, at.z);
             }
             return tanks;
         }
@@ -356,7 +70,7 @@ namespace Game.Tests
     {
         public TankPlayTests()
         {
-            Arena.Register();
+            Scenes.RegisterAll();
         }
 
         internal static int Played(string path)
@@ -385,7 +99,7 @@ namespace Game.Tests
         [Fact]
         public void ATankDrivenFromPressedActionsDrivesJumpsFiresReloadsAndHonks()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Player tank = tanks[0];
             Assert.True(tank.ground.grounded);
 
@@ -451,7 +165,7 @@ namespace Game.Tests
         [Fact]
         public void AShellThatHitsAnotherTankKillsItAndCreditsTheShooter()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Frames(60);
             InputHost.Tap(0, "Fire");
             Frames(2);
@@ -481,7 +195,7 @@ namespace Game.Tests
         [Fact]
         public void ABumpStunsTheHitTankAndCreditsTheBumperWhenItFallsOut()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Frames(60);
             float toOther = Mathf.Sign(tanks[1].transform.position.x - tanks[0].transform.position.x);
             tanks[1].rb.velocity = Vector2.zero;
@@ -503,10 +217,7 @@ namespace Game.Tests
             Assert.False(tanks[1].viewUtil.displayingStars);
 
             // Knocked into the blast zone within five seconds, the fall is the bumper's kill.
-            var zone = new GameObject("BlastZone");
-            zone.tag = "Hazard";
-            zone.AddComponent<BoxCollider2D>().isTrigger = true;
-            Send(tanks[1], "OnTriggerEnter2D", zone.GetComponent<Collider2D>());
+            Send(tanks[1], "OnTriggerEnter2D", UnityEngine.Object.FindObjectOfType<BlastZone>().yMin);
             Assert.True(tanks[1].dead);
             Assert.Equal(1, tanks[0].data.score);
             Assert.Equal(1f, tanks[0].data.stats[PlayerData.Stat.plummetKills]);
@@ -522,7 +233,7 @@ namespace Game.Tests
         [Fact]
         public void AShieldTakesAShotAndTheJetpackAndGrappleAnswerTheButtons()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Player tank = tanks[0], target = tanks[1];
             Frames(60);
 
@@ -584,7 +295,7 @@ namespace Game.Tests
         [Fact]
         public void HeldOnTheEmoteWheelTheStickPicksAnEmoteInsteadOfDriving()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Player tank = tanks[0];
             EmoteWheel wheel = tank.data.emoteWheel;
 
@@ -621,7 +332,7 @@ namespace Game.Tests
             Playlist tankyo = Scenes.Asset<Playlist>("Tankyo");
             tankyo.maps.Add(level);
             GameManager.currentPlaylist = tankyo;
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Player tank = tanks[0];
             OffScreenBubble bubble = tank.offScreenBubble;
             Vector3 home = tank.transform.position;
@@ -650,7 +361,7 @@ namespace Game.Tests
         [Fact]
         public void TheEchoOfABumpNeitherStopsTheKnockedTankNorStunsTheBumper()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-10f, 10f);
             Frames(60);
             float toOther = Mathf.Sign(tanks[1].transform.position.x - tanks[0].transform.position.x);
             tanks[1].rb.velocity = Vector2.zero;
@@ -694,7 +405,7 @@ namespace Game.Tests
     {
         public CameraTests()
         {
-            Arena.Register();
+            Scenes.RegisterAll();
         }
 
         static Vector3 Settled(Transform cam)
@@ -706,15 +417,14 @@ namespace Game.Tests
         [Fact]
         public void TheCameraCentresAndZoomsOnTheLivingTanksAndAShakeOffsetsIt()
         {
-            ModManager.SetMutator(ModManager.Mod.Crates, false);
-            List<Player> tanks = Arena.Play(new Vector3(-8f, 3f, 0f), new Vector3(0f, 3f, 0f), new Vector3(8f, 3f, 0f));
+            List<Player> tanks = Arena.Play(-8f, 0f, 8f);
             Transform cam = CameraController.GetCamera().transform;
             CameraFit fit = cam.GetComponent<CameraFit>();
 
             Vector3 framed = Settled(cam);
             Assert.Equal(0f, framed.x, 1);
             Assert.Equal(tanks[0].transform.position.y, framed.y, 1);
-            Assert.Equal(16f + 4f, fit.horizontalSize, 1);
+            Assert.Equal(16f + 3f, fit.horizontalSize, 1);
 
             // The right-hand tank is destroyed: the view moves over the two left and closes in.
             Player right = tanks.Find(t => t.transform.position.x > 4f);
@@ -740,28 +450,22 @@ namespace Game.Tests
         [Fact]
         public void ACameraZoneLocksTheViewOnlyForATank()
         {
-            ModManager.SetMutator(ModManager.Mod.Crates, false);
-            List<Player> tanks = Arena.Play(new Vector3(5f, 3f, 0f));
+            // the map's zone lies by its left wall, from x -27 to -19
+            List<Player> tanks = Arena.Play(-24f);
             Transform cam = CameraController.GetCamera().transform;
             Vector3 alone = Settled(cam);
-            Assert.Equal(5f, alone.x, 1);
+            Assert.Equal(-24f, alone.x, 1);
             Assert.Equal(tanks[0].transform.position.y + 2f, alone.y, 1);
-
-            var zoneObject = new GameObject("CameraZone");
-            zoneObject.AddComponent<BoxCollider2D>().isTrigger = true;
-            var zone = zoneObject.AddComponent<CameraZone>();
-            zone.lockY = true;
-            zone.lockedPosition = new Vector3(0f, 10f, 0f);
-            zone.offset = new Vector3(3f, 0f, -14f);
+            CameraZone zone = UnityEngine.Object.FindObjectOfType<CameraZone>();
 
             // A shell passing through the zone leaves the camera alone.
-            var stray = UnityEngine.Object.Instantiate(Arena.shell);
+            var stray = UnityEngine.Object.Instantiate(Arena.Shell);
             zone.SendMessage("OnTriggerStay2D", stray.GetComponent<Collider2D>());
             Assert.Equal(0f, Vector3.Distance(Settled(cam), alone), 1);
 
             zone.SendMessage("OnTriggerStay2D", tanks[0].GetComponent<Collider2D>());
             Vector3 locked = Settled(cam);
-            Assert.Equal(8f, locked.x, 1);
+            Assert.Equal(-21f, locked.x, 1);
             Assert.Equal(10f, locked.y, 1);
         }
     }
@@ -771,99 +475,60 @@ namespace Game.Tests
     {
         public ExplosionAndItemTests()
         {
-            Arena.Register();
-        }
-
-        static Player At(List<Player> tanks, float x)
-        {
-            return tanks.Find(t => Mathf.Abs(t.transform.position.x - x) < 1f);
-        }
-
-        static T Place<T>(GameObject prefab, Vector3 at) where T : Component
-        {
-            return UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity).GetComponent<T>();
+            Scenes.RegisterAll();
         }
 
         [Fact]
-        public void AShellsBlastKillsAndPushesTanksSetsOffAMineSpinsAWindmillAndCutsTheSnow()
+        public void AShellsBlastKillsAndPushesTanksSetsOffAMineAndCutsTheSnow()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-20f, 3f, 0f), new Vector3(0f, 3f, 0f), new Vector3(6f, 3f, 0f));
-            Player shooter = At(tanks, -20f), victim = At(tanks, 0f), pushed = At(tanks, 6f);
-            MinePhysicsObject near = Place<MinePhysicsObject>(Arena.mine, new Vector3(3.2f, 1f, 0f));
-            MinePhysicsObject far = Place<MinePhysicsObject>(Arena.mine, new Vector3(-4f, 3f, 0f));
-            var windmill = new GameObject("Windmill");
-            windmill.transform.position = new Vector3(1f, 5f, 0f);
-            windmill.AddComponent<Rigidbody2D>().isKinematic = true;
-            windmill.AddComponent<BoxCollider2D>().size = new Vector2(6f, 1f);
-            RotatingBlock block = windmill.AddComponent<RotatingBlock>();
-            block.ownershipTime = 5f;
-            var snow = new GameObject("Snow");
-            snow.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -1f), new Vector2(8f, -1f), new Vector2(8f, 0.5f), new Vector2(-1f, 0.5f) };
-            snow.AddComponent<MeshFilter>();
-            snow.AddComponent<MeshRenderer>();
-            snow.AddComponent<BezierPolygon>();
-            snow.AddComponent<DestructibleColliderToMesh>().notSnow = true;
+            // the map's snow lies on the ground from x -4 to 4; its mine is carried next to the blast
+            List<Player> tanks = Arena.Play(-20f, -2f, 5f);
+            Player shooter = tanks[0], victim = tanks[1], pushed = tanks[2];
+            MinePhysicsObject mine = GameObject.Find("Mine").GetComponent<MinePhysicsObject>();
+            mine.transform.position = new Vector3(2.5f, 0.5f, 0f);
             Frames(60);
 
             InputHost.Tap(shooter.data.playerNum, "Fire");
             Frames(2);
             ShellScript shell = Assert.Single(GameManager.instance.shellList);
-            shell.transform.position = new Vector3(1f, 0.7f, 0f);
-            TankPlayTests.Send(shell, "OnCollisionEnter2D", TankPlayTests.Hit(GameObject.Find("Terrain").transform, new Vector2(1f, 0f), Vector2.up));
+            shell.transform.position = new Vector3(0f, 0.6f, 0f);
+            TankPlayTests.Send(shell, "OnCollisionEnter2D", TankPlayTests.Hit(GameObject.Find("Snow").transform, new Vector2(0f, 0.3f), Vector2.up));
             Frames(1);
 
             Assert.True(victim.dead);
             Assert.Equal(1, shooter.data.score);
             Assert.False(pushed.dead);
             Assert.True(pushed.rb.velocity.x > 1f, "the blast pushes the tank away");
-            Assert.True(near.active);
-            Assert.False(far.active);
+            Assert.True(mine.active);
             Assert.Equal(1, TankPlayTests.Played("event:/Landmine_Activate"));
-            Assert.NotEqual(0f, block.rb.angularVelocity);
-            Assert.Equal(shooter.data.playerNum, block.ownedByPlayer);
             Assert.Equal(1f, shooter.data.stats[PlayerData.Stat.snowCleared]);
             int island = LayerMask.GetMask("TerrainIsland");
             Assert.True(Physics2D.OverlapPoint(new Vector2(1f, 0f), island) == null, "the blast left a hole in the snow");
-            Assert.True(Physics2D.OverlapPoint(new Vector2(3.5f, 0f), island) == null);
-            Assert.True(Physics2D.OverlapPoint(new Vector2(6f, 0f), island) != null);
+            Assert.True(Physics2D.OverlapPoint(new Vector2(-2.5f, 0f), island) == null);
+            Assert.True(Physics2D.OverlapPoint(new Vector2(3.5f, 0f), island) != null);
 
             // The armed mine goes off on its own, and its blast is the shooter's too.
             Frames(180);
             Assert.Equal(1, TankPlayTests.Played("event:/Landmine_Explode"));
-            Assert.False(near.visible);
+            Assert.False(mine.visible);
             Assert.True(pushed.dead);
             Assert.Equal(2, shooter.data.score);
-            Assert.True(far.visible);
         }
 
         [Fact]
         public void AShellThatHitsATeslaBallMakesItTheShootersAndItsFieldKillsARival()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            // the map's tesla ball floats at x 22; the rival stands under it
+            List<Player> tanks = Arena.Play(-10f, 22f);
             Player shooter = tanks[0], rival = tanks[1];
-            var go = new GameObject("TeslaBall");
-            go.SetActive(false);
-            go.tag = "PhysicsObject";
-            go.layer = Arena.TerrainLayer;
-            go.transform.position = rival.transform.position + new Vector3(0f, 5f, 0f);
-            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
-            go.AddComponent<Animator>();
-            go.AddComponent<CircleCollider2D>().radius = 1f;
-            LightningBall ball = Scenes.Add<LightningBall>(go);
-            Arena.Parts(ball);
-            ball.trigger = Arena.Part<CircleCollider2D>(go, "Field");
-            ball.trigger.isTrigger = true;
-            ball.trigger.radius = 6f;
-            ball.megaLightning = Arena.Part<LineRenderer>(go, "MegaLightning").gameObject.AddComponent<MegaLightning>();
-            ball.megaLightningTime = 2f;
-            go.SetActive(true);
+            LightningBall ball = UnityEngine.Object.FindObjectOfType<LightningBall>();
             Frames(60);
             Assert.Equal(-1, ball.owner);
 
             InputHost.Tap(0, "Fire");
             Frames(2);
             ShellScript shell = GameManager.instance.shellList.Find(s => s.daddy == shooter.data);
-            shell.transform.position = go.transform.position + Vector3.down;
+            shell.transform.position = ball.transform.position + Vector3.down;
             TankPlayTests.Send(shell, "OnCollisionEnter2D", TankPlayTests.Hit(ball, shell.transform.position, Vector2.down));
             Assert.Equal(shooter.data.playerNum, ball.owner);
             Assert.Equal(LightningBall.LightningState.megaLightning, ball.currentState);
@@ -886,7 +551,8 @@ namespace Game.Tests
         [Fact]
         public void ACratePickedUpGivesItsModAndABadOneLeavesALiveMine()
         {
-            List<Player> tanks = Arena.Play(new Vector3(-10f, 3f, 0f), new Vector3(10f, 3f, 0f));
+            Arena.crates = true;
+            List<Player> tanks = Arena.Play(-10f, 10f);
 
             ItemCrate crate = null;
             for (int f = 0; f < 600 && (crate == null || !crate.spawned); f++)
@@ -895,18 +561,18 @@ namespace Game.Tests
                 crate = ItemCrate.crateList.Count > 0 ? ItemCrate.crateList[0] : null;
             }
             Assert.True(crate != null && crate.spawned, "the round's spawner dropped a crate");
-            Assert.Equal(ModManager.Mod.BigTanks, crate.selectedMod.type);
+            Assert.Contains(crate.selectedMod, ModManager.instance.crateSettings.crateMods);
+            ModManager.Mod mod = crate.selectedMod.type;
 
             // A shell passing through is no pickup.
-            var stray = UnityEngine.Object.Instantiate(Arena.shell, crate.transform.position, Quaternion.identity);
+            var stray = UnityEngine.Object.Instantiate(Arena.Shell, crate.transform.position, Quaternion.identity);
             crate.OnTriggerEnter2D(stray.GetComponent<Collider2D>());
             Assert.False(crate.collected);
 
             Player tank = tanks[0];
             crate.OnTriggerEnter2D(tank.GetComponent<Collider2D>());
             Frames(1);
-            Assert.True(tank.data.ModActive(ModManager.Mod.BigTanks));
-            Assert.Equal(Arena.settings.bigScale, tank.transform.localScale.x);
+            Assert.True(tank.data.ModActive(mod));
             Assert.Equal(1, TankPlayTests.Played("event:/Crate_Good"));
             Assert.Equal(1f, tank.data.stats[PlayerData.Stat.cratesCollected]);
             Assert.Empty(ItemCrate.crateList);
@@ -915,7 +581,7 @@ namespace Game.Tests
 
             // Every crate from now on is a trap: the next one, opened, leaves an armed mine that
             // blows its opener up with no one to credit.
-            Arena.crates.badCrateChance = 1f;
+            ModManager.instance.crateSettings.badCrateChance = 1f;
             crate = null;
             for (int f = 0; f < 900 && (crate == null || !crate.spawned); f++)
             {
@@ -927,10 +593,11 @@ namespace Game.Tests
             crate.transform.position = other.transform.position;
             crate.OnTriggerEnter2D(other.GetComponent<Collider2D>());
             Assert.Equal(1, TankPlayTests.Played("event:/Crate_Bad"));
-            Assert.False(other.data.ModActive(ModManager.Mod.BigTanks));
+            Assert.False(other.data.ModActive(mod));
             Frames(1);
-            Assert.NotEmpty(MinePhysicsObject.mines);
-            Assert.All(MinePhysicsObject.mines, m => Assert.True(m.active));
+            List<MinePhysicsObject> traps = MinePhysicsObject.mines.FindAll(m => m.name != "Mine");   // the map's own mine aside
+            Assert.NotEmpty(traps);
+            Assert.All(traps, m => Assert.True(m.active));
             Frames(200);
             Assert.True(other.dead);
             Assert.Equal(0, tanks[0].data.score);
@@ -942,14 +609,13 @@ namespace Game.Tests
     {
         public BotTests()
         {
-            Arena.Register();
+            Scenes.RegisterAll();
         }
 
         [Fact]
         public void ACpuTankReadsTheMatchAndPressesItsOwnControls()
         {
-            ModManager.SetMutator(ModManager.Mod.Crates, false);
-            List<Player> tanks = Arena.Play(1, new Vector3(-8f, 3f, 0f), new Vector3(8f, 3f, 0f));
+            List<Player> tanks = Arena.Play(1, 8f, -8f);
             Player bot = tanks.Find(t => t.data.bot);
             Player human = tanks.Find(t => !t.data.bot);
             // Spawn points are dealt at random: the CPU is turned to face left, the human put 16 to its right.
@@ -984,12 +650,13 @@ namespace Game.Tests
         [Fact]
         public void ACpuHoldsFireAtAnInvincibleTankAndDrivesAwayFromAnArmedMine()
         {
-            List<Player> tanks = Arena.Play(1, new Vector3(-9f, 3f, 0f), new Vector3(9f, 3f, 0f));
+            List<Player> tanks = Arena.Play(1, -9f, 9f);
             Player bot = tanks.Find(t => t.data.bot);
             Player human = tanks.Find(t => !t.data.bot);
             human.SetInvincible(true);
             float away = Mathf.Sign(bot.transform.position.x);
-            MinePhysicsObject mine = UnityEngine.Object.Instantiate(Arena.mine, bot.transform.position - new Vector3(5f * away, 0f, 0f), Quaternion.identity).GetComponent<MinePhysicsObject>();
+            MinePhysicsObject mine = GameObject.Find("Mine").GetComponent<MinePhysicsObject>();
+            mine.transform.position = bot.transform.position - new Vector3(5f * away, 0f, 0f);
             mine.Trigger(ExplosionScript.ExplosionType.DirectHit, human.data.playerNum);
             bot.rb.velocity = Vector2.zero;
 

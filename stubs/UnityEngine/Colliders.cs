@@ -127,6 +127,8 @@ namespace UnityEngine
 
         internal override Geo2D.Prim[] WorldPrims()
         {
+            // a collider whose points were all cut away has no shape: nothing hits it
+            if (points.Length == 0) return new Geo2D.Prim[0];
             var w = new Vector2[points.Length];
             for (int i = 0; i < w.Length; i++) w[i] = World(points[i]);
             return new[] { Geo2D.Prim.Poly(w) };

@@ -122,8 +122,9 @@ namespace UnityEngine
         {
             var n = new string[32];
             n[0] = "Default"; n[1] = "TransparentFX"; n[2] = "Ignore Raycast"; n[4] = "Water"; n[5] = "UI";
-            n[8] = "Parts"; n[10] = "TerrainIsland"; n[11] = "CrateNoStick"; n[12] = "TerrainNoTexture";
-            n[14] = "TerrainShellPassthrough"; n[15] = "KinematicCrate"; n[16] = "DynamicCrate"; n[18] = "Terrain";
+            // 11 and 13 stay unnamed: Player.UpdateClipping puts tank bodies on them by number
+            n[8] = "Parts"; n[10] = "TerrainIsland"; n[12] = "TerrainNoTexture";
+            n[14] = "TerrainShellPassthrough"; n[15] = "KinematicCrate"; n[16] = "DynamicCrate"; n[17] = "CrateNoStick"; n[18] = "Terrain";
             return n;
         }
         public int value { get => m_Mask; set => m_Mask = value; }
