@@ -99,7 +99,7 @@ namespace Game.Tests
                 string mods = string.Join(", ", added);
 
                 // the first playlist launched; a round: a jump and shots, then the second tank falls until the board shows the point
-                GameManager.roundLengthOverride = 5;
+                GameManager.roundLengthOverride = 5;   // five points to win, so no round ends the match
                 GameManager.instance.LaunchMap(0);
                 for (int i = 0; i < 60 && (SceneManager.GetActiveScene().name == Scenes.Lobby || !GameManager.instance.levelInitialized); i++) Frames(1, Step);
                 for (int i = 0; i < 600 && !players.All(p => p.player && p.player._active && !p.player.invincible); i++) Frames(1, Step);
