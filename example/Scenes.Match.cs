@@ -132,8 +132,8 @@ public static partial class Scenes
             cut.colliders[i].points = Circle(radii[i]);
         }
 
-        // the playlists' maps are framed by the tracking camera
-        foreach (Map m in maps) m.cameraTracking = true;
+        // the playlists' maps are framed by the tracking camera, but in Tankyo
+        foreach (Map m in maps) m.cameraTracking = m.zone != Map.Zone.Tankyo;
 
         // what PhotonNetwork.Instantiate makes by name in a match
         GameObject bombTarget = afterlifePrefab.GetComponent<AfterlifeTarget>().targetPrefab;

@@ -284,7 +284,8 @@ public static partial class Scenes
         }
 
         maps = new List<Map>();
-        string[] zones = { "RustValley", "Dreamland" };
+        // Tankyo's camera holds still (its maps do not track: Scenes.Match.cs)
+        string[] zones = { "RustValley", "Dreamland", "Tankyo" };
         playlists = new Playlist[zones.Length];
         for (int z = 0; z < zones.Length; z++)
         {
@@ -298,7 +299,7 @@ public static partial class Scenes
                 var m = Asset<Map>(zones[z] + "_" + n);
                 m.scenePath = "Assets/Scenes/" + zones[z] + "_" + n + ".unity";
                 m.mapName = m.displayName = zones[z] + " " + n;
-                m.zone = (Map.Zone)(z + 1);
+                m.zone = (Map.Zone)Enum.Parse(typeof(Map.Zone), zones[z]);
                 p.maps.Add(m);
                 maps.Add(m);
             }

@@ -22,6 +22,8 @@ namespace Game.Tests
         public static GameObject Shell { get { return Scenes.shellPrefab; } }
         /// <summary>Whether the next match drops crates (the Crates mod, on at the start; off, nothing else enters the view).</summary>
         public static bool crates;
+        /// <summary>The playlist the next match plays (the map selector's choice; the first at the start).</summary>
+        public static int playlist;
 
         /// <summary>The tanks at these x, in seat order.</summary>
         public static List<Player> Play(params float[] xs)
@@ -54,7 +56,8 @@ namespace Game.Tests
             ModManager.SetGameMode(ModManager.GameMode.Headhunter);
             ModManager.SetMutator(ModManager.Mod.Crates, crates);
             crates = false;
-            GameManager.instance.LaunchMap(0);
+            GameManager.instance.LaunchMap(playlist);
+            playlist = 0;
             for (int f = 0; f < 900 && !seats.TrueForAll(d => d.player && d.player._active && !d.player.invincible); f++) EngineHost.RunFrame();
             var tanks = seats.ConvertAll(d => d.player);
             for (int i = 0; i < tanks.Count; i++)
@@ -326,12 +329,8 @@ namespace Game.Tests
         [Fact]
         public void InTankyoATankLeftOffScreenShowsABubbleAndIsLostAfterThreeSeconds()
         {
-            // The level being played is in the Tankyo zone, where the camera holds still.
-            Map level = Scenes.Asset<Map>("Tankyo_1");
-            level.zone = Map.Zone.Tankyo;
-            Playlist tankyo = Scenes.Asset<Playlist>("Tankyo");
-            tankyo.maps.Add(level);
-            GameManager.currentPlaylist = tankyo;
+            // The playlist picked is Tankyo's, where the camera holds still.
+            Arena.playlist = Array.FindIndex(Scenes.playlists, p => p.maps[0].zone == Map.Zone.Tankyo);
             List<Player> tanks = Arena.Play(-10f, 10f);
             Player tank = tanks[0];
             OffScreenBubble bubble = tank.offScreenBubble;
