@@ -164,7 +164,8 @@ namespace Game.Tests
             Assert.True(clock.gameObject.activeSelf);
             Play(players);
             string shown = clock.text;
-            Assert.EndsWith("0:0" + (GameManager.instance.deathmatchTime - 1), shown.Replace("<mspace=2.2em>", ""));   // counting since "Go!"
+            int left = GameManager.instance.deathmatchTime - 1;
+            Assert.EndsWith(left / 60 + ":" + (left % 60).ToString("00"), shown.Replace("<mspace=2.2em>", ""));   // counting since "Go!"
             // each kill counts at once with a "+1" by the clock; the fallen come back with no stocks to lose
             players[1].player.Die(Player.ReasonForDeath.Shot, 0);
             Assert.Equal(1, players[0].roundKills);
@@ -179,7 +180,7 @@ namespace Game.Tests
             Assert.NotEqual(shown, clock.text);
             Assert.False(GUIManager.instance.displayingScoreboard);
             // time up: the round ends and each row gets one stamp showing its tally
-            Assert.True(Until(() => GUIManager.instance.displayingScoreboard));
+            Assert.True(Until(() => GUIManager.instance.displayingScoreboard, 60 * GameManager.instance.deathmatchTime));
             Assert.True(Until(() => Board().GetScore(0) == 1 && Board().GetScore(1) == 1));
             Assert.Equal("1", Board().rows.First(r => r && r.playerNum == 0).GetComponentInChildren<ScoreZone>().GetComponentInChildren<TextMeshProUGUI>(true).text);
             Assert.Equal(1, GameManager.instance.roundsPlayed);
@@ -318,9 +319,6 @@ namespace Game.Tests
         public static void Register()
         {
             Scenes.RegisterAll();
-            GameManager gm = Scenes.gameManagerPrefab.GetComponent<GameManager>();
-            gm.deathmatchTime = 8;
-            gm.bombs.bombTarget.GetComponent<BombTarget>().initDelay = 60f;   // a target that waits (its blast is another job's)
         }
 
         /// <summary>The lobby with n players locked in (as their panels leave them), the mode and mods chosen, then the map launched.</summary>
