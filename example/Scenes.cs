@@ -1169,7 +1169,7 @@ public static partial class Scenes
         Group(t, blitz[3], blitz[4]);
         var display = Make<BlitzTimerSelectDisplay>("BlitzDisplay", deathmatch.transform.parent);
         Label("Value", display.transform);
-        display.maxStocks = 5; display.minTime = 60; display.maxTime = 300; display.timeInterval = 30;
+        display.maxStocks = 5; display.minTime = 30; display.maxTime = 300; display.timeInterval = 30;
         left.display = right.display = display;
         right.direction = BlitzTimeArrow.Direction.Right;
         deathmatch.deathmatchObjects = blitz.Skip(1).Select(o => o.gameObject).Append(display.gameObject).ToArray();

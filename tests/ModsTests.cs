@@ -86,19 +86,31 @@ namespace Game.Tests
                 string[] added = round.Where(p => !On(at(p))).Select(p => at(p).gameObject.name).ToArray();
                 if (added.Length == 0) continue;
                 LobbyWorld.OpenMutators(2);
+                Action<int, MenuOption> moveTo = (row, option) =>
+                {
+                    for (int i = 0; i < rows.Length && SelectedRow(menu) != row; i++) LobbyWorld.Tap(2, "UIVertical");
+                    for (int i = 0; i < 20 && menu.GetSelection() != option; i++) LobbyWorld.Tap(2, "UIHorizontal");
+                };
                 foreach ((int row, int col) in round)
                 {
                     MutatorOption option = at((row, col));
                     if (On(option)) continue;
-                    for (int i = 0; i < rows.Length && SelectedRow(menu) != row; i++) LobbyWorld.Tap(2, "UIVertical");
-                    for (int i = 0; i < 20 && menu.GetSelection() != option; i++) LobbyWorld.Tap(2, "UIHorizontal");
+                    moveTo(row, option);
                     LobbyWorld.Tap(2, "Confirm");
                     Assert.True(On(option), option.gameObject.name);
+                }
+                // a timed blitz: the blitz's left arrow takes the clock down to its shortest
+                BlitzTimeArrow left = menu.rows.SelectMany(r => r.options).OfType<BlitzTimeArrow>().First(a => a.direction == BlitzTimeArrow.Direction.Left);
+                if (ModManager.DeathmatchTimerActive())
+                {
+                    moveTo(Array.FindIndex(menu.rows, r => r.options.Contains(left)), left);
+                    for (int i = 0; i < 10 && GameManager.instance.deathmatchTime > left.display.minTime; i++) LobbyWorld.Tap(2, "Confirm");
                 }
                 LobbyWorld.Tap(2, "Cancel");
                 string mods = string.Join(", ", added);
 
-                // the first playlist launched; a round: a jump and shots, then the second tank falls until the board shows the point
+                // the first playlist launched; a round: a jump and shots, then the second tank falls until the board shows the
+                // point (a timed blitz, until its clock runs out)
                 GameManager.roundLengthOverride = 5;   // five points to win, so no round ends the match
                 GameManager.instance.LaunchMap(0);
                 for (int i = 0; i < 60 && (SceneManager.GetActiveScene().name == Scenes.Lobby || !GameManager.instance.levelInitialized); i++) Frames(1, Step);
@@ -107,7 +119,7 @@ namespace Game.Tests
                 InputHost.Tap(2, "Fire");
                 InputHost.Tap(3, "Fire");
                 Frames(10, Step);
-                for (int i = 0; i < 900 && !GUIManager.instance.displayingScoreboard; i++)
+                for (int i = 0; i < 1500 && !GUIManager.instance.displayingScoreboard; i++)
                 {
                     if (players[1].player) players[1].player.Die(Player.ReasonForDeath.Shot, players[0].playerNum);
                     Frames(1, Step);
