@@ -45,13 +45,14 @@ public static partial class Scenes
     {
         MakeAssets();
         MakePrefabs();
+        MakeMatchPrefabs();
         EngineHost.RegisterScene(Boot, BuildBoot);
         EngineHost.RegisterScene(Lobby, BuildLobby);
         EngineHost.RegisterScene(Credits, BuildCredits);
         EngineHost.RegisterScene(Tutorial, BuildTutorial);
         EngineHost.RegisterScene("Winner", BuildWinner);
         RegisterOnline();
-        foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildArena);
+        foreach (Map m in maps) EngineHost.RegisterScene(m.scenePath, BuildMatchMap);
         foreach (Map m in targetPlaylist.maps) EngineHost.RegisterScene(m.scenePath, BuildTargetMap);
         // what PhotonNetwork.Instantiate makes by name
         EngineHost.RegisterResource("Player", tankPrefab);
@@ -289,7 +290,8 @@ public static partial class Scenes
         }
 
         maps = new List<Map>();
-        string[] zones = { "RustValley", "Dreamland" };
+        // Tankyo's camera holds still (its maps do not track: Scenes.Match.cs)
+        string[] zones = { "RustValley", "Dreamland", "Tankyo" };
         playlists = new Playlist[zones.Length];
         for (int z = 0; z < zones.Length; z++)
         {
@@ -303,7 +305,7 @@ public static partial class Scenes
                 var m = Asset<Map>(zones[z] + "_" + n);
                 m.scenePath = "Assets/Scenes/" + zones[z] + "_" + n + ".unity";
                 m.mapName = m.displayName = zones[z] + " " + n;
-                m.zone = (Map.Zone)(z + 1);
+                m.zone = (Map.Zone)Enum.Parse(typeof(Map.Zone), zones[z]);
                 p.maps.Add(m);
                 maps.Add(m);
             }
@@ -352,10 +354,11 @@ public static partial class Scenes
         explosionPrefab = EngineHost.CreatePrefab("Explosion");
         var boom = Add<ExplosionScript>(explosionPrefab);
         boom.boopRadius = 6f;
-        boom.killRadius = 2f;
         boom.pushForce = 500f;
         boom.maxStunTime = 0.5f;
-        boom.boopLayers = LayerMask.GetMask("Default", "Parts", "DynamicCrate");
+        boom.killRadius = 3f;
+        // what a blast reaches: tank bodies (on layers 11 and 13 while they play), crates, props and destructible ground
+        boom.boopLayers = LayerMask.GetMask("Default", "Parts", "DynamicCrate", "KinematicCrate", "TerrainIsland", "Terrain") | (1 << TankNoClipLayer) | (1 << TankClipLayer);
         boom.killBlockLayers = terrain;
         Parts(boom);
 
@@ -422,7 +425,8 @@ public static partial class Scenes
         rb.mass = 1f;
         Add<SpriteRenderer>(tankPrefab);
         Add<PhotonView>(tankPrefab);
-        Add<BoxCollider2D>(tankPrefab).size = new Vector2(3f, 1.5f);
+        // the hull, in the tank's own units (the game scales a tank by Player.DEFAULT_SCALE, about 0.135)
+        Add<BoxCollider2D>(tankPrefab).size = new Vector2(12f, 6f);
         var player = Add<Player>(tankPrefab);
         // its sync, with the body that plays a bump out
         var sync = Add<PlayerSync>(tankPrefab);
@@ -447,23 +451,25 @@ public static partial class Scenes
         for (int i = 0; i < 4; i++)
         {
             player.wheelsGO[i] = Obj("Wheel" + i, tankPrefab.transform);
-            player.wheelsGO[i].transform.localPosition = new Vector3(-1.5f + i, -0.75f, 0f);
-            Add<CircleCollider2D>(player.wheelsGO[i]).radius = 0.4f;
+            player.wheelsGO[i].transform.localPosition = new Vector3(-4.5f + 3f * i, -3f, 0f);
+            Add<CircleCollider2D>(player.wheelsGO[i]).radius = 1.5f;
         }
         var ground = Make<GroundDetector>("Ground", tankPrefab.transform);
-        ground.transform.localPosition = new Vector3(0f, -1f, 0f);
+        ground.transform.localPosition = new Vector3(0f, -5f, 0f);
         var groundTrigger = Add<BoxCollider2D>(ground.gameObject);
         groundTrigger.isTrigger = true;
-        groundTrigger.size = new Vector2(3f, 0.5f);
+        groundTrigger.size = new Vector2(10f, 2f);
         ground.player = player;
         ground.mask = terrain;
         ground.watermask = LayerMask.GetMask("Water");
         ground.kinematicMask = LayerMask.GetMask("KinematicCrate");
         player.ground = ground;
         player.top = Make<TopDetector>("Top", tankPrefab.transform);
+        player.top.transform.localPosition = new Vector3(0f, 4f, 0f);
         Add<BoxCollider2D>(player.top.gameObject).isTrigger = true;
         player.squanchDetector = Make<SquanchDetector>("Squanch", tankPrefab.transform);
         player.squanchDetector.player = player;
+        player.squanchDetector.minVelocity = 5f;
         Add<BoxCollider2D>(player.squanchDetector.gameObject).isTrigger = true;
         player.nameObject = Obj("Name", tankPrefab.transform);
         Make<TextMeshPro>("Text", player.nameObject.transform);
@@ -539,6 +545,7 @@ public static partial class Scenes
         Add<PhotonView>(playerDataPrefab);
         var data = Add<PlayerData>(playerDataPrefab);
         data.emotePrefab = emoteWheelPrefab;
+        data.settings = tankPrefab.GetComponent<Player>().settings;   // the shell tuning a champagne cork reads
         // a CPU player's brain per difficulty (1 to 3): slower and less precise at the easy end
         data.botBrains = new GameObject[3];
         for (int i = 0; i < 3; i++)
@@ -956,6 +963,7 @@ public static partial class Scenes
         Add<UnityEngine.Camera>(gui).orthographic = true;
         Add<PostProcessingBehaviour>(gui).profile = guiCameraProfile;
         Add<GUICameraScript>(gui);
+        if (cc != null) cc.GUICam = gui.GetComponent<UnityEngine.Camera>();   // Australia turns it with the main camera
         return cc;
     }
 
@@ -965,9 +973,11 @@ public static partial class Scenes
         s.noTracking = noTracking;
         s.scrollCoefX = s.scrollCoefY = s.scrollCoefZ = 4f;
         s.zoomCoef = 1f;
-        s.minZoom = 10f;
+        // the view is never narrower than 12 either side; one tank alone is framed from a little above
+        s.minZoom = -12f;
         s.margin = 1f;
         s.playerMarginX = s.playerMarginY = 3f;
+        s.singlePlayerOffset = new Vector3(0f, 2f, -14f);
         return s;
     }
 
@@ -1136,7 +1146,7 @@ public static partial class Scenes
         root.SetActive(true);
     }
 
-    /// <summary>The modifiers menu: a row each of modes, reloads, crates, blitz, save slots and presets.</summary>
+    /// <summary>The modifiers menu: a row each of modes, reloads, crates, the mods (MakeModRows), blitz, save slots and presets.</summary>
     static void MakeMutatorMenu()
     {
         var root = Obj("MutatorMenu", null, false);
@@ -1161,33 +1171,41 @@ public static partial class Scenes
         menu.lightSkin = palettes[0];
 
         var M = ModManager.Mod.NONE;
-        MutatorOption[] modes = Row(t, "Modes", Mutator<GameModeOption>(t, "Survivor", M), Mutator<GameModeOption>(t, "Headhunter", M));
+        MutatorOption[] modes = Row(t, "Modes", Mutator<GameModeOption>(t, "Survivor", M), Mutator<GameModeOption>(t, "Headhunter", M),
+            Mutator<GameModeOption>(t, "TeamAttack", M), Mutator<MutatorOption>(t, "FreezeTag", ModManager.Mod.FreezeTag));
         ((GameModeOption)modes[0]).mode = ModManager.GameMode.Survivor;
         ((GameModeOption)modes[1]).mode = ModManager.GameMode.Headhunter;
-        Group(t, modes);
+        ((GameModeOption)modes[2]).mode = ModManager.GameMode.TeamAttack;
+        Group(t, modes[0], modes[1], modes[2]);
         Group(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
             Mutator<MutatorOption>(t, "Normal", ModManager.Mod.NormalReload), Mutator<MutatorOption>(t, "Fast", ModManager.Mod.FastReload)));
         MutatorOption[] crates = Row(t, "Crates", Mutator<MutatorOption>(t, "Crates", ModManager.Mod.Crates),
             Mutator<MutatorOption>(t, "Low", ModManager.Mod.LowCrates), Mutator<MutatorOption>(t, "Medium", ModManager.Mod.MediumCrates),
-            Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack));
+            Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack),
+            Mutator<MutatorOption>(t, "Accumulate", ModManager.Mod.AccumulateCrates), Mutator<MutatorOption>(t, "Bad", ModManager.Mod.BadCrates));
         Group(t, crates[1], crates[2], crates[3]);
+        MakeModRows(t);
 
         var deathmatch = (DeathmatchOption)Mutator<DeathmatchOption>(t, "Blitz", M);
         deathmatch.mode = ModManager.GameMode.Deathmatch;
         Parts(deathmatch);
         var left = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzLeft", M);
         var right = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzRight", M);
-        Row(t, "Blitz", deathmatch, left, right);
+        MutatorOption[] blitz = Row(t, "Blitz", deathmatch, left, right, Mutator<MutatorOption>(t, "Stocks", ModManager.Mod.DeathmatchStocks),
+            Mutator<MutatorOption>(t, "Timer", ModManager.Mod.DeathmatchTimer), Mutator<MutatorOption>(t, "Teams", ModManager.Mod.DeathmatchTeams));
+        Group(t, blitz[3], blitz[4]);
         var display = Make<BlitzTimerSelectDisplay>("BlitzDisplay", deathmatch.transform.parent);
         Label("Value", display.transform);
-        display.maxStocks = 5; display.minTime = 60; display.maxTime = 300; display.timeInterval = 30;
+        display.maxStocks = 5; display.minTime = 30; display.maxTime = 300; display.timeInterval = 30;
         left.display = right.display = display;
         right.direction = BlitzTimeArrow.Direction.Right;
-        deathmatch.deathmatchObjects = new[] { left.gameObject, right.gameObject, display.gameObject };
+        deathmatch.deathmatchObjects = blitz.Skip(1).Select(o => o.gameObject).Append(display.gameObject).ToArray();
 
         Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M));
         var preset = (DevSaveModifiersOption)Mutator<DevSaveModifiersOption>(t, "Rockets", M);
-        preset.activeMods = new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload, ModManager.Mod.MediumCrates, ModManager.Mod.NormalGrav };
+        // one of each exclusive group (the menu turns on the first of a group left with none)
+        preset.activeMods = ModGroups.Select(g => g[0]).Except(new[] { ModManager.Mod.NormalReload })
+            .Concat(new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload }).ToArray();
         preset.activeGameMode = ModManager.GameMode.Survivor;
         preset.mutatorNameIndex = 160;
         Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M));
@@ -1355,8 +1373,9 @@ public static partial class Scenes
     {
         var mods = Make<ModManager>("ModManager");
         mods.modObjects = new List<ModObject>(modObjects);
+        mods.groups = MakeModGroups();
         mods.matchmakingMods = new List<ModObject>();
-        mods.defaultGrav = 1f; mods.lowGrav = 0.5f; mods.highGrav = 2f;
+        mods.defaultGrav = 9.81f; mods.lowGrav = 4f; mods.highGrav = 20f;
         mods.defaultReload = 1f; mods.slowReload = 1.5f; mods.fastReload = 0.5f;
         mods.slowTime = 0.75f; mods.fastTime = 1.25f;
         mods.lowCrateSpawnChance = 0.5f;
@@ -1364,6 +1383,7 @@ public static partial class Scenes
         mods.medCrateSpawnTimeMin = 5f; mods.medCrateSpawnTimeMax = 8f;
         mods.highCrateSpawnTimeMin = 2f; mods.highCrateSpawnTimeMax = 4f;
         mods.crateInitialDelayMin = 2f; mods.crateInitialDelayMax = 4f;
+        mods.crateSettings = crateSettings;
         return mods;
     }
 
