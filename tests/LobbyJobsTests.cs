@@ -480,11 +480,11 @@ namespace Game.Tests
             for (int i = 0; i < 5; i++) EngineHost.RunFrame();
         }
 
-        /// <summary>A pad holds the mods button for its second; the modifiers menu opens and takes input.</summary>
+        /// <summary>A pad holds the mods button past its second (longer in slow motion); the modifiers menu opens and takes input.</summary>
         public static void OpenMutators(int pad)
         {
             InputHost.Press(pad, "ContextAction1");
-            for (int i = 0; i < 65; i++) EngineHost.RunFrame();
+            for (int i = 0; i < 90; i++) EngineHost.RunFrame();
             InputHost.Release(pad, "ContextAction1");
             for (int i = 0; i < 30; i++) EngineHost.RunFrame();
             Assert.True(MutatorMenu.instance.isActive);

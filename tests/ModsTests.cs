@@ -39,6 +39,7 @@ namespace Game.Tests
         public void EachModTurnedOnFromTheMenuPlaysARound()
         {
             Assert.True(SaveLoad.Load());
+            SaveData.current.IncrementLevelTo30();   // a player with every mod unlocked
             SceneManager.LoadScene(Scenes.Lobby);
             Frames(5);
             // two pads play (as the lobby's panels leave them)
@@ -138,6 +139,9 @@ namespace Game.Tests
                 for (int i = 0; i < 3; i++) LobbyWorld.Tap(2, "UIVertical");
                 LobbyWorld.Tap(2, "Confirm");
                 for (int i = 0; i < 60 && SceneManager.GetActiveScene().name != Scenes.Lobby; i++) Frames(1, Step);
+                // the players sit on their panels again and the maps open: the host backs out to the lobby
+                for (int i = 0; i < 60 && !(MainMenuManager.currentScreen == MainMenuManager.Screens.maps && MapSelector.instance.active); i++) Frames(1, Step);
+                for (int i = 0; i < 60 && MainMenuManager.currentScreen == MainMenuManager.Screens.maps; i++) LobbyWorld.Tap(2, "Cancel");
                 Frames(5);
             }
         }
