@@ -103,8 +103,11 @@ public static partial class Scenes
         crate.spawnDelay = 0.5f;
         crate.waterLayer = LayerMask.GetMask("Water");
         crate.playerLayer = (1 << TankNoClipLayer) | (1 << TankClipLayer);
-        Parts(crate, "miniMeBrain", "POWExplosion", "targetPrefab");
+        Parts(crate, "miniMeBrain", "POWExplosion", "targetPrefab", "textPrefab");
+        // the label a collected crate pops: the mod's icon and name
+        crate.textPrefab = EngineHost.CreatePrefab("ItemText");
         Make<SpriteRenderer>("Icon", crate.textPrefab.transform);
+        Make<TMPro.TextMeshPro>("Name", crate.textPrefab.transform);
         Add<ItemText>(crate.textPrefab);
         crate.POWExplosion = explosionPrefab;
         crate.targetPrefab = afterlifePrefab.GetComponent<AfterlifeTarget>().targetPrefab;

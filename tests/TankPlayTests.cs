@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using FMODUnity;
 using Rewired;
 using TANKS;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -553,13 +550,14 @@ namespace Game.Tests
             Arena.crates = true;
             List<Player> tanks = Arena.Play(-10f, 10f);
 
+            // the first good crate (one in five holds a trap)
             ItemCrate crate = null;
-            for (int f = 0; f < 600 && (crate == null || !crate.spawned); f++)
+            for (int f = 0; f < 1800 && crate == null; f++)
             {
                 Frames(1);
-                crate = ItemCrate.crateList.Count > 0 ? ItemCrate.crateList[0] : null;
+                crate = ItemCrate.crateList.Find(c => c.spawned && c.good);
             }
-            Assert.True(crate != null && crate.spawned, "the round's spawner dropped a crate");
+            Assert.True(crate != null, "the round's spawner dropped a crate");
             Assert.Contains(crate.selectedMod, ModManager.instance.crateSettings.crateMods);
             ModManager.Mod mod = crate.selectedMod.type;
 
@@ -574,7 +572,7 @@ namespace Game.Tests
             Assert.True(tank.data.ModActive(mod));
             Assert.Equal(1, TankPlayTests.Played("event:/Crate_Good"));
             Assert.Equal(1f, tank.data.stats[PlayerData.Stat.cratesCollected]);
-            Assert.Empty(ItemCrate.crateList);
+            Assert.DoesNotContain(crate, ItemCrate.crateList);
             ItemText label = UnityEngine.Object.FindObjectOfType<ItemText>();
             Assert.Same(crate.selectedMod.icon, label.iconRenderer.sprite);
 
