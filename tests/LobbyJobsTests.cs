@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -488,6 +489,16 @@ namespace Game.Tests
             InputHost.Release(pad, "ContextAction1");
             for (int i = 0; i < 30; i++) EngineHost.RunFrame();
             Assert.True(MutatorMenu.instance.isActive);
+        }
+
+        /// <summary>A pad moves the modifiers menu's cursor down to the option's row, then along it to the option.</summary>
+        public static void MoveTo(int pad, MenuOption option)
+        {
+            MutatorMenu menu = MutatorMenu.instance;
+            int row = Array.FindIndex(menu.rows, r => r.options.Contains(option));
+            FieldInfo selectionY = typeof(MutatorMenu).GetField("selectionY", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < menu.rows.Length && (int)selectionY.GetValue(menu) != row; i++) Tap(pad, "UIVertical");
+            for (int i = 0; i < 20 && menu.GetSelection() != option; i++) Tap(pad, "UIHorizontal");
         }
 
         /// <summary>The seconds a tank takes to reload a shell.</summary>

@@ -376,7 +376,12 @@ namespace Game.Tests
         [Fact]
         public void WithDrinkingTheCorkedPlayerIsToldToDrinkAndWhoCorkedThem()
         {
-            List<PlayerData> players = MatchWorld.StartMatch(2, ModManager.GameMode.Survivor, 1, (ModManager.Mod.Drinking, true));
+            // Drinking turned on from the modifiers menu of the lobby
+            MainMenuManager.initialized = true;
+            MainMenuManager.startingScreen = MainMenuManager.Screens.lobby;
+            MatchWorld.menuMods = new[] { ModManager.Mod.Drinking };
+            List<PlayerData> players = MatchWorld.StartMatch(2, ModManager.GameMode.Survivor, 1);
+            Assert.True(ModManager.ModActive(ModManager.Mod.Drinking));
             Play(players);
             Player a = players[0].player, b = players[1].player;
             Champagne bottle = a.viewUtil.champagne;
@@ -427,6 +432,8 @@ namespace Game.Tests
 
         /// <summary>How many of the next match's seats (the last ones) are CPUs, set up by the first player at difficulty 3.</summary>
         public static int cpus;
+        /// <summary>The mods the next match's host turns on from the modifiers menu.</summary>
+        public static ModManager.Mod[] menuMods = new ModManager.Mod[0];
 
         /// <summary>The lobby with n players locked in (as their panels leave them), the mode and mods chosen, then the map launched.</summary>
         public static List<PlayerData> StartMatch(int n, ModManager.GameMode mode, int rounds, params (ModManager.Mod mod, bool on)[] mods)
@@ -454,6 +461,17 @@ namespace Game.Tests
             ModManager.SetMutator(ModManager.Mod.Crates, false);
             ModManager.SetMutator(ModManager.Mod.DeathTargets, false);
             foreach (var m in mods) ModManager.SetMutator(m.mod, m.on);
+            if (menuMods.Length > 0)
+            {
+                LobbyWorld.OpenMutators(0);
+                foreach (ModManager.Mod m in menuMods)
+                {
+                    LobbyWorld.MoveTo(0, MutatorMenu.instance.rows.SelectMany(r => r.options).OfType<MutatorOption>().First(o => o.type == m && !(o is GameModeOption)));
+                    LobbyWorld.Tap(0, "Confirm");
+                }
+                LobbyWorld.Tap(0, "Cancel");
+                menuMods = new ModManager.Mod[0];
+            }
             GameManager.roundLengthOverride = rounds;
             GameManager.instance.LaunchMap(0);
             for (int i = 0; i < 30 && (SceneManager.GetActiveScene().name == Scenes.Lobby || !GameManager.instance.levelInitialized); i++) EngineHost.RunFrame();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Rewired;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -23,11 +22,6 @@ namespace Game.Tests
 
         /// <summary>A match's frames at 20 a second: the round's timers run as they do at 60.</summary>
         const float Step = 0.05f;
-
-        static int SelectedRow(MutatorMenu menu)
-        {
-            return (int)typeof(MutatorMenu).GetField("selectionY", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
-        }
 
         static bool On(MutatorOption option)
         {
@@ -87,16 +81,11 @@ namespace Game.Tests
                 string[] added = round.Where(p => !On(at(p))).Select(p => at(p).gameObject.name).ToArray();
                 if (added.Length == 0) continue;
                 LobbyWorld.OpenMutators(2);
-                Action<int, MenuOption> moveTo = (row, option) =>
-                {
-                    for (int i = 0; i < rows.Length && SelectedRow(menu) != row; i++) LobbyWorld.Tap(2, "UIVertical");
-                    for (int i = 0; i < 20 && menu.GetSelection() != option; i++) LobbyWorld.Tap(2, "UIHorizontal");
-                };
                 foreach ((int row, int col) in round)
                 {
                     MutatorOption option = at((row, col));
                     if (On(option)) continue;
-                    moveTo(row, option);
+                    LobbyWorld.MoveTo(2, option);
                     LobbyWorld.Tap(2, "Confirm");
                     Assert.True(On(option), option.gameObject.name);
                 }
@@ -104,7 +93,7 @@ namespace Game.Tests
                 BlitzTimeArrow left = menu.rows.SelectMany(r => r.options).OfType<BlitzTimeArrow>().First(a => a.direction == BlitzTimeArrow.Direction.Left);
                 if (ModManager.DeathmatchTimerActive())
                 {
-                    moveTo(Array.FindIndex(menu.rows, r => r.options.Contains(left)), left);
+                    LobbyWorld.MoveTo(2, left);
                     for (int i = 0; i < 10 && GameManager.instance.deathmatchTime > left.display.minTime; i++) LobbyWorld.Tap(2, "Confirm");
                 }
                 LobbyWorld.Tap(2, "Cancel");
