@@ -38,26 +38,22 @@ public static partial class Scenes
     /// <summary>The rows between crates and blitz: gravity, shells, shields and shots, tanks, time and rules.</summary>
     static void MakeModRows(Transform t)
     {
-        MutatorOption[] gravity = Toggles(t, "Gravity", Mod.NormalGrav, Mod.LowGrav, Mod.ZeroGrav, Mod.Australia);
-        Group(t, gravity.Take(3).ToArray());
-        MutatorOption[] shells = Toggles(t, "Shells", Mod.NoBounces, Mod.BouncyShells, Mod.BouncierShells, Mod.NoShells, Mod.SlowShells,
+        Toggles(t, "Gravity", Mod.NormalGrav, Mod.LowGrav, Mod.ZeroGrav, Mod.Australia);
+        Toggles(t, "Shells", Mod.NoBounces, Mod.BouncyShells, Mod.BouncierShells, Mod.NoShells, Mod.SlowShells,
             Mod.BigShells, Mod.SpookyShells, Mod.Lobbers, Mod.HomingShells, Mod.StickyShells, Mod.CurveShells, Mod.FatClouds, Mod.DoubleShot);
-        Group(t, shells.Take(3).ToArray());
-        MutatorOption[] shields = Toggles(t, "Shields", Mod.BalanceShields, Mod.NoShields, Mod.AllShields, Mod.ShotPredict, Mod.SplashDamage,
+        Toggles(t, "Shields", Mod.BalanceShields, Mod.NoShields, Mod.AllShields, Mod.ShotPredict, Mod.SplashDamage,
             Mod.FriendlyFire, Mod.Rubberbanding, Mod.Shatters, Mod.CoughShot);
-        Group(t, shields.Take(3).ToArray());
-        MutatorOption[] tanks = Toggles(t, "Tanks", Mod.NormalTanks, Mod.BigTanks, Mod.LittleTanks, Mod.SizeBalance, Mod.NormalEngine,
+        Toggles(t, "Tanks", Mod.NormalTanks, Mod.BigTanks, Mod.LittleTanks, Mod.SizeBalance, Mod.NormalEngine,
             Mod.DeadEngine, Mod.FastTanks, Mod.NormalJumps, Mod.InfiniteJumps, Mod.SlideBoost, Mod.AlwaysSlipping, Mod.Grapple, Mod.Invisible, Mod.Snipers);
-        Group(t, tanks.Take(4).ToArray());
-        Group(t, tanks.Skip(4).Take(3).ToArray());
-        Group(t, tanks.Skip(7).Take(2).ToArray());
-        MutatorOption[] rules = Toggles(t, "Rules", Mod.NormalTime, Mod.SlowTime, Mod.FastTime, Mod.BombTimer, Mod.Suicides, Mod.SuicidePenalty,
+        Toggles(t, "Rules", Mod.NormalTime, Mod.SlowTime, Mod.FastTime, Mod.BombTimer, Mod.Suicides, Mod.SuicidePenalty,
             Mod.DeathTargets, Mod.Drinking, Mod.Chaos);
-        Group(t, rules.Take(3).ToArray());
     }
 
-    static MutatorOption[] Toggles(Transform t, string row, params Mod[] mods)
+    /// <summary>A row of a toggle for each mod; each exclusive group (ModGroups) whose mods all stand in it becomes a MutatorGroup.</summary>
+    static void Toggles(Transform t, string row, params Mod[] mods)
     {
-        return Row(t, row, mods.Select(m => Mutator<MutatorOption>(t, m.ToString(), m)).ToArray());
+        MutatorOption[] options = Row(t, row, mods.Select(m => Mutator<MutatorOption>(t, m.ToString(), m)).ToArray());
+        foreach (Mod[] g in ModGroups.Where(g => g.All(mods.Contains)))
+            Group(t, g.Select(m => options.First(o => o.type == m)).ToArray());
     }
 }

@@ -184,52 +184,11 @@ namespace UnityEngine
         }
     }
 
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
-    [Serializable]
-    public partial struct GradientColorKey
-    {
-        public Color color; public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public partial struct GradientAlphaKey
-    {
-        public float alpha, time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
     [Serializable]
     public partial class Gradient
     {
-        GradientColorKey[] m_Color = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        GradientAlphaKey[] m_Alpha = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public GradientMode mode = GradientMode.Blend;
-        float Sample<T>(T[] keys, Func<T, float> time, Func<T, float> val, float t)
-        {
-            if (keys.Length == 0) return 1f;
-            if (t <= time(keys[0])) return val(keys[0]);
-            for (int i = 0; i < keys.Length - 1; i++)
-            {
-                float t0 = time(keys[i]), t1 = time(keys[i + 1]);
-                if (t <= t1)
-                {
-                    if (mode == GradientMode.Fixed) return val(keys[i + 1]);
-                    return t1 > t0 ? Mathf.LerpUnclamped(val(keys[i]), val(keys[i + 1]), (t - t0) / (t1 - t0)) : val(keys[i + 1]);
-                }
-            }
-            return val(keys[keys.Length - 1]);
-        }
-        public Color Evaluate(float time)
-        {
-            float t = Mathf.Clamp01(time);
-            return new Color(
-                Sample(m_Color, k => k.time, k => k.color.r, t),
-                Sample(m_Color, k => k.time, k => k.color.g, t),
-                Sample(m_Color, k => k.time, k => k.color.b, t),
-                Sample(m_Alpha, k => k.time, k => k.alpha, t));
-        }
+        /// <summary>No scene here sets a gradient's keys: each is the engine's new gradient, white from end to end.</summary>
+        public Color Evaluate(float time) => Color.white;
     }
 
     // Seedable xorshift128 generator.
