@@ -10,7 +10,7 @@ public static partial class Scenes
     public const int TankNoClipLayer = 11, TankClipLayer = 13;
 
     // ---- made by MakeMatchPrefabs ----
-    public static GameObject minePrefab, crateMinePrefab, tinyMinePrefab, itemCratePrefab, terrainDestroyPrefab;
+    public static GameObject minePrefab;
     public static ItemCrateSettings crateSettings;
 
     /// <summary>The mods a crate can hold: those a tank picks up for itself.</summary>
@@ -82,12 +82,12 @@ public static partial class Scenes
 
         // mines: a prop of the maps, and the crate's traps, which start armed
         minePrefab = Mine("Mine", false);
-        crateMinePrefab = Mine("MineCrate", true);
-        tinyMinePrefab = Mine("MineCrateTiny", true);
+        GameObject crateMinePrefab = Mine("MineCrate", true);
+        GameObject tinyMinePrefab = Mine("MineCrateTiny", true);
         tinyMinePrefab.transform.localScale = Vector3.one * 0.5f;
 
         // the crate: its trigger, its traps, the label it pops and the mods it may hold
-        itemCratePrefab = EngineHost.CreatePrefab("ItemCrate");
+        GameObject itemCratePrefab = EngineHost.CreatePrefab("ItemCrate");
         Add<PhotonView>(itemCratePrefab);
         Add<Rigidbody2D>(itemCratePrefab);
         Add<BoxCollider2D>(itemCratePrefab).size = new Vector2(2f, 2f);
@@ -122,7 +122,7 @@ public static partial class Scenes
         gm.maxCrateSpawnHeight = 100f;
 
         // what online play cuts out of the ground, by size (radius 2.5, 3.5, 7)
-        terrainDestroyPrefab = EngineHost.CreatePrefab("NetworkedTerrainDestroy");
+        GameObject terrainDestroyPrefab = EngineHost.CreatePrefab("NetworkedTerrainDestroy");
         Add<PhotonView>(terrainDestroyPrefab);
         var cut = Add<NetworkedTerrainDestroy>(terrainDestroyPrefab);
         cut.destructibleLayers = LayerMask.GetMask("TerrainIsland");

@@ -49,11 +49,17 @@ public static partial class Scenes
             Mod.DeathTargets, Mod.Drinking, Mod.Chaos);
     }
 
-    /// <summary>A row of a toggle for each mod; each exclusive group (ModGroups) whose mods all stand in it becomes a MutatorGroup.</summary>
+    /// <summary>A row of a toggle for each mod, grouped as ModGroups says.</summary>
     static void Toggles(Transform t, string row, params Mod[] mods)
     {
-        MutatorOption[] options = Row(t, row, mods.Select(m => Mutator<MutatorOption>(t, m.ToString(), m)).ToArray());
-        foreach (Mod[] g in ModGroups.Where(g => g.All(mods.Contains)))
+        Groups(t, Row(t, row, mods.Select(m => Mutator<MutatorOption>(t, m.ToString(), m)).ToArray()));
+    }
+
+    /// <summary>Each exclusive group (ModGroups) whose mods all stand among the options becomes a MutatorGroup.</summary>
+    static MutatorOption[] Groups(Transform t, MutatorOption[] options)
+    {
+        foreach (Mod[] g in ModGroups.Where(g => g.All(m => options.Any(o => o.type == m))))
             Group(t, g.Select(m => options.First(o => o.type == m)).ToArray());
+        return options;
     }
 }

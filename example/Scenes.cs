@@ -862,7 +862,7 @@ public static partial class Scenes
         list.Add(ValueOption<OnlineEmoteTextOption>("OnlineEmoteText", t, out value)); ((OnlineEmoteTextOption)list[list.Count - 1]).text = value;
         var language = ValueOption<LanguageOption>("Language", t, out value);
         language.text = value;
-        language.languageNameIndex = 384;
+        language.languageNameIndex = 0;
         list.Add(language);
         list.Add(ValueOption<ScreenshakeOption>("Screenshake", t, out value)); ((ScreenshakeOption)list[list.Count - 1]).text = value;
         list.Add(ValueOption<RumbleOption>("Rumble", t, out value)); ((RumbleOption)list[list.Count - 1]).text = value;
@@ -1177,13 +1177,13 @@ public static partial class Scenes
         ((GameModeOption)modes[1]).mode = ModManager.GameMode.Headhunter;
         ((GameModeOption)modes[2]).mode = ModManager.GameMode.TeamAttack;
         Group(t, modes[0], modes[1], modes[2]);
-        Group(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
+        Groups(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
             Mutator<MutatorOption>(t, "Normal", ModManager.Mod.NormalReload), Mutator<MutatorOption>(t, "Fast", ModManager.Mod.FastReload)));
         MutatorOption[] crates = Row(t, "Crates", Mutator<MutatorOption>(t, "Crates", ModManager.Mod.Crates),
             Mutator<MutatorOption>(t, "Low", ModManager.Mod.LowCrates), Mutator<MutatorOption>(t, "Medium", ModManager.Mod.MediumCrates),
             Mutator<MutatorOption>(t, "High", ModManager.Mod.HighCrates), Mutator<MutatorOption>(t, "Jetpack", ModManager.Mod.Jetpack),
             Mutator<MutatorOption>(t, "Accumulate", ModManager.Mod.AccumulateCrates), Mutator<MutatorOption>(t, "Bad", ModManager.Mod.BadCrates));
-        Group(t, crates[1], crates[2], crates[3]);
+        Groups(t, crates);
         MakeModRows(t);
 
         var deathmatch = (DeathmatchOption)Mutator<DeathmatchOption>(t, "Blitz", M);
@@ -1193,7 +1193,7 @@ public static partial class Scenes
         var right = (BlitzTimeArrow)Mutator<BlitzTimeArrow>(t, "BlitzRight", M);
         MutatorOption[] blitz = Row(t, "Blitz", deathmatch, left, right, Mutator<MutatorOption>(t, "Stocks", ModManager.Mod.DeathmatchStocks),
             Mutator<MutatorOption>(t, "Timer", ModManager.Mod.DeathmatchTimer), Mutator<MutatorOption>(t, "Teams", ModManager.Mod.DeathmatchTeams));
-        Group(t, blitz[3], blitz[4]);
+        Groups(t, blitz);
         var display = Make<BlitzTimerSelectDisplay>("BlitzDisplay", deathmatch.transform.parent);
         Label("Value", display.transform);
         display.maxStocks = 5; display.minTime = 30; display.maxTime = 300; display.timeInterval = 30;
@@ -1311,11 +1311,12 @@ public static partial class Scenes
     /// <summary>What unlocks at a level among the start's characters, playlists, maps and modifiers.</summary>
     static Reward.RewardType RewardAt(int level)
     {
-        if (level > 0 && characters.Any(c => c.unlockedAtLevel == level)) return Reward.RewardType.Santi;
-        if (level > 0 && playlists.Any(p => p.unlockedAtLevel == level)) return Reward.RewardType.Zone;
-        if (level > 0 && targetPlaylist.maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Target;
-        if (level > 0 && maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Map;
-        if (level > 0 && modObjects.Any(o => o.unlockedAtLevel == level)) return Reward.RewardType.Mod;
+        if (level == 0) return Reward.RewardType.Chips;
+        if (characters.Any(c => c.unlockedAtLevel == level)) return Reward.RewardType.Santi;
+        if (playlists.Any(p => p.unlockedAtLevel == level)) return Reward.RewardType.Zone;
+        if (targetPlaylist.maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Target;
+        if (maps.Any(m => m.unlockedAtLevel == level)) return Reward.RewardType.Map;
+        if (modObjects.Any(o => o.unlockedAtLevel == level)) return Reward.RewardType.Mod;
         return Reward.RewardType.Chips;
     }
 

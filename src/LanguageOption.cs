@@ -28,8 +28,6 @@ public class LanguageOption : MenuOption
 		{
 			t.RefreshText();
 		}
-
-		SetText();
 	}
 
 	private void SetText()

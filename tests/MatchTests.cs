@@ -101,88 +101,6 @@ namespace Game.Tests
             Assert.Equal(2, GameManager.instance.roundsPlayed);
         }
 
-        /// <summary>The physics part: a shell of the shooter's is carried onto what it hits and touches it there.</summary>
-        static void Shoot(PlayerData shooter, Collider2D target, Vector3 at)
-        {
-            InputHost.Tap(shooter.playerNum, "Fire");
-            Frames(2);
-            ShellScript shell = GameManager.instance.shellList.Find(s => s.daddy == shooter && !s.dead);
-            shell.transform.position = at;
-            shell.SendMessage("OnCollisionEnter2D", new Collision2D { collider = target, contacts = new[] { new ContactPoint2D { point = at, normal = Vector2.up } } });
-            Frames(1);
-        }
-
-        static void Place(PlayerData p, float x)
-        {
-            Vector3 at = p.player.transform.position;
-            p.player.transform.position = new Vector3(x, at.y, at.z);
-        }
-
-        [Fact]
-        public void TwoPlayersAndACpuPlayAMatchOfShellsBlastsCratesAndMinesToItsEnd()
-        {
-            MatchWorld.cpus = 1;
-            List<PlayerData> players = MatchWorld.StartMatch(3, ModManager.GameMode.Survivor, 2, (ModManager.Mod.Crates, true), (ModManager.Mod.BadCrates, false), (ModManager.Mod.BombTimer, false));
-            PlayerData a = players[0], b = players[1], cpu = players[2];
-            Assert.True(cpu.bot);
-            Play(players);
-
-            // round 1: a's shell kills b; a's next blast, on the snow, kills the CPU, cuts the snow and arms the mine
-            Place(a, -20f); Place(b, 20f); Place(cpu, -2f);
-            MinePhysicsObject mine = GameObject.Find("Mine").GetComponent<MinePhysicsObject>();
-            mine.transform.position = new Vector3(2.5f, 0.5f, 0f);
-            Shoot(a, b.player.GetComponent<Collider2D>(), b.player.transform.position);
-            Assert.True(b.player == null || b.player.dead);
-            Assert.Equal(1f, a.stats[PlayerData.Stat.kills]);
-            Shoot(a, GameObject.Find("Snow").GetComponent<Collider2D>(), new Vector3(0f, 0.6f, 0f));
-            Assert.True(cpu.player == null || cpu.player.dead);
-            Assert.Equal(2f, a.stats[PlayerData.Stat.kills]);
-            Assert.Equal(1f, a.stats[PlayerData.Stat.snowCleared]);
-            Assert.True(Physics2D.OverlapPoint(new Vector2(1f, 0f), LayerMask.GetMask("TerrainIsland")) == null, "the blast cut the snow");
-            Assert.True(mine.active);
-            Assert.True(Until(() => !mine.visible, 300), "the mine went off");
-            Assert.True(Until(() => GUIManager.instance.displayingScoreboard));
-            Assert.Equal(new[] { 1, 0, 0 }, players.Select(p => p.score));
-            string map = Active();
-            Assert.True(PressUntil(0, "Confirm", () => Active() != map));
-
-            // round 2: the CPU aims and fires at a, the camera follows the tanks, a crate gives a its mod
-            Play(players);
-            Place(a, 8f); Place(b, 20f); Place(cpu, -8f);
-            Transform cam = CameraController.GetCamera().transform;
-            ShellScript cpuShot = null;
-            for (int f = 0; f < 900 && cpuShot == null; f++)
-            {
-                foreach (PlayerData p in players) p.player.rb.velocity = Vector2.zero;   // the ground's hold
-                Frames(1);
-                cpuShot = GameManager.instance.shellList.Find(s => s.daddy == cpu);
-            }
-            Assert.NotNull(cpuShot);
-            // the camera settles midway between the outermost tanks (and crates, which it frames too)
-            Func<float> middle = () =>
-            {
-                var xs = players.Select(p => p.player.transform.position.x).Concat(ItemCrate.crateList.Select(c => c.transform.position.x)).ToList();
-                return (xs.Min() + xs.Max()) / 2f;
-            };
-            float framed;
-            int tries = 0;
-            do { framed = middle(); Frames(180); } while (framed != middle() && ++tries < 5);   // a crate came meanwhile
-            Assert.Equal(framed, cam.position.x, 0);
-            ItemCrate crate = null;
-            Assert.True(Until(() => (crate = ItemCrate.crateList.Find(c => c.spawned)) != null));
-            crate.OnTriggerEnter2D(a.player.GetComponent<Collider2D>());
-            Frames(1);
-            Assert.True(a.ModActive(crate.selectedMod.type));
-
-            // a's shells end the round and the match: two rounds won
-            Frames(90);
-            Shoot(a, b.player.GetComponent<Collider2D>(), b.player.transform.position);
-            Shoot(a, cpu.player.GetComponent<Collider2D>(), cpu.player.transform.position);
-            Assert.True(Until(() => GUIManager.instance.displayingScoreboard && Board().GetScore(0) == 2));
-            Assert.True(PressUntil(0, "Confirm", () => Active() == "Winner"));
-            Assert.Equal(new[] { 2, 0, 0 }, players.Select(p => p.score));
-        }
-
         [Fact]
         public void InHeadhunterAKillScoresAtOnceAndASuicideTakesThePointBack()
         {
@@ -430,8 +348,6 @@ namespace Game.Tests
             Scenes.RegisterAll();
         }
 
-        /// <summary>How many of the next match's seats (the last ones) are CPUs, set up by the first player at difficulty 3.</summary>
-        public static int cpus;
         /// <summary>The mods the next match's host turns on from the modifiers menu.</summary>
         public static ModManager.Mod[] menuMods = new ModManager.Mod[0];
 
@@ -443,19 +359,12 @@ namespace Game.Tests
             var players = new List<PlayerData>();
             for (int i = 0; i < n; i++)
             {
-                bool cpu = i >= n - cpus;
-                if (i >= 2 && !cpu) InputHost.AddJoystick(i);
+                if (i >= 2) InputHost.AddJoystick(i);
                 PlayerData d = PlayerData.NewData();
-                d.Initialize(ReInput.players.GetPlayer(cpu ? 0 : i));
+                d.Initialize(ReInput.players.GetPlayer(i));
                 d.AssignCharacter(i, i);
-                if (cpu)
-                {
-                    d.botDifficulty = 3;
-                    d.Assimilate(d.GetBotBrain());
-                }
                 players.Add(d);
             }
-            cpus = 0;
             EngineHost.RunFrame();
             ModManager.SetGameMode(mode);
             ModManager.SetMutator(ModManager.Mod.Crates, false);

@@ -348,7 +348,7 @@ namespace Game.Tests
             shake.Shake(2f);
             Assert.Equal(Vector2.zero, shake.GetShakeVector());
 
-            // rumble off: a pad player's tank no longer shakes the pad
+            // rumble off: the tanks' rumble is switched off
             Choose(Options, Entry<RumbleOption>(Options));
             Assert.Equal("OFF", Value(Entry<RumbleOption>(Options)));
             Assert.False(Player.rumblerEnabled);

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Every mod and game mode of the mutator menu (issue 19): the host turns it on from the menu in the lobby,
+    /// Every mod and game mode of the mutator menu: the host turns it on from the menu in the lobby,
     /// then the two players play a round of a local match with it, the mods chosen before it still on.
     /// </summary>
     public class ModsTests : GameTest

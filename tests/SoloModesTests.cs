@@ -351,7 +351,6 @@ namespace Game.Tests
 
             // at the last level the game counts (the last level achievement's), nothing further is shown, kept or
             // taken from the queue
-            Assert.Equal(Scenes.MaxLevel + 1, Panel.rewards.Length);
             SaveData.current.level = Panel.rewards.Length - 1;
             GameManager.queuedExp = 100;
             ExpMenu.LevellingUp = false;

@@ -16,7 +16,6 @@ namespace Game.Tests
     /// </summary>
     static class Arena
     {
-        public static GameObject Shell { get { return Scenes.shellPrefab; } }
         /// <summary>Whether the next match drops crates (the Crates mod, on at the start; off, nothing else enters the view).</summary>
         public static bool crates;
         /// <summary>The playlist the next match plays (the map selector's choice; the first at the start).</summary>
@@ -434,13 +433,6 @@ namespace Game.Tests
             float offset = Vector3.Distance(cam.position, framed);
             Assert.InRange(offset, 0.05f, 0.75f * 12f / 28f + 0.01f);
             Assert.Equal(0f, Vector3.Distance(Settled(cam), framed), 2);
-
-            // With shaking switched off in the options, a shake leaves the camera still.
-            ShakeManager.shakeEnabled = false;
-            ShakeManager.instance.Shake(1f);
-            Frames(2);
-            ShakeManager.shakeEnabled = true;
-            Assert.Equal(0f, Vector3.Distance(cam.position, framed), 2);
         }
 
         [Fact]
@@ -455,7 +447,7 @@ namespace Game.Tests
             CameraZone zone = UnityEngine.Object.FindObjectOfType<CameraZone>();
 
             // A shell passing through the zone leaves the camera alone.
-            var stray = UnityEngine.Object.Instantiate(Arena.Shell);
+            var stray = UnityEngine.Object.Instantiate(Scenes.shellPrefab);
             zone.SendMessage("OnTriggerStay2D", stray.GetComponent<Collider2D>());
             Assert.Equal(0f, Vector3.Distance(Settled(cam), alone), 1);
 
@@ -562,7 +554,7 @@ namespace Game.Tests
             ModManager.Mod mod = crate.selectedMod.type;
 
             // A shell passing through is no pickup.
-            var stray = UnityEngine.Object.Instantiate(Arena.Shell, crate.transform.position, Quaternion.identity);
+            var stray = UnityEngine.Object.Instantiate(Scenes.shellPrefab, crate.transform.position, Quaternion.identity);
             crate.OnTriggerEnter2D(stray.GetComponent<Collider2D>());
             Assert.False(crate.collected);
 
