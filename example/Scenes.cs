@@ -477,6 +477,7 @@ public static partial class Scenes
         Make<LineRenderer>("Treads", tankPrefab.transform);
         player.offScreenBubble = Make<OffScreenBubble>("OffScreenBubble", tankPrefab.transform);
         Parts(player.offScreenBubble);
+        player.offScreenBubble.bubbleFrames = Sprites("Bubble", 8);
         player.offScreenBubble.textures = new RenderTexture[4];
         player.offScreenBubble.materials = new Material[4];
         for (int i = 0; i < 4; i++)
@@ -599,11 +600,12 @@ public static partial class Scenes
         pm.bumpSparks = Make<ParticleSystem>("BumpSparks", particleManagerPrefab.transform);
         Make<ParticleSystem>("Circle", pm.bumpSparks.transform);
         Parts(pm);
-        pm.explosion = new[] { Make<ParticleSystem>("Explosion0", pm.transform), Make<ParticleSystem>("Explosion1", pm.transform), Make<ParticleSystem>("Explosion2", pm.transform) };
+        pm.explosion = new ParticleSystem[6];
         pm.petals = new ParticleSystem[6];
         pm.spawnConfettis = new ParticleSystem[6];
         for (int i = 0; i < 6; i++)
         {
+            pm.explosion[i] = Make<ParticleSystem>("Explosion" + i, pm.transform);
             pm.petals[i] = Make<ParticleSystem>("Petals" + i, pm.transform);
             pm.spawnConfettis[i] = Make<ParticleSystem>("Confetti" + i, pm.transform);
         }
@@ -1711,8 +1713,9 @@ public static partial class Scenes
         tm.xBoundsOffset = tm.yBoundsOffset = 2f;
         tm.referenceSize = 14f;
         Parts(Make<BlastZone>("BlastZone"));
-        // Solid down to the bottom bound, as a level's island is, so nothing spawns under it.
-        Ground("Ground", new Vector2(0f, -6f), new Vector2(80f, 12f));
+        // Solid down to the bottom bound and across the side ones, as a level's island is, so nothing
+        // spawns under it or past them (a match map's walls stand just outside them).
+        Ground("Ground", new Vector2(0f, -6f), new Vector2(60f, 12f));
         return cam;
     }
 }
