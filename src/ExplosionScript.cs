@@ -423,8 +423,8 @@ public class ExplosionScript : MonoBehaviour
     /// </summary>
     void KillHit(GameObject obj)
     {
-        if (obj.GetComponent<IceBlock>() != null) {
-            IceBlock ice = obj.GetComponent<IceBlock>();
+        if (obj.GetComponentInChildren<IceBlock>() != null) {
+            IceBlock ice = obj.GetComponentInChildren<IceBlock>();
             if (ice.player && ice.player.data.IsFriendly(daddy) && ice.player.isMine) {
                 ice.player.Unfreeze();
                 return;

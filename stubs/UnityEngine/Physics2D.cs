@@ -372,13 +372,15 @@ namespace UnityEngine
             return Vector2.Dot(n, dir) > 0f ? -n : n;
         }
 
+        /// <summary>The box around the shapes; a polygon's reaches its skin (the engine's polygon radius, 0.01) beyond its points.</summary>
         internal static void Extents(Prim[] prims, out Vector2 min, out Vector2 max)
         {
+            const float skin = 0.01f;
             min = new Vector2(float.PositiveInfinity, float.PositiveInfinity); max = -min;
             foreach (var s in prims)
             {
                 if (s.circle) { min = Vector2.Min(min, s.c - Vector2.one * s.r); max = Vector2.Max(max, s.c + Vector2.one * s.r); }
-                else foreach (var v in s.p) { min = Vector2.Min(min, v); max = Vector2.Max(max, v); }
+                else foreach (var v in s.p) { min = Vector2.Min(min, v - Vector2.one * skin); max = Vector2.Max(max, v + Vector2.one * skin); }
             }
         }
     }
