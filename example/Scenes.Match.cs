@@ -160,10 +160,12 @@ public static partial class Scenes
         var mine = Add<MinePhysicsObject>(go);
         mine.explosion = explosionPrefab;
         mine.startActive = armed;
+        Add<PhysicsObjectSync>(go);
         return go;
     }
 
-    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine, a tesla ball and a camera zone.</summary>
+    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine, a tesla ball, a wrecking ball, a jelly
+    /// ball and a camera zone.</summary>
     public static void BuildMatchMap()
     {
         BuildArena();
@@ -202,7 +204,63 @@ public static partial class Scenes
         tesla.megaLightning = Add<MegaLightning>(Make<LineRenderer>("MegaLightning", ball.transform).gameObject);
         tesla.megaLightningTime = 2f;
         Parts(tesla);
+        // its core, a kinematic body: an owned ball kills a rival that touches it
+        var core = Make<Rigidbody2D>("Core", ball.transform);
+        core.bodyType = RigidbodyType2D.Kinematic;
+        Add<CircleCollider2D>(core.gameObject).radius = 1f;
+        Add<LightningBallKinematic>(core.gameObject).lightningBall = tesla;
+        // online, its owner streams it
+        Add<PhotonView>(ball);
+        Add<PhysicsObjectSync>(ball);
         ball.SetActive(true);
+
+        // a wrecking ball hung from the ceiling over the left half by two links: a shot at the chain's base frees it,
+        // and its kills are the shooter's
+        var chain = Make<ChainLength>("WreckingBall", null, false);
+        chain.transform.position = new Vector3(-12f, 24f, 0f);
+        var wrecker = Obj("Ball", chain.transform);
+        wrecker.tag = "PhysicsObject";
+        wrecker.transform.localPosition = new Vector3(0f, -3.5f, 0f);
+        chain.ball = Add<Rigidbody2D>(wrecker);
+        Add<CircleCollider2D>(wrecker).radius = 1.5f;
+        // the kinematic body that crushes a tank (PhysicsObject.Awake hands it the contacts)
+        var crusher = Make<Rigidbody2D>("Body", wrecker.transform);
+        crusher.bodyType = RigidbodyType2D.Kinematic;
+        Add<CircleCollider2D>(crusher.gameObject).radius = 1.5f;
+        var wreck = Add<PhysicsObject>(wrecker);
+        wreck.deadly = true;
+        wreck.ownershipTime = 5f;
+        var link = Make<Rigidbody2D>("Chain", chain.transform);
+        link.transform.localPosition = new Vector3(0f, -1.25f, 0f);
+        Add<HingeJoint2D>(link.gameObject).connectedBody = chain.ball;
+        chain.firstChain = link.gameObject;
+        // the base, held at the ceiling: a shell bursts on it (terrain layer), and its hinge is what holds the rest
+        var chainBase = Make<Rigidbody2D>("ChainBase", chain.transform);
+        chainBase.bodyType = RigidbodyType2D.Kinematic;
+        chainBase.gameObject.layer = LayerMask.NameToLayer("Terrain");
+        Add<BoxCollider2D>(chainBase.gameObject).size = new Vector2(0.5f, 1.25f);
+        Add<HingeJoint2D>(chainBase.gameObject).connectedBody = link;
+        Add<ChainBreak>(chainBase.gameObject);
+        Add<ExplosionTrigger>(chainBase.gameObject).activateOnKillRadius = true;
+        chain.gameObject.SetActive(true);
+
+        // a jelly ball floating over the snow: a central point and a ring of eight, each a physics object
+        var jellyBall = Obj("JellyBall", null, false);
+        jellyBall.transform.position = new Vector3(0f, 14f, 0f);
+        Add<PhotonView>(jellyBall);
+        Add<UnityJellySprite>(jellyBall);
+        for (int i = -1; i < 8; i++)
+        {
+            var point = Obj(i < 0 ? "Central" : "Point" + i, jellyBall.transform);
+            point.tag = "PhysicsObject";
+            if (i >= 0) point.transform.localPosition = new Vector3(Mathf.Cos(i * Mathf.PI / 4), Mathf.Sin(i * Mathf.PI / 4), 0f) * 1.5f;
+            Add<Rigidbody2D>(point);
+            Add<CircleCollider2D>(point).radius = 0.5f;
+            Add<PhysicsObject>(point).ownershipTime = 2f;
+            Add<JellySpriteReferencePoint>(point);
+        }
+        Add<JellyBallSync>(jellyBall);
+        jellyBall.SetActive(true);
 
         // near the left end, the camera holds its height
         var zone = Make<CameraZone>("CameraZone");

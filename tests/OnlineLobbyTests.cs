@@ -351,6 +351,8 @@ namespace Game.Tests
             Assert.Equal(0, launch.args[0]);
             Assert.Contains(PhotonHost.SentRpcs, r => r.method == "SyncMods");
             Assert.Equal(SceneManager.GetActiveScene().name, room.CustomProperties["curScn"]);
+            // the master takes the map's synced props, so their states go out from here
+            Assert.All(new[] { "Mine", "TeslaBall", "JellyBall" }, n => Assert.Equal(PhotonNetwork.player.ID, GameObject.Find(n).GetPhotonView().ownerId));
         }
 
         [Fact]

@@ -280,10 +280,10 @@ namespace Game.Tests
         [Fact]
         public void APropAndAShellFollowTheirOwnersStateOnTheOtherCopy()
         {
-            // a prop this client owns: on its first frame in the level it sends its place to the others at once
+            // a prop this client owns (a crate's trap): on its first frame in the level it sends its place to the others at once
             int before = PhotonHost.SentRpcs.Count;
-            GameObject myProp = PhotonNetwork.Instantiate("Prop", new Vector3(0, 3, 0), Quaternion.identity, 0);
-            GameObject theirProp = PhotonHost.RemoteInstantiate(Sync.rival, "Prop", new Vector3(10, 3, 0), Quaternion.identity);
+            GameObject myProp = PhotonNetwork.Instantiate("MineCrate", new Vector3(0, 3, 0), Quaternion.identity, 0);
+            GameObject theirProp = PhotonHost.RemoteInstantiate(Sync.rival, "MineCrate", new Vector3(10, 3, 0), Quaternion.identity);
             Frames(2);
             PhotonHost.SentRpc force = PhotonHost.SentRpcs.Skip(before).Single(r => r.method == "ForceSyncPositionPrivate");
             Assert.Equal(myProp.GetPhotonView().viewID, force.viewID);
@@ -399,63 +399,44 @@ namespace Game.Tests
         [Fact]
         public void ARemoteBlastCutsTheSnowAndBreaksWhatItHitsForItsPlayer()
         {
-            var snow = new GameObject("Snow");
-            snow.AddComponent<MeshFilter>();
-            snow.AddComponent<MeshRenderer>();
-            snow.AddComponent<PolygonCollider2D>().points = new[] { new Vector2(-20, 18), new Vector2(20, 18), new Vector2(20, 22), new Vector2(-20, 22) };
-            snow.AddComponent<BezierPolygon>();
-            snow.AddComponent<DestructibleColliderToMesh>();
-            var lamp = new GameObject("Lamp").AddComponent<BreakProbe>();
-            var trigger = new GameObject("Trigger");
-            trigger.transform.SetParent(lamp.transform, false);
-            trigger.transform.position = new Vector3(-8, 23, 0);
-            trigger.AddComponent<BoxCollider2D>().isTrigger = true;
-            trigger.AddComponent<ExplosionTrigger>().activateOnKillRadius = true;
-            Frames(1);
-            Func<Vector2, bool> solid = p => Physics2D.OverlapPoint(p) == snow.GetComponent<PolygonCollider2D>();
-            Assert.True(solid(new Vector2(-10, 20.5f)));
+            // the map's snow lies on the ground from x -4 to 4, 0.3 high; its wrecking ball hangs from a chain's base
+            var snow = GameObject.Find("Snow").GetComponent<PolygonCollider2D>();
+            ChainBreak chainBase = UnityEngine.Object.FindObjectOfType<ChainBreak>();
+            PhysicsObject wreckingBall = chainBase.GetComponentInParent<ChainLength>().ball.GetComponent<PhysicsObject>();
+            Func<Vector2, bool> solid = p => Physics2D.OverlapPoint(p, LayerMask.GetMask("TerrainIsland")) != null;
+            Assert.True(solid(new Vector2(0, 0.15f)));
 
             // the rival's shell bursts on the snow: its blast (size 1, player 1) arrives here and cuts a 3.5 hole
-            GameObject blast = PhotonHost.RemoteInstantiate(Sync.rival, "NetworkedTerrainDestroy", new Vector3(-10, 22, 0), Quaternion.identity, 0, new object[] { 1, 1 });
+            GameObject blast = PhotonHost.RemoteInstantiate(Sync.rival, "NetworkedTerrainDestroy", new Vector3(0, 0.3f, 0), Quaternion.identity, 0, new object[] { 1, 1 });
             Frames(1);
-            Assert.False(solid(new Vector2(-10, 20.5f)));
-            Assert.False(solid(new Vector2(-7, 21.5f)));
-            Assert.True(solid(new Vector2(-5.5f, 20)));
-            Assert.Equal(1, lamp.brokenBy);
+            Assert.False(solid(new Vector2(0, 0.15f)));
+            Assert.False(solid(new Vector2(3, 0.15f)));
+            Assert.True(solid(new Vector2(-3.8f, 0.15f)));
+
+            // its next blast (size 0) bursts on the chain's base: the chain lets the ball go, and the ball's kills are the rival's
+            PhotonHost.RemoteInstantiate(Sync.rival, "NetworkedTerrainDestroy", chainBase.transform.position, Quaternion.identity, 0, new object[] { 0, 1 });
+            Frames(1);
+            Assert.False(chainBase.hinge.enabled);
+            Assert.Equal(1, wreckingBall.GetOwner(0));
             Frames(15);
             Assert.True(blast == null);                             // gone 0.2 s after the cut
 
             // a blast of a size the prefab has no shape for is logged and removed, the snow is left as it was
-            Vector2[] before = snow.GetComponent<PolygonCollider2D>().points;
+            Vector2[] before = snow.points;
             blast = PhotonHost.RemoteInstantiate(Sync.rival, "NetworkedTerrainDestroy", new Vector3(10, 22, 0), Quaternion.identity, 0, new object[] { 3, 1 });
             Frames(2);
             Assert.True(blast == null);
-            Assert.Equal(before, snow.GetComponent<PolygonCollider2D>().points);
+            Assert.Equal(before, snow.points);
         }
 
         [Fact]
         public void AJellyBallIsSimulatedOnlyByItsOwnerAndPassesToTheClientThatHitsIt()
         {
-            // a ball of the level: its view is the master's (the rival's), so here its central body only follows
-            var ball = new GameObject("JellyBall");
-            ball.transform.position = new Vector3(0, 14, 0);
-            Scenes.Add<PhotonView>(ball);
-            Scenes.Add<Rigidbody2D>(ball);
-            var jelly = Scenes.Add<UnityJellySprite>(ball);
-            for (int i = -1; i < 8; i++)
-            {
-                var point = new GameObject(i < 0 ? "Central" : "Point" + i);
-                point.transform.SetParent(ball.transform, false);
-                if (i >= 0) point.transform.localPosition = new Vector3(Mathf.Cos(i * Mathf.PI / 4), Mathf.Sin(i * Mathf.PI / 4), 0) * 1.5f;
-                Scenes.Add<Rigidbody2D>(point);
-                Scenes.Add<CircleCollider2D>(point).radius = 0.5f;
-                Scenes.Add<PhysicsObject>(point).ownershipTime = 2f;
-                Scenes.Add<JellySpriteReferencePoint>(point);
-            }
-            Scenes.Add<JellyBallSync>(ball);
+            // the map's jelly ball: its view is the master's (the rival's), so here its central body only follows
+            JellySprite jelly = UnityEngine.Object.FindObjectOfType<JellyBallSync>().GetComponent<JellySprite>();
+            GameObject ball = jelly.gameObject;
             PhysicsObject central = jelly.CentralPoint.GameObject.GetComponent<PhysicsObject>();
             PhysicsObject top = jelly.ReferencePoints[3].GameObject.GetComponent<PhysicsObject>();
-            Frames(2);
             central.rb.velocity = new Vector2(3, 3);
             Frames(1);
             Assert.False(ball.GetPhotonView().isMine);
@@ -486,13 +467,6 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>What a breakable prop's parent does with Break (the message ExplosionTrigger sends): keeps who broke it.</summary>
-    public class BreakProbe : MonoBehaviour
-    {
-        public int brokenBy = -9;
-        void Break(int player) { brokenBy = player; }
-    }
-
     /// <summary>An online match seen from a client: the rival hosts the room, this client joins it from the menu,
     /// both players' data exist, the map is loaded and the master (the rival) spawns both tanks, as
     /// PhotonNetwork.Instantiate and the buffered LinkData make them on this side.</summary>
@@ -505,13 +479,6 @@ namespace Game.Tests
         public static void Start()
         {
             Scenes.RegisterAll();
-            GameObject prop = EngineHost.CreatePrefab("Prop");
-            Scenes.Add<PhotonView>(prop);
-            Scenes.Add<Rigidbody2D>(prop);
-            Scenes.Add<BoxCollider2D>(prop);
-            Scenes.Add<PhysicsObject>(prop);
-            Scenes.Add<PhysicsObjectSync>(prop);
-            EngineHost.RegisterResource("Prop", prop);
             GameObject blast = EngineHost.CreatePrefab("NetworkedTerrainDestroy");
             Scenes.Add<PhotonView>(blast);
             float[] radii = { 2.5f, 3.5f, 7f };
