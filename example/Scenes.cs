@@ -425,7 +425,8 @@ public static partial class Scenes
         rb.mass = 1f;
         Add<SpriteRenderer>(tankPrefab);
         Add<PhotonView>(tankPrefab);
-        // the hull, in the tank's own units (the game scales a tank by Player.DEFAULT_SCALE, about 0.135)
+        // the hull, in the tank's own units, at the scale the game's tanks have (Player.DEFAULT_SCALE, about 0.135)
+        tankPrefab.transform.localScale = new Vector3(Player.DEFAULT_SCALE, Player.DEFAULT_SCALE, 1f);
         Add<BoxCollider2D>(tankPrefab).size = new Vector2(12f, 6f);
         var player = Add<Player>(tankPrefab);
         // its sync, with the body that plays a bump out

@@ -682,11 +682,13 @@ namespace Game.Tests
                 && GameManager.instance.activePlayers.Count == 1 && Tank != null));
         }
 
-        /// <summary>The tank drives to a trigger, which gets the message the engine sends (enter, stay or exit).</summary>
+        /// <summary>The tank drives to a trigger; each trigger its hull then touches gets the message the engine sends (enter, stay or exit).</summary>
         static void Drive(Component trigger, string message)
         {
             Tank.transform.position = trigger.transform.position;
-            trigger.SendMessage(message, Tank.GetComponent<Collider2D>());
+            Collider2D hull = Tank.GetComponent<Collider2D>();
+            foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType<Collider2D>())
+                if (c.isTrigger && hull.IsTouching(c)) c.SendMessage(message, hull, SendMessageOptions.DontRequireReceiver);
             Frames(1);
         }
 
@@ -732,7 +734,8 @@ namespace Game.Tests
             Assert.Equal(MainMenuManager.Screens.title, MainMenuManager.currentScreen);
             Assert.NotEqual(ModManager.GameMode.Tutorial, ModManager.GetCurrentMode());
             Assert.Empty(GameManager.instance.activePlayers);
-            Assert.Contains("Analytics event TutorialCompleteNew", log.ToString());
+            string report = log.ToString().Split('\n').Single(l => l.Contains("Analytics event TutorialCompleteNew"));
+            Assert.DoesNotMatch("Complete=0(,|$)", report.TrimEnd());
             Assert.DoesNotContain("Analytics event TutorialUnfinished", log.ToString());
             NoExceptions();
         }
