@@ -203,15 +203,5 @@ public static partial class Scenes
         tesla.megaLightningTime = 2f;
         Parts(tesla);
         ball.SetActive(true);
-
-        // near the left end, the camera holds its height
-        var zone = Make<CameraZone>("CameraZone");
-        zone.transform.position = new Vector3(-23f, 5f, 0f);
-        var area = Add<BoxCollider2D>(zone.gameObject);
-        area.isTrigger = true;
-        area.size = new Vector2(8f, 20f);
-        zone.lockY = true;
-        zone.lockedPosition = new Vector3(0f, 10f, 0f);
-        zone.offset = new Vector3(3f, 0f, -14f);
     }
 }

@@ -1614,6 +1614,19 @@ public static partial class Scenes
             area.isTrigger = true;
             area.size = new Vector2(8f, 8f);
         }
+        // the camera (which zones move only while it frames one tank) holds its height over the double jump (sign 3)
+        // and looks ahead; the next zone, over the flip, frames the tank as the camera's settings do
+        for (int i = 0; i < 2; i++)
+        {
+            var zone = Make<CameraZone>("CameraZone" + i);
+            zone.transform.position = new Vector3(30f + 10f * i, 4f, 0f);
+            var area = Add<BoxCollider2D>(zone.gameObject);
+            area.isTrigger = true;
+            area.size = new Vector2(10f, 20f);
+            zone.lockY = i == 0;
+            if (zone.lockY) zone.lockedPosition = new Vector3(0f, 10f, 0f);
+            zone.offset = zone.lockY ? new Vector3(3f, 0f, -14f) : cam.settings.singlePlayerOffset;
+        }
         var finish = Make<FinishLine>("FinishLine");
         finish.transform.position = new Vector3(60f, 2f, 0f);
         finish.cam = cam;

@@ -762,6 +762,38 @@ namespace Game.Tests
             NoExceptions();
         }
 
+        [Fact]
+        public void ACameraZoneMovesTheViewOnlyForTheTankAndTheNextZoneGivesItBack()
+        {
+            // the course's zones: over the double jump (sign 3) the view holds its height and looks ahead, over the flip it
+            // frames the tank as before
+            ToTutorial();
+            Transform cam = CameraController.GetCamera().transform;
+            Drive(SoloScenes.signs[2], "OnTriggerStay2D");
+            Frames(180);
+            Vector3 alone = cam.position;
+            Assert.Equal(20f, alone.x, 1);
+            Assert.Equal(4f + 2f, alone.y, 1);
+
+            // a shell passing through a zone leaves the camera alone
+            CameraZone zone = GameObject.Find("CameraZone0").GetComponent<CameraZone>();
+            var stray = UnityEngine.Object.Instantiate(Scenes.shellPrefab, zone.transform.position, Quaternion.identity);
+            zone.SendMessage("OnTriggerStay2D", stray.GetComponent<Collider2D>());
+            Frames(180);
+            Assert.Equal(0f, Vector3.Distance(cam.position, alone), 1);
+
+            Drive(SoloScenes.signs[3], "OnTriggerStay2D");
+            Frames(180);
+            Assert.Equal(30f + 3f, cam.position.x, 1);
+            Assert.Equal(10f, cam.position.y, 1);
+
+            Drive(SoloScenes.signs[4], "OnTriggerStay2D");
+            Frames(180);
+            Assert.Equal(40f, cam.position.x, 1);
+            Assert.Equal(4f + 2f, cam.position.y, 1);
+            NoExceptions();
+        }
+
         /// <summary>The pause menu's leave entry: down past the active entries above it, then Confirm.</summary>
         static void Pick(PauseMenu menu)
         {

@@ -396,7 +396,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The camera frames the living tanks; a shake moves it off and it settles back; a zone locks it.</summary>
+    /// <summary>The camera frames the living tanks; a shake moves it off and it settles back.</summary>
     public class CameraTests : GameTest
     {
         public CameraTests()
@@ -441,28 +441,6 @@ namespace Game.Tests
             Frames(2);
             ShakeManager.shakeEnabled = true;
             Assert.Equal(0f, Vector3.Distance(cam.position, framed), 2);
-        }
-
-        [Fact]
-        public void ACameraZoneLocksTheViewOnlyForATank()
-        {
-            // the map's zone lies by its left wall, from x -27 to -19
-            List<Player> tanks = Arena.Play(-24f);
-            Transform cam = CameraController.GetCamera().transform;
-            Vector3 alone = Settled(cam);
-            Assert.Equal(-24f, alone.x, 1);
-            Assert.Equal(tanks[0].transform.position.y + 2f, alone.y, 1);
-            CameraZone zone = UnityEngine.Object.FindObjectOfType<CameraZone>();
-
-            // A shell passing through the zone leaves the camera alone.
-            var stray = UnityEngine.Object.Instantiate(Arena.Shell);
-            zone.SendMessage("OnTriggerStay2D", stray.GetComponent<Collider2D>());
-            Assert.Equal(0f, Vector3.Distance(Settled(cam), alone), 1);
-
-            zone.SendMessage("OnTriggerStay2D", tanks[0].GetComponent<Collider2D>());
-            Vector3 locked = Settled(cam);
-            Assert.Equal(-21f, locked.x, 1);
-            Assert.Equal(10f, locked.y, 1);
         }
     }
 
