@@ -1278,10 +1278,30 @@ public static partial class Scenes
             var tiers = Obj("Medals", o.transform);
             for (int k = 0; k < 4; k++) Obj("Tier" + k, tiers.transform);
         }
+        // the tank that plays the maps: left/right change it; its Awake, on the first visit, picks one at random
+        var tank = Make<SinglePlayerPanel>("SinglePlayerPanel", root.transform, false);
+        Transform t = tank.transform;
+        tank.manager = UnityEngine.Object.FindObjectOfType<LobbyManager>();
+        tank.santi = characters[4];   // Santi, locked until level 10
+        tank.playerName = Label("PlayerName", t);
+        tank.left = Arrow("Left", t, -1, false);
+        tank.right = Arrow("Right", t, 1, false);
+        tank.portraitHolder1 = Obj("Holder1", t).transform;
+        tank.portraitHolder2 = Obj("Holder2", t).transform;
+        tank.portrait = Img("Portrait", tank.portraitHolder1);
+        tank.portrait2 = Img("Portrait2", tank.portraitHolder2);
+        tank.portraitShadow = Img("PortraitShadow", t);
+        tank.portraitShadow2 = Img("PortraitShadow2", t);
+        tank.hull = Img("Hull", t);
+        tank.camoMid = Make<RawImage>("CamoMid", t);
+        tank.camoTop = Make<RawImage>("CamoTop", t);
+        tank.background = Make<RawImage>("Background", t);
+        tank.cycleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         var shown = Make<ShownOnScreen>("TargetMenuAnimation");
         shown.screen = MainMenuManager.Screens.breakTheTargets;
         shown.target = root;
         root.SetActive(false);
+        tank.gameObject.SetActive(true);
     }
 
     /// <summary>The experience panel: level numbers, the bar, the level-up texts and a reward for each level

@@ -62,7 +62,9 @@ namespace Game.Tests
             LobbyManager.instance = null;
             LobbyPanel.previousDifficulty = 1;
             MapSelector.savedSelection = 0;
+            // the single-player tank already picked (Nalani), so a run's tank is known; a test clears changed for a first visit's pick
             SinglePlayerPanel.singlePlayerChar = 0;
+            SinglePlayerPanel.changed = true;
             typeof(BreakTheTargetsMenu).GetField("lastSelection", Hidden).SetValue(null, 0);
             BasicMenu.optionsDirty = false;
             PickPlayerOption.playerID = PickPlayerOption.layoutID = 0;

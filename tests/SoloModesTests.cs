@@ -128,8 +128,12 @@ namespace Game.Tests
             Assert.Equal("TARGET 1", Wheel.title.text);
             Assert.Equal("N/A", Wheel.bestLocalTime.text);
             Assert.All(Wheel.medals, m => Assert.False(m.enabled));
+            // right picks the next tank, which plays the map
+            Tap("UIHorizontal");
+            Assert.Equal(1, SinglePlayerPanel.singlePlayerChar);
 
             Launch("Target_1");
+            Assert.Same(GameManager.instance.characters[1], GameManager.instance.activePlayers[0].character);
             Assert.Equal(TargetsPerMap, Targets.targets);
             Assert.Equal(ModManager.GameMode.BreakTheTargets, ModManager.GetCurrentMode());
             Frames(60);
@@ -199,7 +203,11 @@ namespace Game.Tests
         {
             ToTitle();
             SaveData.targetBest.Add(new TargetBest(1200, "Target_2"));
+            SinglePlayerPanel.changed = false;
             ToTargetMenu();
+            // a first visit picks the tank at random, never the locked Santi
+            Assert.True(SinglePlayerPanel.changed);
+            Assert.InRange(SinglePlayerPanel.singlePlayerChar, 0, 3);
             Tap("UIVertical");
             Assert.Equal("TARGET 2", Wheel.title.text);
             Assert.Equal(Best() + "12.00", Wheel.bestLocalTime.text);
