@@ -425,7 +425,8 @@ public static partial class Scenes
         rb.mass = 1f;
         Add<SpriteRenderer>(tankPrefab);
         Add<PhotonView>(tankPrefab);
-        // the hull, in the tank's own units (the game scales a tank by Player.DEFAULT_SCALE, about 0.135)
+        // the hull, in the tank's own units, at the scale the game's tanks have (Player.DEFAULT_SCALE, about 0.135)
+        tankPrefab.transform.localScale = new Vector3(Player.DEFAULT_SCALE, Player.DEFAULT_SCALE, 1f);
         Add<BoxCollider2D>(tankPrefab).size = new Vector2(12f, 6f);
         var player = Add<Player>(tankPrefab);
         // its sync, with the body that plays a bump out
@@ -1279,10 +1280,30 @@ public static partial class Scenes
             var tiers = Obj("Medals", o.transform);
             for (int k = 0; k < 4; k++) Obj("Tier" + k, tiers.transform);
         }
+        // the tank that plays the maps: left/right change it; its Awake, on the first visit, picks one at random
+        var tank = Make<SinglePlayerPanel>("SinglePlayerPanel", root.transform, false);
+        Transform t = tank.transform;
+        tank.manager = UnityEngine.Object.FindObjectOfType<LobbyManager>();
+        tank.santi = characters[4];   // Santi, locked until level 10
+        tank.playerName = Label("PlayerName", t);
+        tank.left = Arrow("Left", t, -1, false);
+        tank.right = Arrow("Right", t, 1, false);
+        tank.portraitHolder1 = Obj("Holder1", t).transform;
+        tank.portraitHolder2 = Obj("Holder2", t).transform;
+        tank.portrait = Img("Portrait", tank.portraitHolder1);
+        tank.portrait2 = Img("Portrait2", tank.portraitHolder2);
+        tank.portraitShadow = Img("PortraitShadow", t);
+        tank.portraitShadow2 = Img("PortraitShadow2", t);
+        tank.hull = Img("Hull", t);
+        tank.camoMid = Make<RawImage>("CamoMid", t);
+        tank.camoTop = Make<RawImage>("CamoTop", t);
+        tank.background = Make<RawImage>("Background", t);
+        tank.cycleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         var shown = Make<ShownOnScreen>("TargetMenuAnimation");
         shown.screen = MainMenuManager.Screens.breakTheTargets;
         shown.target = root;
         root.SetActive(false);
+        tank.gameObject.SetActive(true);
     }
 
     /// <summary>The experience panel: level numbers, the bar, the level-up texts and a reward for each level
@@ -1615,6 +1636,19 @@ public static partial class Scenes
             var area = Add<BoxCollider2D>(sign.gameObject);
             area.isTrigger = true;
             area.size = new Vector2(8f, 8f);
+        }
+        // the camera (which zones move only while it frames one tank) holds its height over the double jump (sign 3)
+        // and looks ahead; the next zone, over the flip, frames the tank as the camera's settings do
+        for (int i = 0; i < 2; i++)
+        {
+            var zone = Make<CameraZone>("CameraZone" + i);
+            zone.transform.position = new Vector3(30f + 10f * i, 4f, 0f);
+            var area = Add<BoxCollider2D>(zone.gameObject);
+            area.isTrigger = true;
+            area.size = new Vector2(10f, 20f);
+            zone.lockY = i == 0;
+            if (zone.lockY) zone.lockedPosition = new Vector3(0f, 10f, 0f);
+            zone.offset = zone.lockY ? new Vector3(3f, 0f, -14f) : cam.settings.singlePlayerOffset;
         }
         var finish = Make<FinishLine>("FinishLine");
         finish.transform.position = new Vector3(60f, 2f, 0f);

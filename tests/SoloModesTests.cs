@@ -128,8 +128,12 @@ namespace Game.Tests
             Assert.Equal("TARGET 1", Wheel.title.text);
             Assert.Equal("N/A", Wheel.bestLocalTime.text);
             Assert.All(Wheel.medals, m => Assert.False(m.enabled));
+            // right picks the next tank, which plays the map
+            Tap("UIHorizontal");
+            Assert.Equal(1, SinglePlayerPanel.singlePlayerChar);
 
             Launch("Target_1");
+            Assert.Same(GameManager.instance.characters[1], GameManager.instance.activePlayers[0].character);
             Assert.Equal(TargetsPerMap, Targets.targets);
             Assert.Equal(ModManager.GameMode.BreakTheTargets, ModManager.GetCurrentMode());
             Frames(60);
@@ -199,7 +203,11 @@ namespace Game.Tests
         {
             ToTitle();
             SaveData.targetBest.Add(new TargetBest(1200, "Target_2"));
+            SinglePlayerPanel.changed = false;
             ToTargetMenu();
+            // a first visit picks the tank at random, never the locked Santi
+            Assert.True(SinglePlayerPanel.changed);
+            Assert.InRange(SinglePlayerPanel.singlePlayerChar, 0, 3);
             Tap("UIVertical");
             Assert.Equal("TARGET 2", Wheel.title.text);
             Assert.Equal(Best() + "12.00", Wheel.bestLocalTime.text);
@@ -681,11 +689,13 @@ namespace Game.Tests
                 && GameManager.instance.activePlayers.Count == 1 && Tank != null));
         }
 
-        /// <summary>The tank drives to a trigger, which gets the message the engine sends (enter, stay or exit).</summary>
+        /// <summary>The tank drives to a trigger; each trigger its hull then touches gets the message the engine sends (enter, stay or exit).</summary>
         static void Drive(Component trigger, string message)
         {
             Tank.transform.position = trigger.transform.position;
-            trigger.SendMessage(message, Tank.GetComponent<Collider2D>());
+            Collider2D hull = Tank.GetComponent<Collider2D>();
+            foreach (Collider2D c in UnityEngine.Object.FindObjectsOfType<Collider2D>())
+                if (c.isTrigger && hull.IsTouching(c)) c.SendMessage(message, hull, SendMessageOptions.DontRequireReceiver);
             Frames(1);
         }
 
@@ -731,7 +741,8 @@ namespace Game.Tests
             Assert.Equal(MainMenuManager.Screens.title, MainMenuManager.currentScreen);
             Assert.NotEqual(ModManager.GameMode.Tutorial, ModManager.GetCurrentMode());
             Assert.Empty(GameManager.instance.activePlayers);
-            Assert.Contains("Analytics event TutorialCompleteNew", log.ToString());
+            string report = log.ToString().Split('\n').Single(l => l.Contains("Analytics event TutorialCompleteNew"));
+            Assert.DoesNotMatch("Complete=0(,|$)", report.TrimEnd());
             Assert.DoesNotContain("Analytics event TutorialUnfinished", log.ToString());
             NoExceptions();
         }
@@ -755,6 +766,38 @@ namespace Game.Tests
             Assert.Contains("Analytics event TutorialUnfinished", log.ToString());
             Assert.Contains("endedAtSection=1", log.ToString());
             Assert.DoesNotContain("Analytics event TutorialCompleteNew", log.ToString());
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ACameraZoneMovesTheViewOnlyForTheTankAndTheNextZoneGivesItBack()
+        {
+            // the course's zones: over the double jump (sign 3) the view holds its height and looks ahead, over the flip it
+            // frames the tank as before
+            ToTutorial();
+            Transform cam = CameraController.GetCamera().transform;
+            Drive(SoloScenes.signs[2], "OnTriggerStay2D");
+            Frames(180);
+            Vector3 alone = cam.position;
+            Assert.Equal(20f, alone.x, 1);
+            Assert.Equal(4f + 2f, alone.y, 1);
+
+            // a shell passing through a zone leaves the camera alone
+            CameraZone zone = GameObject.Find("CameraZone0").GetComponent<CameraZone>();
+            var stray = UnityEngine.Object.Instantiate(Scenes.shellPrefab, zone.transform.position, Quaternion.identity);
+            zone.SendMessage("OnTriggerStay2D", stray.GetComponent<Collider2D>());
+            Frames(180);
+            Assert.Equal(0f, Vector3.Distance(cam.position, alone), 1);
+
+            Drive(SoloScenes.signs[3], "OnTriggerStay2D");
+            Frames(180);
+            Assert.Equal(30f + 3f, cam.position.x, 1);
+            Assert.Equal(10f, cam.position.y, 1);
+
+            Drive(SoloScenes.signs[4], "OnTriggerStay2D");
+            Frames(180);
+            Assert.Equal(40f, cam.position.x, 1);
+            Assert.Equal(4f + 2f, cam.position.y, 1);
             NoExceptions();
         }
 
