@@ -47,8 +47,9 @@ public static partial class Scenes
         screen.pingLevels = new[] { 50, 100, 200 };
         screen.pingSprites = Sprites("Ping", 4);
 
-        // the lobby's context prompt opens the kick menu, whose arrow is held to kick the chosen client
-        var lobby = Menu<BasicMenu>("LobbyContext", null, MainMenuManager.Screens.lobby, MainMenuManager.Screens.lobby);
+        // the controls screen's context prompt opens the kick menu (on the lobby screen ContextAction1 is the mods
+        // button's hold), whose arrow is held to kick the chosen client
+        var lobby = Menu<BasicMenu>("ControlsContext", null, MainMenuManager.Screens.controls, MainMenuManager.Screens.controls);
         lobby.contextAction = true;
         lobby.contextScreen = MainMenuManager.Screens.kickMenu;
         var kick = Menu<KickMenu>("KickMenu", null, MainMenuManager.Screens.kickMenu, MainMenuManager.Screens.lobby);

@@ -150,6 +150,7 @@ namespace Game.Tests
             NetworkedClient friend = AddRemoteClient("Friend");
             NetworkedClient other = AddRemoteClient("Other");
             var screen = UnityEngine.Object.FindObjectOfType<OnlineLobbyScreen>();
+            PressMenu("ContextAction2");                            // the controls screen, whose context prompt opens the kick menu
             PressMenu("ContextAction1");
             Assert.Equal(MainMenuManager.Screens.kickMenu, MainMenuManager.currentScreen);
             Frames(30);
@@ -315,7 +316,9 @@ namespace Game.Tests
             PressMenu("Confirm");
             RunUntil(() => SceneManager.GetActiveScene().name == "LobbyOnline", 30);
             Frames(2);
-            MainMenuManager.instance.GoToScreen(MainMenuManager.Screens.mutators);
+            InputHost.Press(0, "ContextAction1");                  // the mods button is held
+            RunUntil(() => MainMenuManager.currentScreen == MainMenuManager.Screens.mutators, 90);
+            InputHost.Release(0, "ContextAction1");
             Frames(30);
             PressMenu("UIHorizontal");                              // modes: random, 1v1
             PressMenu("Confirm");
