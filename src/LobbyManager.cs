@@ -541,13 +541,14 @@ public class LobbyManager : Photon.PunBehaviour
     }
 
     /// <summary>
-    /// Leaves the lobby: offline to the title with every player dropped, online out of the room
-    /// and back to the online menu of the main lobby.
+    /// Leaves the lobby: the local lobby to the title with every player dropped, an online lobby
+    /// (also one whose search was backed out of, offline by then) out of the room and back to the
+    /// online menu of the main lobby.
     /// </summary>
     public void BackOut()
     {
         Debug.Log("Leaving the lobby.");
-        if (!NetworkManager.Online())
+        if (!GameManager.InOnlineLobby())
         {
             UnassignAllPanels(false);
             GameManager.instance.ClearPlayers();

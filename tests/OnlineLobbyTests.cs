@@ -377,16 +377,17 @@ namespace Game.Tests
             Assert.Empty(NetworkManager.clientList);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Assert.True(LobbyManager.instance.panels[0].data.local);
-        }
 
-        /// <summary>The first keyboard player drops in and locks in its tank.</summary>
-        static void LockIn()
-        {
-            InputHost.TapKey(KeyCode.Space);
-            Frames(20);
-            InputHost.TapKey(KeyCode.Space);
-            Frames(20);
-            Assert.NotNull(LobbyManager.instance.panels[0].player);
+            // holding Cancel leaves for the online menu, where a new search starts
+            InputHost.Press(0, "Cancel");
+            RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Lobby, 300);
+            InputHost.Release(0, "Cancel");
+            Frames(3);
+            Assert.Equal(MainMenuManager.Screens.onlineOptions, MainMenuManager.currentScreen);
+            PressMenu("UIVertical");
+            PressMenu("Confirm");
+            RunUntil(() => PhotonNetwork.inRoom, 300);
+            Assert.True(NetworkManager.searching);
         }
 
         /// <summary>A room another client opened: openToRandoms or friends only, its player mode and size.</summary>
@@ -431,6 +432,16 @@ namespace Game.Tests
         }
 
         // ---- input ----
+
+        /// <summary>The first keyboard player drops in and locks in its tank.</summary>
+        protected static void LockIn()
+        {
+            InputHost.TapKey(KeyCode.Space);
+            Frames(20);
+            InputHost.TapKey(KeyCode.Space);
+            Frames(20);
+            Assert.NotNull(LobbyManager.instance.panels[0].player);
+        }
 
         protected static void GoToOnlineOptions()
         {
