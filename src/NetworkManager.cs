@@ -2113,6 +2113,9 @@ public class NetworkManager : PunBehaviour
 			Debug.LogError(exception);
 		}
 		Debug.Log("Music RPC called.");
+		// A friend who joined by code came in with scene sync off (JoinLobbyMenu loads the lobby itself); from here on
+		// it follows the master's maps, the win screen and the way back to the lobby.
+		PhotonNetwork.automaticallySyncScene = true;
 		GameManager.instance.LaunchMap(selection);
 	}
 

@@ -14,7 +14,7 @@ namespace Game.Tests
     /// <summary>
     /// Online private rooms (job 17): the host's room gets a four-digit code, a friend joins it by
     /// region code + room code and its password, wrong entries are refused with their message, the lobby
-    /// roster lists the clients, and the master's kick sends a client away.
+    /// roster lists the clients, the master's kick sends a client away, and the friend follows the host's maps.
     /// </summary>
     public class OnlineLobbyTests : OnlineTest
     {
@@ -123,6 +123,20 @@ namespace Game.Tests
             Assert.False(PhotonNetwork.isMasterClient);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Assert.Equal(2, NetworkManager.clientList.Count);
+
+            // the host launches the first playlist, then goes on to its second map (LaunchMap, NextLevel, SyncMap): the friend follows
+            LockIn();
+            int nm = NetworkManager.instance.photonView.viewID;
+            PhotonHost.RemoteRpc(host, nm, "LaunchMap", false, 0);
+            PhotonHost.RemoteRpc(host, nm, "SyncMapPrivate", false, 0, 0);
+            room.SetCustomProperties(new Hashtable { { "playlist", 0 }, { "curScn", "RustValley_1" } });
+            Frames(5);
+            nm = PhotonHost.RemoteInstantiate(host, "NetworkManager", Vector3.zero, Quaternion.identity).GetPhotonView().viewID;
+            PhotonHost.RemoteRpc(host, nm, "SyncMapPrivate", false, 0, 1);
+            room.SetCustomProperties(new Hashtable { { "curScn", "RustValley_2" } });
+            Frames(5);
+            Assert.Equal("RustValley_2", SceneManager.GetActiveScene().name);
+            Assert.Same(Scenes.playlists[0].maps[1], GameManager.currentPlaylist.GetCurrentLevel());
         }
 
         [Fact]
@@ -222,13 +236,15 @@ namespace Game.Tests
             return join.currentMode == JoinLobbyMenu.mode.connectionFailed && join.failedStuff.activeSelf ? join.failedText.text : null;
         }
 
-        /// <summary>The room options the game gives a private room (NetworkManager.InitializeSettings, OnCreatedRoom).</summary>
+        /// <summary>The room options the game gives a private room (NetworkManager.InitializeSettings, OnCreatedRoom) and the
+        /// panel slots its master opens (LobbyManager.InitializeRoomSlots).</summary>
         static RoomOptions FriendsRoomOptions(string password)
         {
             NetworkManager.InitializeSettings();
             RoomOptions o = NetworkManager.roomOptions;
             NetworkManager.roomOptions = null;
             o.CustomRoomProperties = new Hashtable { { "openToRandoms", false }, { "openToFriends", true }, { "password", password }, { "mode", 0 }, { "gameFound", false } };
+            for (int i = 0; i < 4; i++) { o.CustomRoomProperties["panelOwner_" + i] = -1; o.CustomRoomProperties["panelChar_" + i] = -1; }
             return o;
         }
     }

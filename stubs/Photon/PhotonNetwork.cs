@@ -51,7 +51,9 @@ public static class PhotonNetwork
 
     public static bool autoJoinLobby = true;
     public static bool autoCleanUpPlayerObjects = true;
-    public static bool automaticallySyncScene;
+    // As in PUN, turning it on in a room loads the room's scene when this client is elsewhere.
+    public static bool automaticallySyncScene { get => syncScene; set { syncScene = value; LoadLevelIfSynced(); } }
+    static bool syncScene;
     public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
     public static readonly NetworkingPeer networkingPeer = new NetworkingPeer();
