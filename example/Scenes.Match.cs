@@ -1,6 +1,6 @@
 // The host's part of the engine: what a match reads beyond the tank itself (Scenes.cs): the tank's cannon, shield,
-// laser and emotes, the stun values, the crates, mines and their settings, the destructible ground, the camera
-// zone and the prefabs online play instantiates by name.
+// laser and emotes, the stun values, the crates, mines and their settings, the destructible ground, the map's props
+// and the prefabs online play instantiates by name.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -164,8 +164,8 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine, a tesla ball, a wrecking ball, a jelly
-    /// ball and a camera zone.</summary>
+    /// <summary>A map of the playlists: the arena, with a patch of snow a blast cuts, a mine, a tesla ball, a wrecking ball and a
+    /// jelly ball.</summary>
     public static void BuildMatchMap()
     {
         BuildArena();
@@ -234,10 +234,11 @@ public static partial class Scenes
         link.transform.localPosition = new Vector3(0f, -1.25f, 0f);
         Add<HingeJoint2D>(link.gameObject).connectedBody = chain.ball;
         chain.firstChain = link.gameObject;
-        // the base, held at the ceiling: a shell bursts on it (terrain layer), and its hinge is what holds the rest
+        // the base, held at the ceiling: a shell bursts on it (untextured terrain, which respawns don't stand on, as the
+        // walls), and its hinge is what holds the rest
         var chainBase = Make<Rigidbody2D>("ChainBase", chain.transform);
         chainBase.bodyType = RigidbodyType2D.Kinematic;
-        chainBase.gameObject.layer = LayerMask.NameToLayer("Terrain");
+        chainBase.gameObject.layer = LayerMask.NameToLayer("TerrainNoTexture");
         Add<BoxCollider2D>(chainBase.gameObject).size = new Vector2(0.5f, 1.25f);
         Add<HingeJoint2D>(chainBase.gameObject).connectedBody = link;
         Add<ChainBreak>(chainBase.gameObject);

@@ -1617,7 +1617,8 @@ public static partial class Scenes
         roll.message = "ReturnToTitle";
     }
 
-    /// <summary>The tutorial: a level whose signs mark the sections, and the finish line that returns to the title.</summary>
+    /// <summary>The tutorial: a level whose signs mark the sections, and the finish line that returns to the title, all on
+    /// the level's ground.</summary>
     public static void BuildTutorial()
     {
         CameraController cam = Level(Map.Zone.RustValley);
@@ -1625,7 +1626,7 @@ public static partial class Scenes
         for (int i = 0; i < 6; i++)
         {
             var sign = Make<TutorialSign>("Sign" + i);
-            sign.transform.position = new Vector3(10f * i, 4f, 0f);
+            sign.transform.position = new Vector3(-15f + 7f * i, 4f, 0f);
             sign.id = i;
             Anim(sign.gameObject);
             sign.sign = Anim(Obj("Sign", sign.transform));
@@ -1635,23 +1636,23 @@ public static partial class Scenes
             sign.prompts = new[] { Prompt("Prompt", sign.transform, InputPrompt.Prompt.BottomButton) };
             var area = Add<BoxCollider2D>(sign.gameObject);
             area.isTrigger = true;
-            area.size = new Vector2(8f, 8f);
+            area.size = new Vector2(6f, 8f);
         }
         // the camera (which zones move only while it frames one tank) holds its height over the double jump (sign 3)
         // and looks ahead; the next zone, over the flip, frames the tank as the camera's settings do
         for (int i = 0; i < 2; i++)
         {
             var zone = Make<CameraZone>("CameraZone" + i);
-            zone.transform.position = new Vector3(30f + 10f * i, 4f, 0f);
+            zone.transform.position = new Vector3(6f + 7f * i, 4f, 0f);
             var area = Add<BoxCollider2D>(zone.gameObject);
             area.isTrigger = true;
-            area.size = new Vector2(10f, 20f);
+            area.size = new Vector2(7f, 20f);
             zone.lockY = i == 0;
             if (zone.lockY) zone.lockedPosition = new Vector3(0f, 10f, 0f);
             zone.offset = zone.lockY ? new Vector3(3f, 0f, -14f) : cam.settings.singlePlayerOffset;
         }
         var finish = Make<FinishLine>("FinishLine");
-        finish.transform.position = new Vector3(60f, 2f, 0f);
+        finish.transform.position = new Vector3(27f, 2f, 0f);
         finish.cam = cam;
         finish.endDelay = 1f;
         var line = Add<BoxCollider2D>(finish.gameObject);

@@ -779,7 +779,7 @@ namespace Game.Tests
             Drive(SoloScenes.signs[2], "OnTriggerStay2D");
             Frames(180);
             Vector3 alone = cam.position;
-            Assert.Equal(20f, alone.x, 1);
+            Assert.Equal(-1f, alone.x, 1);
             Assert.Equal(4f + 2f, alone.y, 1);
 
             // a shell passing through a zone leaves the camera alone
@@ -791,12 +791,12 @@ namespace Game.Tests
 
             Drive(SoloScenes.signs[3], "OnTriggerStay2D");
             Frames(180);
-            Assert.Equal(30f + 3f, cam.position.x, 1);
+            Assert.Equal(6f + 3f, cam.position.x, 1);
             Assert.Equal(10f, cam.position.y, 1);
 
             Drive(SoloScenes.signs[4], "OnTriggerStay2D");
             Frames(180);
-            Assert.Equal(40f, cam.position.x, 1);
+            Assert.Equal(13f, cam.position.x, 1);
             Assert.Equal(4f + 2f, cam.position.y, 1);
             NoExceptions();
         }
