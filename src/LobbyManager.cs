@@ -24,8 +24,9 @@ public class LobbyManager : Photon.PunBehaviour
     public bool active;
 
     /// <summary>
-    /// Set by a panel when its player spawns; read once by Update to open the map screen when that
-    /// spawn made the lobby ready.
+    /// Set by a panel when its player spawns; read once by Update, when the lobby is active (after a
+    /// level-up card, for the players back from a match), to open the map screen when that spawn
+    /// made the lobby ready.
     /// </summary>
     [HideInInspector]
     public bool justSpawned;
@@ -151,7 +152,7 @@ public class LobbyManager : Photon.PunBehaviour
             if (teamsActive) { UpdateTeams(); } else { RemoveTeams(); }
         }
 
-        if (justSpawned)
+        if (justSpawned && active)
         {
             justSpawned = false;
             if (ShouldOpenMaps())

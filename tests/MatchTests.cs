@@ -337,6 +337,7 @@ namespace Game.Tests
             // experience for the match, waiting for the lobby's bar; the game counted
             Assert.Equal(25, GameManager.queuedExp);
             Assert.Equal(1, SaveData.GetInt("gamesPlayed"));
+            SaveData.current.exp = 240;   // 10 short of level 1: the match levels the player up
 
             // each player opens and closes their panel; the screen waits for the last one
             for (int k = 0; k < 2; k++) { InputHost.Tap(0, "Confirm"); InputHost.Tap(1, "Confirm"); Frames(3); }
@@ -347,6 +348,13 @@ namespace Game.Tests
             Frames(5);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.startingScreen);
             Assert.All(players, p => Assert.Equal(0, p.score));
+            // the level-up card holds the lobby until its Confirm
+            ExpMenu card = UnityEngine.Object.FindObjectOfType<ExpMenu>();
+            Assert.True(ExpMenu.LevellingUp);
+            Assert.True(Until(() => card.skipButton.activeSelf, 600));
+            InputHost.Tap(0, "Confirm");
+            Frames(2);
+            Assert.False(ExpMenu.LevellingUp);
 
             // back in the lobby each player sits on a panel again, its tank spawned; a returning player's pad
             // takes no second panel
