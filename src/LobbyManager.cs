@@ -52,7 +52,7 @@ public class LobbyManager : Photon.PunBehaviour
     private const string controlsAction = "ContextAction2";
 
     private float dropInsLockedUntil = -1f;
-    private bool teamsActive;
+    private int teamPlayers = -1;
     private int dropInFrame = -1;
 
     /// <summary>
@@ -145,12 +145,22 @@ public class LobbyManager : Photon.PunBehaviour
         TestDropIn(false);
 
         // Blitz teams come on with a mod, not a mode (SetGameMode builds TeamAttack's): the lobby
-        // builds the teams and their captains when teams turn on, and clears them when they go.
-        if (ModManager.TeamsActive() != teamsActive)
+        // builds the teams and their captains when teams turn on or a player comes or goes while
+        // they are on, and clears them when they go. Matchmaking's teams are its parties'
+        // (NetworkManager.AssignTeams).
+        int teamPlayers = ModManager.TeamsActive() ? GameManager.instance.activePlayers.Count : -1;
+        if (teamPlayers != this.teamPlayers && !NetworkManager.InCrapshootLobby())
         {
-            teamsActive = !teamsActive;
-            if (teamsActive) { UpdateTeams(); } else { RemoveTeams(); }
+            if (teamPlayers == -1)
+            {
+                RemoveTeams();
+            }
+            else
+            {
+                UpdateTeams();
+            }
         }
+        this.teamPlayers = teamPlayers;
 
         if (justSpawned && active)
         {

@@ -274,6 +274,14 @@ namespace Game.Tests
             Frames(5);
             Assert.Equal(MainMenuManager.Screens.lobby, MainMenuManager.currentScreen);
             Assert.Equal(ModManager.GameMode.Headhunter, ModManager.GetCurrentMode());
+
+            // team attack on: a pad that drops in after it plays on the other team
+            LobbyWorld.OpenMutators(2);
+            LobbyWorld.MoveTo(2, MutatorMenu.instance.rows[0].options.OfType<GameModeOption>().First(o => o.mode == ModManager.GameMode.TeamAttack));
+            LobbyWorld.Tap(2, "Confirm");
+            LobbyWorld.Tap(2, "Cancel");
+            LobbyWorld.Tap(3, "DropIn");
+            Assert.Equal(new[] { 0, 1 }, GameManager.instance.activePlayers.Select(d => d.team));
         }
 
         [Fact]
