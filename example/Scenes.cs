@@ -828,6 +828,10 @@ public static partial class Scenes
         reconnect.inputPrompt = Prompt("Prompt", reconnect.transform, InputPrompt.Prompt.BottomButton);
         reconnect.playerIcons = new GameObject[4];
         for (int i = 0; i < 4; i++) { reconnect.playerIcons[i] = Obj("Icon" + i, reconnect.transform); Add<Image>(reconnect.playerIcons[i]); }
+        // holding Cancel while a controller is lost gives up waiting: unpaused, back to the lobby
+        var back = Make<BackArrowReconnect>("BackArrow", reconnect.transform);
+        Anim(back.gameObject);
+        back.panel = reconnect;
         return pause;
     }
 

@@ -480,6 +480,14 @@ namespace Game.Tests
             Assert.False(GameManager.instance.paused);
             Assert.False(Menu.reconnectPanel.activeSelf);
             Assert.Equal(1f, Time.timeScale);
+
+            // lost again, a held Cancel gives up waiting: unpaused, back to the lobby
+            InputHost.RemoveJoystick(ReInput.players.GetPlayer(3).controllers.Joysticks[0]);
+            Assert.True(Until(() => Menu.reconnectPanel.activeSelf, 60));
+            InputHost.Press(0, "Cancel");
+            Assert.True(Until(() => Scene == Scenes.Lobby, 120));
+            InputHost.Release(0, "Cancel");
+            Assert.False(GameManager.instance.paused);
             NoExceptions();
         }
 
