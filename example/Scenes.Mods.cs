@@ -45,15 +45,30 @@ public static partial class Scenes
             Mod.FriendlyFire, Mod.Rubberbanding, Mod.Shatters, Mod.CoughShot);
         Toggles(t, "Tanks", Mod.NormalTanks, Mod.BigTanks, Mod.LittleTanks, Mod.SizeBalance, Mod.NormalEngine,
             Mod.DeadEngine, Mod.FastTanks, Mod.NormalJumps, Mod.InfiniteJumps, Mod.SlideBoost, Mod.AlwaysSlipping, Mod.Grapple, Mod.Invisible, Mod.Snipers);
-        Toggles(t, "Rules", Mod.NormalTime, Mod.SlowTime, Mod.FastTime, Mod.BombTimer, Mod.Suicides, Mod.SuicidePenalty,
-            Mod.DeathTargets, Mod.Drinking, Mod.Chaos);
+        MutatorOption[] rules = Toggles(t, "Rules", Mod.NormalTime, Mod.SlowTime, Mod.FastTime, Mod.BombTimer, Mod.Suicides,
+            Mod.SuicidePenalty, Mod.DeathTargets, Mod.Drinking, Mod.Chaos);
+        // a suicide costs a point in headhunter (ModManager.PenaltiesEnabled; one mode is all a LockedToMode holds)
+        LockedTo<LockedToMode>(rules.First(o => o.type == Mod.SuicidePenalty)).activeMode = ModManager.GameMode.Headhunter;
     }
 
     /// <summary>A row of a toggle for each mod; each exclusive group (ModGroups) whose mods all stand in it becomes a MutatorGroup.</summary>
-    static void Toggles(Transform t, string row, params Mod[] mods)
+    static MutatorOption[] Toggles(Transform t, string row, params Mod[] mods)
     {
         MutatorOption[] options = Row(t, row, mods.Select(m => Mutator<MutatorOption>(t, m.ToString(), m)).ToArray());
         foreach (Mod[] g in ModGroups.Where(g => g.All(mods.Contains)))
             Group(t, g.Select(m => options.First(o => o.type == m)).ToArray());
+        return options;
+    }
+
+    /// <summary>Side-by-side options of a row put, in their place, under a LockedToMutator or LockedToMode that shows
+    /// and unlocks them only while their mod or mode is on (its Image colours the menu's description, as a row's does).</summary>
+    static T LockedTo<T>(params MutatorOption[] options) where T : Component
+    {
+        Transform row = options[0].transform.parent;
+        T locked = Make<T>(typeof(T).Name, row);
+        Add<UnityEngine.UI.Image>(locked.gameObject);
+        locked.transform.SetSiblingIndex(options[0].transform.GetSiblingIndex());
+        foreach (MutatorOption o in options) o.transform.SetParent(locked.transform, false);
+        return locked;
     }
 }

@@ -1204,6 +1204,9 @@ public static partial class Scenes
         left.display = right.display = display;
         right.direction = BlitzTimeArrow.Direction.Right;
         deathmatch.deathmatchObjects = blitz.Skip(1).Select(o => o.gameObject).Append(display.gameObject).ToArray();
+        // the crates' amounts and kinds show only while crates are on (the jetpack is a tank's mod)
+        LockedTo<LockedToMutator>(crates[1], crates[2], crates[3]).activeMod = ModManager.Mod.Crates;
+        LockedTo<LockedToMutator>(crates[5], crates[6]).activeMod = ModManager.Mod.Crates;
 
         Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M));
         var preset = (DevSaveModifiersOption)Mutator<DevSaveModifiersOption>(t, "Rockets", M);

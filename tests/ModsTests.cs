@@ -58,7 +58,7 @@ namespace Game.Tests
             Assert.Equal(ModManager.GetModDict().Keys.OrderBy(m => m), picks.Select(p => at(p).type).Where(m => m != ModManager.Mod.NONE).OrderBy(m => m));
 
             // each round turns on up to three more: an option of a group, or a mode, a round after the one before it,
-            // an option blitz hides after blitz; chaos last, alone, as it shuffles the rest
+            // an option blitz hides after blitz, one locked to a mode with that mode; chaos last, alone, as it shuffles the rest
             var rounds = new List<List<(int row, int col)>>();
             var lastRound = new Dictionary<object, int>();
             foreach (var p in picks.OrderBy(p => at(p).type == ModManager.Mod.Chaos))
@@ -68,12 +68,15 @@ namespace Game.Tests
                 int from = chain != null && lastRound.TryGetValue(chain, out int r) ? r + 1 : 0;
                 if (!o.gameObject.activeSelf) from = Math.Max(from, lastRound[typeof(GameModeOption)]);
                 if (o.type == ModManager.Mod.Chaos) from = rounds.Count;
-                while (from < rounds.Count && rounds[from].Count == 3) from++;
+                LockedToMode lockedTo = o.transform.parent.GetComponent<LockedToMode>();
+                if (lockedTo) from = rounds.FindIndex(r => r.Any(q => (at(q) as GameModeOption)?.mode == lockedTo.activeMode));
+                while (!lockedTo && from < rounds.Count && rounds[from].Count == 3) from++;
                 if (from == rounds.Count) rounds.Add(new List<(int row, int col)>());
                 rounds[from].Add(p);
                 if (chain != null) lastRound[chain] = from;
             }
             GameManager.instance.random = new System.Random(1);
+            var penalty = picks.First(p => at(p).type == ModManager.Mod.SuicidePenalty);
 
             foreach (List<(int row, int col)> round in rounds)
             {
@@ -96,6 +99,7 @@ namespace Game.Tests
                     LobbyWorld.MoveTo(2, left);
                     for (int i = 0; i < 10 && GameManager.instance.deathmatchTime > left.display.minTime; i++) LobbyWorld.Tap(2, "Confirm");
                 }
+                Assert.Equal(ModManager.GetCurrentMode() != ModManager.GameMode.Headhunter, at(penalty).hidden);
                 LobbyWorld.Tap(2, "Cancel");
                 string mods = string.Join(", ", added);
 
