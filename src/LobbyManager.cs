@@ -24,8 +24,9 @@ public class LobbyManager : Photon.PunBehaviour
     public bool active;
 
     /// <summary>
-    /// Set by a panel when its player spawns; read once by Update to open the map screen when that
-    /// spawn made the lobby ready.
+    /// Set by a panel when its player spawns; read once by Update, when the lobby is active (after a
+    /// level-up card, for the players back from a match), to open the map screen when that spawn
+    /// made the lobby ready.
     /// </summary>
     [HideInInspector]
     public bool justSpawned;
@@ -51,7 +52,7 @@ public class LobbyManager : Photon.PunBehaviour
     private const string controlsAction = "ContextAction2";
 
     private float dropInsLockedUntil = -1f;
-    private bool teamsActive;
+    private int teamPlayers = -1;
     private int dropInFrame = -1;
 
     /// <summary>
@@ -144,14 +145,24 @@ public class LobbyManager : Photon.PunBehaviour
         TestDropIn(false);
 
         // Blitz teams come on with a mod, not a mode (SetGameMode builds TeamAttack's): the lobby
-        // builds the teams and their captains when teams turn on, and clears them when they go.
-        if (ModManager.TeamsActive() != teamsActive)
+        // builds the teams and their captains when teams turn on or a player comes or goes while
+        // they are on, and clears them when they go. Matchmaking's teams are its parties'
+        // (NetworkManager.AssignTeams).
+        int teamPlayers = ModManager.TeamsActive() ? GameManager.instance.activePlayers.Count : -1;
+        if (teamPlayers != this.teamPlayers && !NetworkManager.InCrapshootLobby())
         {
-            teamsActive = !teamsActive;
-            if (teamsActive) { UpdateTeams(); } else { RemoveTeams(); }
+            if (teamPlayers == -1)
+            {
+                RemoveTeams();
+            }
+            else
+            {
+                UpdateTeams();
+            }
         }
+        this.teamPlayers = teamPlayers;
 
-        if (justSpawned)
+        if (justSpawned && active)
         {
             justSpawned = false;
             if (ShouldOpenMaps())
