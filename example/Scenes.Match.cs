@@ -43,6 +43,13 @@ public static partial class Scenes
         settings.minHitStunTime = 0.3f;
         settings.maxHitStunTime = 1f;
         settings.maxHitVelocity = 30f;
+        // in water (Scenes.Props.cs): the slowing on entry and the drags; on a windmill, the spins its pull spans
+        settings.waterVelocityDampen = 0.5f;
+        settings.waterDrag = settings.waterDragSlipping = 2f;
+        settings.waterDragGrounded = 4f;
+        settings.waterAngularDrag = 2f;
+        settings.windmillGlorpTorque_min = 50f;
+        settings.windmillGlorpTorque_max = 300f;
 
         var shell = shellPrefab.GetComponent<ShellScript>();
         shell.settings = settings;
@@ -167,6 +174,7 @@ public static partial class Scenes
     public static void BuildMatchMap()
     {
         BuildArena();
+        BuildProps();
         // a tank that falls into the blast zone's edges is lost
         BlastZone blastZone = UnityEngine.Object.FindObjectOfType<BlastZone>();
         foreach (BoxCollider2D edge in new[] { blastZone.xMin, blastZone.xMax, blastZone.yMin, blastZone.yMax }) edge.tag = "Hazard";
