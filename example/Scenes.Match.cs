@@ -253,7 +253,7 @@ public static partial class Scenes
         Add<ExplosionTrigger>(chainBase.gameObject).activateOnKillRadius = true;
         chain.gameObject.SetActive(true);
 
-        // a jelly ball floating over the snow: a central point and a ring of eight, each a physics object
+        // a jelly ball floating up in the middle: a central point and a ring of eight, each a physics object
         var jellyBall = Obj("JellyBall", null, false);
         jellyBall.transform.position = new Vector3(6f, 14f, 0f);
         Add<PhotonView>(jellyBall);

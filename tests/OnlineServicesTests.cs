@@ -479,21 +479,6 @@ namespace Game.Tests
         public static void Start()
         {
             Scenes.RegisterAll();
-            GameObject blast = EngineHost.CreatePrefab("NetworkedTerrainDestroy");
-            Scenes.Add<PhotonView>(blast);
-            float[] radii = { 2.5f, 3.5f, 7f };
-            Scenes.Add<NetworkedTerrainDestroy>(blast).colliders = radii.Select(r =>
-            {
-                var shape = Scenes.Make<PolygonCollider2D>("Shape" + r, blast.transform);
-                shape.isTrigger = true;
-                shape.points = Enumerable.Range(0, 24).Select(k => new Vector2(Mathf.Cos(k * Mathf.PI / 12), Mathf.Sin(k * Mathf.PI / 12)) * r).ToArray();
-                return shape;
-            }).ToArray();
-            EngineHost.RegisterResource("NetworkedTerrainDestroy", blast);
-            PlayerOptions settings = Scenes.tankPrefab.GetComponent<Player>().settings;
-            settings.minHitStunTime = 0.3f;
-            settings.maxHitStunTime = 1f;
-            settings.maxHitVelocity = 30f;
             // the online lobby holds the network manager, which sets PUN up and answers the room callbacks (joined here)
             Assert.True(SaveLoad.Load());
             SceneManager.LoadScene(Scenes.OnlineLobby);
