@@ -1658,6 +1658,21 @@ public static partial class Scenes
             if (zone.lockY) zone.lockedPosition = new Vector3(0f, 10f, 0f);
             zone.offset = zone.lockY ? new Vector3(3f, 0f, -14f) : cam.settings.singlePlayerOffset;
         }
+        // the shoot section (sign 1): its two targets, broken, raise the gate before the next sign
+        var targets = Make<TargetSystem>("TargetSystem");
+        for (int i = 0; i < 2; i++)
+        {
+            var target = Make<Target>("Target" + i);
+            target.transform.position = new Vector3(-8f + 2f * i, 8f, 0f);
+            Add<CircleCollider2D>(target.gameObject).radius = 0.5f;
+            targets.targets.Add(target.gameObject);
+        }
+        BoxCollider2D door = Ground("Gate", new Vector2(-4.5f, 3f), new Vector2(1f, 6f));
+        door.gameObject.layer = LayerMask.NameToLayer("TerrainNoTexture");
+        var gate = Add<TargetGate>(door.gameObject);
+        gate.raiseHeight = 6f;
+        gate.speed = 4f;
+        targets.trigger = gate;
         var finish = Make<FinishLine>("FinishLine");
         finish.transform.position = new Vector3(27f, 2f, 0f);
         finish.cam = cam;
