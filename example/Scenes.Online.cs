@@ -49,9 +49,9 @@ public static partial class Scenes
 
         // the controls screen's context prompt opens the kick menu (on the lobby screen ContextAction1 is the mods
         // button's hold), whose arrow is held to kick the chosen client
-        var lobby = Menu<BasicMenu>("ControlsContext", null, MainMenuManager.Screens.controls, MainMenuManager.Screens.controls);
-        lobby.contextAction = true;
-        lobby.contextScreen = MainMenuManager.Screens.kickMenu;
+        var controls = Menu<BasicMenu>("ControlsContext", null, MainMenuManager.Screens.controls, MainMenuManager.Screens.controls);
+        controls.contextAction = true;
+        controls.contextScreen = MainMenuManager.Screens.kickMenu;
         var kick = Menu<KickMenu>("KickMenu", null, MainMenuManager.Screens.kickMenu, MainMenuManager.Screens.lobby);
         kick.options = new MenuOption[3];
         for (int i = 0; i < 3; i++)

@@ -37,7 +37,7 @@ public static partial class Scenes
         // a trapdoor up in the middle: its floor drops a while after a tank stands in its trigger, and comes back
         BoxCollider2D floor = Ground("Trapdoor", new Vector2(0f, 14f), new Vector2(4f, 0.5f));
         floor.gameObject.layer = LayerMask.NameToLayer("TerrainNoTexture");
-        var sensor = floor.gameObject.AddComponent<BoxCollider2D>();
+        var sensor = Add<BoxCollider2D>(floor.gameObject);
         sensor.isTrigger = true;
         sensor.offset = new Vector2(0f, 0.75f);
         sensor.size = new Vector2(4f, 1.5f);

@@ -148,10 +148,10 @@ public class LobbyManager : Photon.PunBehaviour
         // builds the teams and their captains when teams turn on or a player comes or goes while
         // they are on, and clears them when they go. Matchmaking's teams are its parties'
         // (NetworkManager.AssignTeams).
-        int teamPlayers = ModManager.TeamsActive() ? GameManager.instance.activePlayers.Count : -1;
-        if (teamPlayers != this.teamPlayers && !NetworkManager.InCrapshootLobby())
+        int players = ModManager.TeamsActive() ? GameManager.instance.activePlayers.Count : -1;
+        if (players != teamPlayers && !NetworkManager.InCrapshootLobby())
         {
-            if (teamPlayers == -1)
+            if (players == -1)
             {
                 RemoveTeams();
             }
@@ -160,7 +160,7 @@ public class LobbyManager : Photon.PunBehaviour
                 UpdateTeams();
             }
         }
-        this.teamPlayers = teamPlayers;
+        teamPlayers = players;
 
         if (justSpawned && active)
         {
