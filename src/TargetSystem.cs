@@ -20,10 +20,7 @@ public class TargetSystem : MonoBehaviour
         if (!completed)
         {
             // Destroyed targets show up as null, so they are removed each frame before counting.
-            while (targets.Contains(null))
-            {
-                targets.Remove(null);
-            }
+            targets.RemoveAll(target => target == null);
 
             if (sequential)
             {

@@ -733,6 +733,22 @@ namespace Game.Tests
                 Assert.Contains("event:/Tv_Off", FMODUnity.AudioHost.OneShots.Select(o => o.path));
             }
 
+            // the shoot section's two targets, each hit by a shell the tank fires, raise its gate once
+            TargetGate gate = UnityEngine.Object.FindObjectOfType<TargetGate>();
+            float shut = gate.transform.position.y;
+            FMODUnity.AudioHost.Clear();
+            foreach (Target target in UnityEngine.Object.FindObjectsOfType<Target>())
+            {
+                Frames(60);
+                InputHost.Tap(0, "Fire");
+                Assert.True(Until(() => GameManager.instance.shellList.Exists(s => !s.dead), 10));
+                ShellScript shell = GameManager.instance.shellList.Find(s => !s.dead);
+                target.SendMessage("OnCollisionEnter2D", new Collision2D { collider = shell.GetComponent<Collider2D>() });
+            }
+            Frames(60);
+            Assert.Single(FMODUnity.AudioHost.OneShots, o => o.path == "event:/Gate_Raise");
+            Assert.True(gate.transform.position.y > shut);
+
             // going back to the first sign shows it again but does not time its section twice
             float first = finish.sectionTime[0];
             Drive(SoloScenes.signs[0], "OnTriggerStay2D");
