@@ -37,7 +37,7 @@ public static partial class Scenes
         // a trapdoor up in the middle: its floor drops a while after a tank stands in its trigger, and comes back
         BoxCollider2D floor = Ground("Trapdoor", new Vector2(0f, 14f), new Vector2(4f, 0.5f));
         floor.gameObject.layer = LayerMask.NameToLayer("TerrainNoTexture");
-        var sensor = Add<BoxCollider2D>(floor.gameObject);
+        var sensor = floor.gameObject.AddComponent<BoxCollider2D>();
         sensor.isTrigger = true;
         sensor.offset = new Vector2(0f, 0.75f);
         sensor.size = new Vector2(4f, 1.5f);
@@ -51,9 +51,9 @@ public static partial class Scenes
         Add<Rigidbody2D>(platform.gameObject).gravityScale = 0f;
         Add<Stabilize>(platform.gameObject);
 
-        // a zone up on the right that turns a tank's gravity upwards
+        // a zone on the ground on the right that turns a sliding tank's gravity upwards
         var gravity = Make<GravityChanger>("GravityZone");
-        gravity.transform.position = new Vector3(12f, 21f, 0f);
+        gravity.transform.position = new Vector3(12f, 2f, 0f);
         gravity.direction = Vector2.up;
         var zone = Add<BoxCollider2D>(gravity.gameObject);
         zone.isTrigger = true;
