@@ -129,6 +129,7 @@ public class ExpMenu : MonoBehaviour
                 {
                     // Ends the sequence coroutine, which is parked in its endless wait.
                     StopAllCoroutines();
+                    rewarded = false;
                     state = 0;
                     anim.SetTrigger("idle");
                     secondLoop = true;
