@@ -327,10 +327,13 @@ public static partial class Scenes
         }
 
         modObjects = new List<ModObject>();
+        int row = ModTextRow;
         foreach (ModManager.Mod mod in Enum.GetValues(typeof(ModManager.Mod)))
         {
             var o = Asset<ModObject>(mod.ToString());
             o.type = mod;
+            o.nameIndex = row++;
+            o.descriptionIndex = row++;
             o.icon = new Sprite { name = mod + "Icon" };
             o.crateWeight = 1f;
             modObjects.Add(o);
@@ -1183,6 +1186,7 @@ public static partial class Scenes
         ((GameModeOption)modes[0]).mode = ModManager.GameMode.Survivor;
         ((GameModeOption)modes[1]).mode = ModManager.GameMode.Headhunter;
         ((GameModeOption)modes[2]).mode = ModManager.GameMode.TeamAttack;
+        for (int i = 0; i < 3; i++) Text(modes[i], OptionTextRow + 2 * i);
         Group(t, modes[0], modes[1], modes[2]);
         Groups(t, Row(t, "Reload", Mutator<MutatorOption>(t, "Slow", ModManager.Mod.SlowReload),
             Mutator<MutatorOption>(t, "Normal", ModManager.Mod.NormalReload), Mutator<MutatorOption>(t, "Fast", ModManager.Mod.FastReload)));
@@ -1211,17 +1215,32 @@ public static partial class Scenes
         LockedTo<LockedToMutator>(crates[1], crates[2], crates[3]).activeMod = ModManager.Mod.Crates;
         LockedTo<LockedToMutator>(crates[5], crates[6]).activeMod = ModManager.Mod.Crates;
 
-        Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M));
+        foreach (MutatorOption slot in Row(t, "Saves", Mutator<SaveModifiersOption>(t, "Slot0", M), Mutator<SaveModifiersOption>(t, "Slot1", M), Mutator<SaveModifiersOption>(t, "Slot2", M)))
+            Text(slot, OptionTextRow + 6);
         var preset = (DevSaveModifiersOption)Mutator<DevSaveModifiersOption>(t, "Rockets", M);
         // one of each exclusive group (the menu turns on the first of a group left with none)
         preset.activeMods = ModGroups.Select(g => g[0]).Except(new[] { ModManager.Mod.NormalReload })
             .Concat(new[] { ModManager.Mod.Jetpack, ModManager.Mod.FastReload }).ToArray();
         preset.activeGameMode = ModManager.GameMode.Survivor;
         preset.mutatorNameIndex = 160;
-        Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M));
+        preset.mutatorDescriptionIndex = OptionTextRow + 10;
+        Text(Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M))[1], OptionTextRow + 8);
         menu.rows = menu.panel.GetComponentsInChildren<OptionRow>(true);
         menu.devSaves = menu.rows[menu.rows.Length - 1];
         root.SetActive(true);
+    }
+
+    /// <summary>The rows of Resources/Localized_Text_UTF8 that name and describe each mod (two a mod, in the enum's order),
+    /// then the mods screen's modes, save slots and Random (name and description each) and the Rockets preset's
+    /// description (its name is row 160, which ModManager reads).</summary>
+    const int ModTextRow = 384;
+    static int OptionTextRow => ModTextRow + 2 * Enum.GetValues(typeof(ModManager.Mod)).Length;
+
+    /// <summary>An option's name row and the description row after it.</summary>
+    static void Text(MutatorOption o, int row)
+    {
+        o.mutatorNameIndex = row;
+        o.mutatorDescriptionIndex = row + 1;
     }
 
     static MutatorOption Mutator<T>(Transform parent, string name, ModManager.Mod type) where T : MutatorOption

@@ -89,6 +89,9 @@ namespace Game.Tests
                     MutatorOption option = at((row, col));
                     if (On(option)) continue;
                     LobbyWorld.MoveTo(2, option);
+                    // the panel names and describes the option under the cursor
+                    if (option.type == ModManager.Mod.LowGrav)
+                        Assert.Equal("Low gravity: Gravity is weaker, so everything falls slower", menu.description.GetComponent<TMPro.TextMeshProUGUI>().text);
                     LobbyWorld.Tap(2, "Confirm");
                     Assert.True(On(option), option.gameObject.name);
                 }
