@@ -14,8 +14,8 @@
 // through a menu. End of input, or the game quitting (Application.Quit), ends the run.
 // Output: the game's own Debug.Log lines, plus "[scene] Name" when the active scene changes, "[screen] name"
 // when the main menu's current screen changes and "[cursor] Option value" when the chosen entry of the menu in
-// use (in the mods menu: "mods Entry on" or "off"), or the value it shows, changes. Saves and settings go to
-// $GAME_DATA (else the user's local application data folder).
+// use (in the mods menu: "mods Entry on" or "off", then "| " and the description panel's text), or the value it
+// shows, changes. Saves and settings go to $GAME_DATA (else the user's local application data folder).
 using System;
 using System.Globalization;
 using Rewired;
@@ -178,7 +178,8 @@ public static class Program
         if (mods != null && mods.isActive && mods.GetSelection() != null)
         {
             MenuOption option = mods.GetSelection();
-            return "mods " + option.gameObject.name + (option is MutatorOption && !(option is BlitzTimeArrow) ? (option.selected ? " on" : " off") : "");
+            return "mods " + option.gameObject.name + (option is MutatorOption && !(option is BlitzTimeArrow) ? (option.selected ? " on" : " off") : "")
+                + " | " + mods.description.GetComponent<TMPro.TMP_Text>().text;
         }
         foreach (BasicMenu menu in UnityEngine.Object.FindObjectsOfType<BasicMenu>())
         {
