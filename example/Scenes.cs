@@ -1224,7 +1224,9 @@ public static partial class Scenes
         preset.activeGameMode = ModManager.GameMode.Survivor;
         preset.mutatorNameIndex = 160;
         preset.mutatorDescriptionIndex = OptionTextRow + 10;
-        Text(Row(t, "Presets", preset, Mutator<RandomModsOption>(t, "Random", M))[1], OptionTextRow + 8);
+        var random = Mutator<RandomModsOption>(t, "Random", M);
+        Text(random, OptionTextRow + 8);
+        Row(t, "Presets", preset, random);
         menu.rows = menu.panel.GetComponentsInChildren<OptionRow>(true);
         menu.devSaves = menu.rows[menu.rows.Length - 1];
         root.SetActive(true);
