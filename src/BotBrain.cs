@@ -706,8 +706,8 @@ public class BotBrain : MonoBehaviour
 		Vector2 shortestPos = dest;
 		float shortestMag = Mathf.Infinity;
 		for (int i = 0; i < RAYCASTS; i++) {
-			Vector2 dir = new Vector2 (Mathf.Cos (2f * Mathf.PI * i / (RAYCASTS * 2f)),
-									   Mathf.Sin (2f * Mathf.PI * i / (RAYCASTS * 2f)));
+			Vector2 dir = new Vector2 (Mathf.Cos (2f * Mathf.PI * i / RAYCASTS),
+									   Mathf.Sin (2f * Mathf.PI * i / RAYCASTS));
 			RaycastHit2D raycast = Physics2D.Raycast (data.player.transform.position,
 													  dir, 100f, terrainMask);
 			if (raycast.collider != null && raycast.distance < shortestMag && IsSafe (raycast.point)) {
@@ -804,8 +804,8 @@ public class BotBrain : MonoBehaviour
 			}
 		} else {
 			float currentAngle = Mathf.Abs (Vector2.Angle (data.player.rb.velocity, diff));
-			float impendingAngle = Vector2.Angle (diff, data.player.transform.up);
-			// Angle is unsigned, so the branches for negative values never run.
+			float impendingAngle = Vector2.SignedAngle (diff, data.player.transform.up);
+			// Angle is signed, so its sign tells which side the threat is on.
 			if (Mathf.Abs (impendingAngle) > 60 && Mathf.Abs (impendingAngle) < 120) {
 				if (data.player.HasBoost ()) {
 					Jump (false);
