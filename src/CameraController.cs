@@ -127,6 +127,8 @@ public class CameraController : MonoBehaviour
             if(noTracking && ModManager.DeathmatchActive())
             {
                 transform.position += settings.stockModeOffset;
+                posNoShake = transform.position;
+                target += new Vector3(settings.stockModeOffset.x, settings.stockModeOffset.y, 0f);
             }
         }
         else
@@ -301,6 +303,7 @@ public class CameraController : MonoBehaviour
             transform.position = new Vector3(vec.x, vec.y, transform.position.z);
             posNoShake = transform.position;
             camFit.horizontalSize = -target.z;
+            horizontalSizeNoOffset = -target.z;
         }
     }
 }
