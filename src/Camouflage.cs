@@ -208,8 +208,8 @@ public class Camouflage : MonoBehaviour
 			mpb2.SetFloat(timeOffsetString, Mathf.Lerp(oldOffset, timeOffset, t / Mathf.PI));
 
 			top.SetPropertyBlock(mpb);
-			// Both renderers get mpb, so mpb2 is written but never applied.
-			mid.SetPropertyBlock(mpb);
+			// Each renderer gets its own block.
+			mid.SetPropertyBlock(mpb2);
 
 			yield return null;
 		}
@@ -217,7 +217,7 @@ public class Camouflage : MonoBehaviour
         mpb.SetFloat(timeOffsetString, timeOffset);
         mpb2.SetFloat(timeOffsetString, timeOffset);
         top.SetPropertyBlock(mpb);
-        mid.SetPropertyBlock(mpb);
+        mid.SetPropertyBlock(mpb2);
 	}
 
 	void Update()
@@ -232,7 +232,7 @@ public class Camouflage : MonoBehaviour
 			mpb.SetFloat(timeOffsetString, timeOffset);
 			mpb2.SetFloat(timeOffsetString, timeOffset);
 			top.SetPropertyBlock(mpb);
-			mid.SetPropertyBlock(mpb);
+			mid.SetPropertyBlock(mpb2);
 		}
 
 
