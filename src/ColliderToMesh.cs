@@ -25,7 +25,7 @@ public class ColliderToMesh : MonoBehaviour {
 	List < LineRenderer > lr;
 	public bool flipFoliage = true;
 	public bool notSnow;
-	Color lineColor = new Color(229.0f, 233.0f, 255.0f) / 255; // white
+	Color lineColor = new Color(229.0f, 233.0f, 255.0f, 255.0f) / 255; // white
 
 	[HideInInspector]
 	public float threshold = 0.1f;
@@ -100,6 +100,7 @@ public class ColliderToMesh : MonoBehaviour {
 					bc.AddPointAt((Vector3)polygonColliders[j].points[i] + transform.position).handleStyle = BezierPoint.HandleStyle.None;
 				}
 				generateBezier = false;
+				break;
 			}
 		}
 
