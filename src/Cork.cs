@@ -220,6 +220,7 @@ public class Cork : MonoBehaviour {
 
     private void OnDestroy()
     {
+		skipInstance.release();
 		if (ParticleManager.instance != null)
 		{
 			ParticleManager.instance.corkDies(transform.position);
