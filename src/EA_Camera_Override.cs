@@ -92,10 +92,10 @@ public class EA_Camera_Override : MonoBehaviour {
         posNoShake = new Vector3(posNoShake.x, posNoShake.y, transform.position.z);
         if (!fixedFrame) {
             posNoShake = Vector3.Lerp(posNoShake, target, scrollCoefX * Time.unscaledDeltaTime);
-            camFit.horizontalSize = Mathf.Lerp(camFit.horizontalSize, -target.z, fixedScrollCoefZ * Time.unscaledDeltaTime);
-        } else {
-            posNoShake = Vector3.Lerp(posNoShake, target, fixedScrollCoefZ * Time.unscaledDeltaTime);
             camFit.horizontalSize = Mathf.Lerp(camFit.horizontalSize, -target.z, scrollCoefZ * Time.unscaledDeltaTime);
+        } else {
+            posNoShake = Vector3.Lerp(posNoShake, target, fixedScrollCoefX * Time.unscaledDeltaTime);
+            camFit.horizontalSize = Mathf.Lerp(camFit.horizontalSize, -target.z, fixedScrollCoefZ * Time.unscaledDeltaTime);
         }
         // Shake is added on top of posNoShake and never written back, so shake cannot drift the
         // camera.
