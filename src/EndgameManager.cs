@@ -212,7 +212,8 @@ public class EndgameManager : MonoBehaviour
         List<PlayerData> winners = GetWinners();
         for (int i = 0; i < winners.Count; i++)
         {
-            winners[i].player.gameObject.AddComponent<PlayerEndgame>();
+            if (winners[i].player != null)
+                winners[i].player.gameObject.AddComponent<PlayerEndgame>();
         }
         while (!Finished() || NetworkManager.hostGoldRoom)
             yield return null;
