@@ -56,6 +56,7 @@ public class GameSparksManager : MonoBehaviour
         else
         {
             Destroy(this.gameObject);
+            return;
         }
         Debug.Log("gameSparks Manager Start");
 
