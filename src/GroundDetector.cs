@@ -228,7 +228,7 @@ public class GroundDetector : MonoBehaviour
 					if (phys != null && phys != raycastGroundPhysicsObject) {
 						// LandForce fires unless both objects are balloons sharing one
 						// JellySprite, so moving across one balloon's parts does not land again.
-						if (phys.balloon == null || raycastGroundPhysicsObject == null || (raycastGroundPhysicsObject != null && raycastGroundPhysicsObject.balloon != null && !phys.balloon.JellySprite.Equals(raycastGroundPhysicsObject.balloon.JellySprite))) {
+						if (phys.balloon == null || raycastGroundPhysicsObject == null || (raycastGroundPhysicsObject != null && (raycastGroundPhysicsObject.balloon == null || !phys.balloon.JellySprite.Equals(raycastGroundPhysicsObject.balloon.JellySprite)))) {
 							phys.LandForce(player);
 						}
 					}
