@@ -154,7 +154,7 @@ public class InputPrompt : MonoBehaviour {
         // empty.
         if (KeyboardKey.Length > (int)currentPrompt)
         {
-            if (currentController == ControllerType.Keyboard2)
+            if (currentController == ControllerType.Keyboard2 && KeyboardKey2.Length > (int)currentPrompt)
             {
                 keyString = KeyboardKey2[(int)currentPrompt];
             }
@@ -182,7 +182,7 @@ public class InputPrompt : MonoBehaviour {
                 {
 
 
-                    if (currentController == ControllerType.Keyboard2)
+                    if (currentController == ControllerType.Keyboard2 && KeyboardKey2.Length > (int)currentPrompt)
                     {
                         keyString = KeyboardKey2[(int)currentPrompt];
                     }
@@ -204,9 +204,9 @@ public class InputPrompt : MonoBehaviour {
                 keyboardShort.SetActive(false);
                 keyboardLong.SetActive(false);
 
-                // Keyboard2 is outside the four sprite sets, so this path only resolves for
-                // Keyboard.
-                controllerImg.sprite = promptSets[(int)currentController][(int)currentPrompt];
+                // Keyboard2 is outside the four sprite sets, so both keyboard types use the
+                // keyboard set.
+                controllerImg.sprite = KeyboardPrompts[(int)currentPrompt];
             }
             else
             {
