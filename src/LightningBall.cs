@@ -607,7 +607,7 @@ public class LightningBall : PhysicsObject, IExplodable
         {
             // The fizzle prefab is picked by team ID, clamped so an ID outside the array falls
             // back to the first or last prefab.
-            GameObject f = Instantiate(fizzles[Mathf.Clamp(script.daddy.GetTeamID(), 0, fizzles.Length - 1)], pos, Quaternion.identity);
+            GameObject f = Instantiate(fizzles[Mathf.Clamp(script.daddy ? script.daddy.GetTeamID() : -1, 0, fizzles.Length - 1)], pos, Quaternion.identity);
             f.transform.forward = normal;
             RuntimeManager.PlayOneShot(("event:/TeslaBall_Fizzle"), MusicManager.instance.normalizeSoundPosition(transform.position));
             BoopStandingPlayers();
