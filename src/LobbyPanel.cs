@@ -646,6 +646,7 @@ public class LobbyPanel : Photon.PunBehaviour
                     charDropOutSFX.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
                     charDropOutSFX.release();
                     charDropOutSfxPlaying = false;
+                    return;
                 }
                 else
                 {
