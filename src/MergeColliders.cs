@@ -22,9 +22,9 @@ public class MergeColliders : MonoBehaviour {
                 Vector2 size = box.size;
                 Vector3 offset = new Vector3(box.offset.x, box.offset.y, 0);
 
-                // The box offset is taken through this object's transform, and then each block's
-                // world position is added to every corner.
-                Vector3 localPos = transform.TransformPoint(box.offset);
+                // Corners are built in the block's local space, then taken through the block's
+                // transform into world space and from there into this object's local space.
+                Vector3 localPos = box.offset;
 
                 float top = localPos.y + size.y/2;
                 float bot = localPos.y - size.y/2;
@@ -32,19 +32,23 @@ public class MergeColliders : MonoBehaviour {
                 float left = localPos.x - (size.x / 2);
                 float right = localPos.x + (size.x / 2);
 
-                Vector3 topLeft = new Vector2(left + blocks[i].transform.position.x, top + blocks[i].transform.position.y);
-                Vector3 topRight = new Vector2(right + blocks[i].transform.position.x, top + blocks[i].transform.position.y);
-                Vector3 botLeft = new Vector2(left + blocks[i].transform.position.x, bot + blocks[i].transform.position.y);
-                Vector3 botRight = new Vector2(right + blocks[i].transform.position.x, bot + blocks[i].transform.position.y);
+                Vector3 topLeft = transform.InverseTransformPoint(blocks[i].transform.TransformPoint(new Vector2(left, top)));
+                Vector3 topRight = transform.InverseTransformPoint(blocks[i].transform.TransformPoint(new Vector2(right, top)));
+                Vector3 botLeft = transform.InverseTransformPoint(blocks[i].transform.TransformPoint(new Vector2(left, bot)));
+                Vector3 botRight = transform.InverseTransformPoint(blocks[i].transform.TransformPoint(new Vector2(right, bot)));
 
                 points.Add(topLeft);
                 points.Add(topRight);
-                points.Add(botLeft);
                 points.Add(botRight);
+                points.Add(botLeft);
             }
         }
 
-        poly.points = points.ToArray();
+        poly.pathCount = points.Count / 4;
+        for (int p = 0; p < poly.pathCount; p++)
+        {
+            poly.SetPath(p, points.GetRange(p * 4, 4).ToArray());
+        }
 	}
 	
 }

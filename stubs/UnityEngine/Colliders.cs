@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's 2D colliders and the values queries and collisions hand back (RaycastHit2D, Collision2D, ContactPoint2D, ContactFilter2D): shapes from transform and offset, touching by plain geometry.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -124,14 +125,32 @@ namespace UnityEngine
     public partial class PolygonCollider2D : Collider2D
     {
         public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
+        // the paths after the first; points is path 0
+        Vector2[][] morePaths = new Vector2[0][];
+
+        public int pathCount
+        {
+            get { return points.Length == 0 && morePaths.Length == 0 ? 0 : morePaths.Length + 1; }
+            set { System.Array.Resize(ref morePaths, System.Math.Max(value - 1, 0)); if (value == 0) points = new Vector2[0]; }
+        }
+
+        public void SetPath(int index, Vector2[] path)
+        {
+            if (index == 0) points = path; else morePaths[index - 1] = path;
+        }
 
         internal override Geo2D.Prim[] WorldPrims()
         {
-            // a collider whose points were all cut away has no shape: nothing hits it
-            if (points.Length == 0) return new Geo2D.Prim[0];
-            var w = new Vector2[points.Length];
-            for (int i = 0; i < w.Length; i++) w[i] = World(points[i]);
-            return new[] { Geo2D.Prim.Poly(w) };
+            var prims = new List<Geo2D.Prim>();
+            foreach (Vector2[] path in new[] { points }.Concat(morePaths))
+            {
+                // a path whose points were all cut away has no shape: nothing hits it
+                if (path == null || path.Length == 0) continue;
+                var w = new Vector2[path.Length];
+                for (int i = 0; i < w.Length; i++) w[i] = World(path[i]);
+                prims.Add(Geo2D.Prim.Poly(w));
+            }
+            return prims.ToArray();
         }
     }
 
