@@ -351,9 +351,9 @@ public class MusicManager : MonoBehaviour
             songLoop.getParameter("v5magicMod", out magicMod5);
             // Same layout as voiceModArray: IDs 3 and 5 share the fourth magic parameter.
             magicModArray = new ParameterInstance[] { magicMod1, magicMod2, magicMod3, magicMod4, magicMod5, magicMod4 };
-            // Magic ambience is loaded only if no ambience parameter is held yet, so an existing
+            // Magic ambience is loaded only if no ambience loop is held yet, so an existing
             // ambience is never replaced here.
-            if (ambienceMaster == null)
+            if (ambienceLoop == null)
             {
                 loadAmbience(path);
             }
@@ -447,8 +447,9 @@ public class MusicManager : MonoBehaviour
             TargetManager.instance.maxMapTargets = TargetManager.instance.targets;
         }
 
-        // Picks the scale row by the target count captured at the start of a cycle: 6 targets use
-        // row 0, 10 or more use row 4. Fewer than 6 targets gives a negative row index.
+        // Picks the scale row by the target count captured at the start of a cycle, once its first
+        // target has broken: a map of 6 targets captures 5 and uses row 0, 10 or more use row 4.
+        // Fewer than 6 targets gives a negative row index.
         RuntimeManager.PlayOneShot(targetScaleArray[Mathf.Min(TargetManager.instance.maxMapTargets - 5, 4)][TargetManager.instance.tonePointer]);
         TargetManager.instance.tonePointer++;
         // Wraps after the last note of the current row, so the next call recaptures maxMapTargets
