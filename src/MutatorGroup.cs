@@ -76,9 +76,8 @@ public class MutatorGroup : MonoBehaviour
 
         }
 
-        // Also reached for non-exclusive groups, and when the array is empty. An empty array
-        // throws here.
-        if (mutators[0])
+        // Reached when an exclusive, non-empty group has no active member.
+        if (exclusive && mutators != null && mutators.Length > 0 && mutators[0])
         {
 
             mutators[0].Enable();
