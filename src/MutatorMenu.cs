@@ -364,7 +364,7 @@ public class MutatorMenu : MonoBehaviour {
 	void UpdateText ()
 	{
 
-		MutatorOption option = GetSelection().GetComponent<MutatorOption>();
+		MutatorOption option = GetSelection() != null ? GetSelection().GetComponent<MutatorOption>() : null;
 
 		if (option != null) {
 
@@ -708,7 +708,7 @@ public class MutatorMenu : MonoBehaviour {
     public MenuOption GetSelection ()
     {
 
-        if (rows[selectionY].options[selectionX].hidden)
+        if (rows[selectionY].options[selectionX] == null || rows[selectionY].options[selectionX].hidden)
         {
 
             return null;
