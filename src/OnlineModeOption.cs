@@ -112,7 +112,8 @@ public class OnlineModeOption : MenuOption {
 
         if (row) {
             foreach (OnlineModeOption option in row.options) {
-                option.Disable();
+                if (option)
+                    option.Disable();
             }
         }
     }
