@@ -388,7 +388,8 @@ public class Player : Photon.PunBehaviour
             firingPinInstance.getParameter("nalaniPin", out nalaniPinMod);
             firingPinInstance.getParameter("santiPin", out santiPinMod);
             firingPinParameterArray = new ParameterInstance[] { nalaniPinMod, rohanPinMod, momoPinMod, wagnerPinMod, santiPinMod, wagnerPinMod };
-            firingPinParameterArray[data.character.characterID].setValue(1);
+            if (data.character != null)
+                firingPinParameterArray[data.character.characterID].setValue(1);
 
             tankMoveInstance = RuntimeManager.CreateInstance("event:/Tank_Drive_Idle");
             tankMoveInstance.getParameter("momoEngineMod", out momoEngineMod);
