@@ -343,7 +343,7 @@ public class PlayerData : Photon.PunBehaviour {
 			player.GiveShield();
 		}
 
-        if (!personalMods.Contains(m)) {
+        if (positive && !personalMods.Contains(m)) {
             personalMods.Add(m);
         }
     }
@@ -1338,14 +1338,14 @@ public class PlayerData : Photon.PunBehaviour {
 			return ModManager.ModActive(m);
 		}
 
-		foreach(ModObject mod in d.personalMods) {
-			if(mod != null && mod.type == m) {
-				return true;
-			}
-		}
 		foreach(ModObject mod in d.personalNegativeMods) {
 			if(mod != null && mod.type == m) {
 				return false;
+			}
+		}
+		foreach(ModObject mod in d.personalMods) {
+			if(mod != null && mod.type == m) {
+				return true;
 			}
 		}
 		return ModManager.ModActive(m);
