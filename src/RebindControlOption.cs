@@ -47,6 +47,7 @@ public class RebindControlOption : MenuOption
                     replace.elementMapId = action.id;
                     replace.actionId = actionID;
                     replace.keyboardKey = k;
+                    replace.axisContribution = negative ? Pole.Negative : Pole.Positive;
                     if (!map.ReplaceElementMap(replace))
                         Debug.LogError("fok");
                     else

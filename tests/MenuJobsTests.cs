@@ -428,6 +428,15 @@ namespace Game.Tests
             OpenOptions();
             Choose(Options, Entry<DefaultControlsOption>(Options));
             Assert.Equal("Space", Value(dropIn));
+            // Shift, which the option binds in place, on the left key drives the axis to the left
+            RebindControlOption left = Entry<RebindControlOption>(Options, "RebindLeft");
+            Choose(Options, left);
+            Key(KeyCode.LeftShift);
+            Assert.Equal("LeftShift", Value(left));
+            InputHost.PressKey(KeyCode.LeftShift);
+            Frames(1);
+            Assert.Equal(-1f, ReInput.players.GetPlayer(0).GetAxisRaw("MoveHorizontal"));
+            InputHost.ReleaseKey(KeyCode.LeftShift);
             Tap("Cancel");
             Choose(Start, Entry<MultiplayerOption>(Start));
             Tap("ContextAction2");
