@@ -158,7 +158,7 @@ public class ScoreRow : MonoBehaviour
             {
                 GameObject otherG = Instantiate(bkgPrefab);
                 otherG.transform.SetParent(this.transform, false);
-                otherG.transform.SetAsFirstSibling();
+                otherG.transform.SetSiblingIndex(playerList.Count);
             }
         }
     }
