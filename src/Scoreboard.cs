@@ -277,6 +277,7 @@ public class Scoreboard : MonoBehaviour
         int[] hattrick = { 0, 0, 0, 0 };
 
         bool winningPoint = false;
+        bool[] hattrickCounted = new bool[4];
 
         // A hat trick needs at least three queued points; a player with exactly three of them is
         // flagged on each of those points.
@@ -299,8 +300,9 @@ public class Scoreboard : MonoBehaviour
 
             bool gotHattrick = hattrick[player] == 3;
 
-            if (gotHattrick)
+            if (gotHattrick && !hattrickCounted[player])
             {
+                hattrickCounted[player] = true;
                 GameManager.instance.GetPlayer(player).stats[PlayerData.Stat.hatTricks] += 1;
             }
 
@@ -523,6 +525,7 @@ public class Scoreboard : MonoBehaviour
             waitingForContinue = true;
             while (!finished)
                 yield return null;
+            waitingForContinue = false;
         }
 
         SwoopOut();

@@ -120,6 +120,14 @@ namespace Game.Tests
             Assert.Equal(0, Board().GetScore(0));
             Assert.Equal(0, players[3].score);                // surviving is worth nothing here
             Assert.Equal(1f, players[0].stats[PlayerData.Stat.suicides]);
+
+            // next round: three kills by one tank stamp three points and make one hat trick
+            string map = Active();
+            Assert.True(PressUntil(3, "Confirm", () => Active() != map));
+            Play(players);
+            foreach (int i in new[] { 0, 1, 2 }) players[i].player.Die(Player.ReasonForDeath.Shot, 3);
+            Assert.True(Until(() => GUIManager.instance.displayingScoreboard && Board().GetScore(3) == 3));
+            Assert.Equal(1f, players[3].stats[PlayerData.Stat.hatTricks]);
         }
 
         [Fact]
