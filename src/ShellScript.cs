@@ -487,7 +487,7 @@ public class ShellScript : Photon.MonoBehaviour
                         Debug.Log("Shell suicide!");
                     }
                 }
-                else if (daddy.CanKill(player.data))
+                else if (daddy && daddy.CanKill(player.data))
                 {
                     if (daddy.player)
                     {
