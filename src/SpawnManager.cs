@@ -382,9 +382,8 @@ public class SpawnManager : MonoBehaviour
                 {
                     spawnList[j].Spawn(playerList[i].playerNum, false, true, false);
                     spawnList.RemoveAt(j);
-                    // Steps back after removal so the element that moved into slot j is not
-                    // skipped.
-                    j--;
+                    // Stops after the first match so each player is spawned once.
+                    break;
                 }
             }
         }
