@@ -68,9 +68,9 @@ public class Stabilize : MonoBehaviour
 
         // Euler z wraps at 360, so the raw difference is shifted to give the torque a sign;
         // Quaternion.Angle supplies its size.
-        anim = transform.localEulerAngles.z - initRot.eulerAngles.z;
+        anim = initRot.eulerAngles.z - transform.localEulerAngles.z;
 
-        if (anim < 90)
+        if (anim > 180 || anim < -180)
         {
             if (anim > 0)
             {
