@@ -423,7 +423,7 @@ public class TerrainManager : MonoBehaviour {
 					Vector3 rayDirVector = Vector2.zero;
 
 					if (polygonColliders[i].gameObject.layer == islandlayer) {
-						down = Physics2D.Raycast(pos + (Quaternion.Euler(0, 0, 90 + angle) * (vec1 - vec2)).normalized * 0.1f, Quaternion.Euler(0, 0, 90) * (vec1 - vec2), (float)islandmask.value);
+						down = Physics2D.Raycast(pos + (Quaternion.Euler(0, 0, 90 + angle) * (vec1 - vec2)).normalized * 0.1f, Quaternion.Euler(0, 0, 90) * (vec1 - vec2), Mathf.Infinity, islandmask.value);
 					} else if (raynodes.Length > 0) {
 						for (int c = 0; c < raynodes.Length; c++) {
 							down = Physics2D.Linecast(raynodes[c].position, pos - (pos - raynodes[c].position).normalized / 2, mask.value);
@@ -503,7 +503,7 @@ public class TerrainManager : MonoBehaviour {
 					angle = 180;
 				}
 
-				RaycastHit2D down = Physics2D.Raycast(pos + (Quaternion.Euler(0, 0, 90 + angle) * (vecFirst - vecLast)).normalized * 0.1f, Quaternion.Euler(0, 0, 90) * (vecFirst - vecLast), (float)islandmask.value);
+				RaycastHit2D down = Physics2D.Raycast(pos + (Quaternion.Euler(0, 0, 90 + angle) * (vecFirst - vecLast)).normalized * 0.1f, Quaternion.Euler(0, 0, 90) * (vecFirst - vecLast), Mathf.Infinity, islandmask.value);
 
 				if (polygonColliders[i].gameObject.layer != islandlayer && raynodes.Length > 0) {
 					for (int j = 0; j < raynodes.Length; j++) {
