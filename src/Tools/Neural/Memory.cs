@@ -27,7 +27,8 @@ namespace Tools.Neural
                 // Walks backwards from the newest entry, so slot 0 gets the newest output and
                 // later slots older ones. Example: with 3 slots and bufferOffset 1, slots 0, 1, 2
                 // take other's entries 0, 2, 1.
-                outputs[i % length] = other.outputs[(other.bufferOffset + other.outputs.Length - i - 1) % other.outputs.Length];
+                if (i < other.outputs.Length)
+                    outputs[i % length] = other.outputs[(other.bufferOffset + other.outputs.Length - i - 1) % other.outputs.Length];
             }
         }
 
