@@ -67,9 +67,9 @@ namespace Tools
             public static Tensor<float> XavierTwiceNormal(int inputDims, int outputDims)
             {
                 Tensor<float> t = Tensor<float>.Empty(new int[] { outputDims, inputDims });
-                // Standard normal samples scaled by 4/(in+out), e.g. 6 inputs and 2 outputs give
-                // 0.5.
-                float alpha = 4.0f / (inputDims + outputDims);
+                // Standard normal samples scaled by sqrt(4/(in+out)), e.g. 6 inputs and 2 outputs give
+                // about 0.707.
+                float alpha = Mathf.Sqrt(4.0f / (inputDims + outputDims));
                 for (int i = 0; i < t.data.Length; i++)
                 {
                     t.data[i] = GetRandomNormal() * alpha;
