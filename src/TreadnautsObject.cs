@@ -80,11 +80,12 @@ public class TreadnautsObject : Photon.PunBehaviour
 	protected void SetOwnershipPrivate(int player, bool mega = false){
 		oldOwner = ownedByPlayer;
 		ownedByPlayer = player;
-		// Cancels every pending Invoke on this object, including a running mega timer, so both
-		// restart from this call.
-		CancelInvoke();
+		// Restarts the ownership timer from this call; a running mega timer restarts only when
+		// this change is itself mega.
+		CancelInvoke(endOwnership);
 		Invoke(endOwnership, ownershipTime);
 		if(mega){
+			CancelInvoke("EndMegaOwnership");
 			MEGAOWNER = player;
 			Invoke("EndMegaOwnership", ownershipTime);
 		}
