@@ -126,9 +126,8 @@ public class AchievementManager : MonoBehaviour {
     {
         try
         {
-            // true means the client is not valid; the name states the reverse.
-            bool steamIsValid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
-            if (steamIsValid)
+            bool steamInvalid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
+            if (steamInvalid)
             {
                 Debug.LogError("Steam client instance is not valid!");
                 return;
@@ -212,8 +211,8 @@ public class AchievementManager : MonoBehaviour {
 
         try
         {
-            bool steamIsValid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
-            if (steamIsValid)
+            bool steamInvalid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
+            if (steamInvalid)
             {
                 Debug.LogError("Steam client instance is not valid!");
                 return;
@@ -249,8 +248,8 @@ public class AchievementManager : MonoBehaviour {
     }
     public void PutServerAchievementData(string statString, int statValue)
     {
-        bool statsIsValid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
-        if (statsIsValid)
+        bool statsInvalid = (Facepunch.Steamworks.Client.Instance.IsValid == false);
+        if (statsInvalid)
         {
             Debug.LogError("Steam client instance is not valid!");
             return;
