@@ -345,19 +345,19 @@ public class TerrainManager : MonoBehaviour {
 		int islandlayer = LayerMask.NameToLayer("TerrainIsland");
 
 		prevrot = Quaternion.identity;
-		List<PolygonCollider2D> ccurrentlayerPCs = new List<PolygonCollider2D>();
-		List<PolygonCollider2D> ccurologrPCs = new List<PolygonCollider2D>();
+		List<PolygonCollider2D> islandColliders = new List<PolygonCollider2D>();
+		List<PolygonCollider2D> otherColliders = new List<PolygonCollider2D>();
 		// Colliders on the island layer are moved to the front of the list, so island edges get
 		// grass before other terrain.
 		for (int i = 0; i < polygonColliders.Count; i++) {
 			if (polygonColliders[i].gameObject.layer == islandlayer) {
-				ccurrentlayerPCs.Add(polygonColliders[i]);
+				islandColliders.Add(polygonColliders[i]);
 			} else {
-				ccurologrPCs.Add(polygonColliders[i]);
+				otherColliders.Add(polygonColliders[i]);
 			}
 		}
-		polygonColliders = ccurrentlayerPCs;
-		polygonColliders.AddRange(ccurologrPCs);
+		polygonColliders = islandColliders;
+		polygonColliders.AddRange(otherColliders);
 		for (int i = 0; i < polygonColliders.Count; i++) {
 			float rate = 0;
 			bool drawnLast = false;
