@@ -195,7 +195,7 @@ public class ExplosionScript : MonoBehaviour
     bool CastExplosions()
     {
         RaycastHit2D[] rayHits = Physics2D.CircleCastAll(transform.position, boopRadius, Vector3.zero, 0, boopLayers);
-        bool kkpresacked = false;
+        bool clashed = false;
 
         // In this pass every shell inside killRadius clashes before returning, not just the first
         // one.
@@ -205,19 +205,18 @@ public class ExplosionScript : MonoBehaviour
 
                     // Distance is to the closest point of the bounds, not the centre. It is 0 when
                     // the explosion sits inside them.
-                    float xh = Vector2.Distance(transform.position, x.collider.bounds.ClosestPoint(transform.position));
-                    bool yh = xh <= killRadius;
-                    if (yh) {
+                    float distance = Vector2.Distance(transform.position, x.collider.bounds.ClosestPoint(transform.position));
+                    if (distance <= killRadius) {
                         ShellScript shell = x.collider.gameObject.GetComponent<ShellScript>();
                         if (shell && daddy != null) {
                             shell.Clash(shell.daddy.GetTeamID(), daddy.GetTeamID(), shell.transform.position, shell.daddy.playerNum);
                             AchievementManager.instance.TriggerAchievement("Spirit Seer", 1, null);
                         }
-                        kkpresacked = true;
+                        clashed = true;
                     }
                 }
             }
-            if (kkpresacked) {
+            if (clashed) {
                 return true;
             }
         }
@@ -228,11 +227,10 @@ public class ExplosionScript : MonoBehaviour
             if (!checkedObjects.Contains(hits.collider.gameObject)) {
                 checkedObjects.Add(hits.collider.gameObject);
 
-                bool didThing = (PlayerData.ModActive(ModManager.Mod.Lobbers, daddy) || PlayerData.ModActive(ModManager.Mod.StickyShells, daddy)) && !visualsOnly && !landmine;
-                if (hits.collider.gameObject.CompareTag(shell) && hits.collider.gameObject != gameObject && didThing) {
+                bool shellsClash = (PlayerData.ModActive(ModManager.Mod.Lobbers, daddy) || PlayerData.ModActive(ModManager.Mod.StickyShells, daddy)) && !visualsOnly && !landmine;
+                if (hits.collider.gameObject.CompareTag(shell) && hits.collider.gameObject != gameObject && shellsClash) {
                     float distance = Vector2.Distance(transform.position, hits.collider.bounds.ClosestPoint(transform.position));
-                    bool chak = didThing && distance <= killRadius;
-                    if (chak) {
+                    if (shellsClash && distance <= killRadius) {
                         ShellScript shell = hits.collider.gameObject.GetComponent<ShellScript>();
                         // A shell with an active lobber is skipped and does not end the cast.
                         if (shell.stickyLobber.gameObject.activeSelf || shell.lobber.gameObject.activeSelf) {
@@ -262,10 +260,10 @@ public class ExplosionScript : MonoBehaviour
                     if (hitDis <= killRadius && killRadius > 0) {
                         // A kill needs a clear line to the closest point. Anything on
                         // killBlockLayers in between shields the target.
-                        bool stupidShit = Physics2D.Linecast(transform.position, point, killBlockLayers);
+                        bool blocked = Physics2D.Linecast(transform.position, point, killBlockLayers);
                         Debug.DrawLine(transform.position, point, Color.red, 10);
 
-                        if (!stupidShit) {
+                        if (!blocked) {
                             KillHit(hits.collider.gameObject);
                         }
 
@@ -383,11 +381,11 @@ public class ExplosionScript : MonoBehaviour
 
                 alreadyBooped[player.data.playerNum] = true;
 
-                Vector3 vectrice = obj.transform.position - transform.position;
-                float distance = vectrice.magnitude;
-                vectrice.Normalize();
-                vectrice = vectrice * pushForce * boopCurve.Evaluate(Mathf.Clamp01(distance / boopRadius));
-                rb.AddForce(vectrice);
+                Vector3 push = obj.transform.position - transform.position;
+                float distance = push.magnitude;
+                push.Normalize();
+                push = push * pushForce * boopCurve.Evaluate(Mathf.Clamp01(distance / boopRadius));
+                rb.AddForce(push);
 
                 // The sign flip is stored in the field, so each boop keeps turning from the last
                 // sign.
