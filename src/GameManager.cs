@@ -889,9 +889,9 @@ public class GameManager : MonoBehaviour {
                 Dictionary<string, object> dict2 = new Dictionary<string, object>();
 
                 for (int i = 0; i < p.maps.Count; i++) {
-                    int zoneNum = (int)p.maps[i].GetMapNumber();
-                    if (!dict2.ContainsKey("map" + zoneNum)) {
-                        dict2.Add("map" + zoneNum, SaveData.mapStatuses[(int)(p.maps[i].zone) - 1, zoneNum].enabled);
+                    int mapNum = p.maps[i].GetMapNumber();
+                    if (!dict2.ContainsKey("map" + mapNum)) {
+                        dict2.Add("map" + mapNum, SaveData.mapStatuses[(int)(p.maps[i].zone) - 1, mapNum].enabled);
 
                     }
                 }
@@ -915,9 +915,9 @@ public class GameManager : MonoBehaviour {
 
                 Dictionary<string, object> dict2 = new Dictionary<string, object>();
                 for (int i = 0; i < p.maps.Count; i++) {
-                    int zoneNum = (int)p.maps[i].GetMapNumber();
+                    int mapNum = p.maps[i].GetMapNumber();
 
-                    dict2.Add("map" + zoneNum, SaveData.mapStatuses[(int)(p.maps[i].zone) - 1, zoneNum].enabled);
+                    dict2.Add("map" + mapNum, SaveData.mapStatuses[(int)(p.maps[i].zone) - 1, mapNum].enabled);
 
                 }
 
