@@ -315,7 +315,7 @@ public class TargetManager : MonoBehaviour {
 
    private void UpdateTime() {
       TimeSpan t = this.GetTimeSpan();
-      this.timeUI.text = "<mspace=2.2em>" + TimeHelper.GetMonospacedTimeString((int)GetSeconds(t), t.Milliseconds/10, true);
+      this.timeUI.text = "<mspace=2.2em>" + TimeHelper.GetMonospacedTimeString(GetSeconds(t), t.Milliseconds/10, true);
       // Caps a run just under one hour: at 59:59.9 or later the run ends with the "lol" clock
       // text.
       if (t.Days > 0 || t.Hours > 0 || t.Minutes == 59 && t.Seconds == 59 && t.Milliseconds > 900) {
@@ -330,8 +330,7 @@ public class TargetManager : MonoBehaviour {
    public static bool isFinished { get { return (instance != null && instance.finished); } }
 
    private TimeSpan GetTimeSpan() {
-      TimeSpan t = TimeSpan.FromSeconds(Time.unscaledTime - this.startTime);
-      return t;
+      return TimeSpan.FromSeconds(Time.unscaledTime - this.startTime);
    }
 
    public void Add() {
@@ -353,7 +352,7 @@ public class TargetManager : MonoBehaviour {
       medals[i].color = Color.Lerp(medals[i].color, medalColors[i], Lerp * Time.unscaledDeltaTime);
    }
 
-   private void Finish(bool lol = false) {
+   private void Finish(bool timeCapped = false) {
       if (!finished) {
          bool saving = false;
          quickRestartPrompt.SetActive(false);
@@ -363,7 +362,7 @@ public class TargetManager : MonoBehaviour {
          this.timeScale = 0.25f;
          TimeSpan t = this.GetTimeSpan();
          // Whole seconds times 100 plus hundredths; 83.456 s becomes 8300 + 45 = 8345.
-         int hundredths = (int)GetSeconds(t) * 100 + t.Milliseconds/10;
+         int hundredths = GetSeconds(t) * 100 + t.Milliseconds/10;
          this.UpdateTime();
          if (!(SaveData.targetBest.Exists(o => o.map == SceneManagerHelper.ActiveSceneName))) {
             //Is a new target for us to clear!
@@ -434,7 +433,7 @@ public class TargetManager : MonoBehaviour {
          // record.
          GameSparksManager.instance.SubmitScore(SaveData.targetBest.Find(o => o.map == SceneManagerHelper.ActiveSceneName).clearTime);
 
-         if (lol) {
+         if (timeCapped) {
             this.timeUI.text = "lol";
          }
          UpdateTargetAchievementData();
