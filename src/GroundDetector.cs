@@ -134,8 +134,8 @@ public class GroundDetector : MonoBehaviour
 			// Only the first five overlapping colliders are considered.
 			results = new Collider2D[5];
 			trigger.OverlapCollider(filter, results);
-			bool gg = false;
-			bool fd = false;
+			bool foundNonSlippery = false;
+			bool foundSlippery = false;
 			for (int i = 0; i < results.Length; i++) {
 
 				// The tag comes from the rigidbody's object when there is one. The last
@@ -145,22 +145,22 @@ public class GroundDetector : MonoBehaviour
 					if (results[i].attachedRigidbody != null && results[i].attachedRigidbody.transform != null) {
 						if (!results[i].attachedRigidbody.transform.gameObject.tag.Equals(slippery)) {
 							terrainTag = results[i].attachedRigidbody.transform.gameObject.tag;
-							gg = true;
+							foundNonSlippery = true;
 						} else {
-							fd = true;
+							foundSlippery = true;
 						}
 					} else {
 						if (!results[i].transform.gameObject.tag.Equals(slippery)) {
 							terrainTag = results[i].transform.gameObject.tag;
-							gg = true;
+							foundNonSlippery = true;
 						} else {
-							fd = true;
+							foundSlippery = true;
 						}
 					}
 				}
 			}
-			if (!gg) {
-				if (fd) {
+			if (!foundNonSlippery) {
+				if (foundSlippery) {
 					terrainTag = slippery;
 				}
 			}
@@ -287,12 +287,10 @@ public class GroundDetector : MonoBehaviour
 	public void CheckWindmillAnchor()
 	{
 		RaycastHit2D whatAreYouHittingLeroy = Physics2D.Raycast((Vector2)(player.transform.position + player.transform.up), -player.transform.up, 5, mask);
-		bool wtf = whatAreYouHittingLeroy.collider != null;
-		if (wtf) {
+		if (whatAreYouHittingLeroy.collider != null) {
 
 			RotatingBlock block = whatAreYouHittingLeroy.collider.GetComponentInParent<RotatingBlock>();
-			bool wtf2 = block != null;
-			if (wtf2) {
+			if (block != null) {
 				// Only the first block is tracked; CalculateDot clears it once the player leaves
 				// the ground.
 				if (!windmill) {
