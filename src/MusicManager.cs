@@ -521,7 +521,7 @@ public class MusicManager : MonoBehaviour
             }
 
             fedTrack.setValue(targetVol);
-            fedTrack.getValue(out var pee);
+            fedTrack.getValue(out _);
         }
     }
 
@@ -541,7 +541,7 @@ public class MusicManager : MonoBehaviour
             }
 
             fedTrack.setValue(targetVol);
-            fedTrack.getValue(out var pee);
+            fedTrack.getValue(out _);
         }
     }
 

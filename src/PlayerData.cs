@@ -767,14 +767,14 @@ public class PlayerData : Photon.PunBehaviour {
 	}
 
 	public bool IsWinner() {
-		int icp = GameManager.instance.FinalWinner();
-		if(icp == -1) {
+		int winnerNum = GameManager.instance.FinalWinner();
+		if(winnerNum == -1) {
 			return false;
 		}
 		if(ModManager.TeamsActive()) {
-			return team == GameManager.instance.activePlayers[icp].team;
+			return team == GameManager.instance.activePlayers[winnerNum].team;
 		}else{
-			return icp == playerNum;
+			return winnerNum == playerNum;
 		}
 	}
 
