@@ -645,8 +645,7 @@ public class NetworkManager : PunBehaviour
 			return 0f;
 		}
 		NetworkedClient clientByID = NetworkedClient.GetClientByID(clientID);
-		float num = PhotonNetwork.GetPing() * 0.0005f + clientByID.ping * 0.5f;
-		return num;
+		return PhotonNetwork.GetPing() * 0.0005f + clientByID.ping * 0.5f;
 	}
 
 	public static void InitializeSettings()
@@ -923,27 +922,27 @@ public class NetworkManager : PunBehaviour
 			return -1;
 		}
 		UnityEngine.Random.InitState(Environment.TickCount);
-		int num = UnityEngine.Random.Range(1000, NetworkManager.MaxRoomCode);
-		int num2 = NetworkManager.MaxRoomCode - NetworkManager.MinRoomCode;
+		int roomCode = UnityEngine.Random.Range(NetworkManager.MinRoomCode, NetworkManager.MaxRoomCode);
+		int codesLeft = NetworkManager.MaxRoomCode - NetworkManager.MinRoomCode;
 		Debug.Log("Checking for empty room.");
-		Debug.Log("Checking Room #" + num);
-		while (NetworkManager.RoomExists(num.ToString()))
+		Debug.Log("Checking Room #" + roomCode);
+		while (NetworkManager.RoomExists(roomCode.ToString()))
 		{
-			Debug.Log("Room #" + num + " exists.");
-			num++;
-			Debug.Log("Checking Room #" + num);
-			if (num > NetworkManager.MaxRoomCode)
+			Debug.Log("Room #" + roomCode + " exists.");
+			roomCode++;
+			Debug.Log("Checking Room #" + roomCode);
+			if (roomCode > NetworkManager.MaxRoomCode)
 			{
-				num = NetworkManager.MinRoomCode;
+				roomCode = NetworkManager.MinRoomCode;
 			}
-			if (num2 == 0)
+			if (codesLeft == 0)
 			{
 				return -2;
 			}
-			num2--;
+			codesLeft--;
 		}
-		Debug.Log("Room #" + num + " is empty!");
-		return num;
+		Debug.Log("Room #" + roomCode + " is empty!");
+		return roomCode;
 	}
 
 	public static bool PlayingCrapshoot()
