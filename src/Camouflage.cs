@@ -33,7 +33,7 @@ public class Camouflage : MonoBehaviour
 
 	private float blorpT = 0f;
 
-	private MaterialPropertyBlock mpb, mpb2, mpb3;
+	private MaterialPropertyBlock topBlock, midBlock, bottomBlock;
 
 	const string step = "_Step";
 
@@ -51,12 +51,12 @@ public class Camouflage : MonoBehaviour
 		midStep = mid.material.GetFloat(step);
 		bottomStep = bottom.material.GetFloat(step);
 
-		mpb = new MaterialPropertyBlock();
-		mpb2 = new MaterialPropertyBlock();
-		mpb3 = new MaterialPropertyBlock();
-		top.GetPropertyBlock(mpb);
-		mid.GetPropertyBlock(mpb2);
-		bottom.GetPropertyBlock(mpb3);
+		topBlock = new MaterialPropertyBlock();
+		midBlock = new MaterialPropertyBlock();
+		bottomBlock = new MaterialPropertyBlock();
+		top.GetPropertyBlock(topBlock);
+		mid.GetPropertyBlock(midBlock);
+		bottom.GetPropertyBlock(bottomBlock);
 	}
 
 	void Start()
@@ -92,23 +92,23 @@ public class Camouflage : MonoBehaviour
 			// Uses scaled time, so a paused timescale would stall the intro.
 			blorpT += Time.deltaTime * blorpSpeed;
 
-			mpb.SetFloat(step, Mathf.Lerp(0f, topStep, gestalt.Evaluate(blorpT)));
-			mpb2.SetFloat(step, Mathf.Lerp(0f, midStep, gestalt.Evaluate(blorpT)));
-			mpb3.SetFloat(step, Mathf.Lerp(0f, bottomStep, gestalt.Evaluate(blorpT)));
+			topBlock.SetFloat(step, Mathf.Lerp(0f, topStep, gestalt.Evaluate(blorpT)));
+			midBlock.SetFloat(step, Mathf.Lerp(0f, midStep, gestalt.Evaluate(blorpT)));
+			bottomBlock.SetFloat(step, Mathf.Lerp(0f, bottomStep, gestalt.Evaluate(blorpT)));
 
-			top.SetPropertyBlock(mpb);
-			mid.SetPropertyBlock(mpb2);
-			bottom.SetPropertyBlock(mpb3);
+			top.SetPropertyBlock(topBlock);
+			mid.SetPropertyBlock(midBlock);
+			bottom.SetPropertyBlock(bottomBlock);
 			yield return null;
 		}
 
-		mpb.SetFloat(step, topStep);
-		mpb2.SetFloat(step, midStep);
-		mpb3.SetFloat(step, bottomStep);
+		topBlock.SetFloat(step, topStep);
+		midBlock.SetFloat(step, midStep);
+		bottomBlock.SetFloat(step, bottomStep);
 
-		top.SetPropertyBlock(mpb);
-		mid.SetPropertyBlock(mpb2);
-		bottom.SetPropertyBlock(mpb3);
+		top.SetPropertyBlock(topBlock);
+		mid.SetPropertyBlock(midBlock);
+		bottom.SetPropertyBlock(bottomBlock);
 
 		speed = initSpeed;
 	}
@@ -120,9 +120,9 @@ public class Camouflage : MonoBehaviour
 		SetPalette(8);
 
 		//Faster
-		mpb.SetFloat(timeString, 2f);
+		topBlock.SetFloat(timeString, 2f);
 		// Written to the blocks only; the renderers take it at the next SetPropertyBlock.
-		mpb2.SetFloat(timeString, 2f);
+		midBlock.SetFloat(timeString, 2f);
 	}
 
 	public void SetOffBreakTheTargets()
@@ -173,13 +173,13 @@ public class Camouflage : MonoBehaviour
 			// and its coroutine is stopped.
 			blorpT = 1f;
 
-			mpb.SetFloat(step, topStep);
-			mpb2.SetFloat(step, midStep);
-			mpb3.SetFloat(step, bottomStep);
+			topBlock.SetFloat(step, topStep);
+			midBlock.SetFloat(step, midStep);
+			bottomBlock.SetFloat(step, bottomStep);
 
-			top.SetPropertyBlock(mpb);
-			mid.SetPropertyBlock(mpb2);
-			bottom.SetPropertyBlock(mpb3);
+			top.SetPropertyBlock(topBlock);
+			mid.SetPropertyBlock(midBlock);
+			bottom.SetPropertyBlock(bottomBlock);
 
 			speed = initSpeed;
 
@@ -194,7 +194,7 @@ public class Camouflage : MonoBehaviour
 	{
 		float t = 0f;
 
-		float oldOffset = mpb.GetFloat(timeOffsetString);
+		float oldOffset = topBlock.GetFloat(timeOffsetString);
 
 		// Each change adds offset to the target, so the bands move one step further each time.
 		timeOffset = this.timeOffset += offset;
@@ -204,20 +204,20 @@ public class Camouflage : MonoBehaviour
 			// Runs until t reaches π; at speed 8 that is about 0.39s.
 			t += Time.unscaledDeltaTime * speed;
 
-			mpb.SetFloat(timeOffsetString, Mathf.Lerp(oldOffset, timeOffset, t / Mathf.PI));
-			mpb2.SetFloat(timeOffsetString, Mathf.Lerp(oldOffset, timeOffset, t / Mathf.PI));
+			topBlock.SetFloat(timeOffsetString, Mathf.Lerp(oldOffset, timeOffset, t / Mathf.PI));
+			midBlock.SetFloat(timeOffsetString, Mathf.Lerp(oldOffset, timeOffset, t / Mathf.PI));
 
-			top.SetPropertyBlock(mpb);
+			top.SetPropertyBlock(topBlock);
 			// Each renderer gets its own block.
-			mid.SetPropertyBlock(mpb2);
+			mid.SetPropertyBlock(midBlock);
 
 			yield return null;
 		}
 
-        mpb.SetFloat(timeOffsetString, timeOffset);
-        mpb2.SetFloat(timeOffsetString, timeOffset);
-        top.SetPropertyBlock(mpb);
-        mid.SetPropertyBlock(mpb2);
+        topBlock.SetFloat(timeOffsetString, timeOffset);
+        midBlock.SetFloat(timeOffsetString, timeOffset);
+        top.SetPropertyBlock(topBlock);
+        mid.SetPropertyBlock(midBlock);
 	}
 
 	void Update()
@@ -225,14 +225,14 @@ public class Camouflage : MonoBehaviour
 		// Palette 8 scrolls the bands all the time at 2 units per second of scaled time.
 		if(currentPalette == palette[8]) // Target camo
 		{
-			float toff = mpb.GetFloat(timeOffsetString);
+			float toff = topBlock.GetFloat(timeOffsetString);
 
 			timeOffset = toff - Time.deltaTime * 2f;
 
-			mpb.SetFloat(timeOffsetString, timeOffset);
-			mpb2.SetFloat(timeOffsetString, timeOffset);
-			top.SetPropertyBlock(mpb);
-			mid.SetPropertyBlock(mpb2);
+			topBlock.SetFloat(timeOffsetString, timeOffset);
+			midBlock.SetFloat(timeOffsetString, timeOffset);
+			top.SetPropertyBlock(topBlock);
+			mid.SetPropertyBlock(midBlock);
 		}
 
 
