@@ -15,16 +15,16 @@ public class PhysicsObjectKinematic : MonoBehaviour
 		{
 			return;
 		}
-		Player component = other.gameObject.GetComponent<Player>();
-		if ((bool)component)
+		Player hitPlayer = other.gameObject.GetComponent<Player>();
+		if (hitPlayer)
 		{
 			// Only contacts whose normal points along the player's up axis count as hits from
 			// above or behind for bump and kill checks.
-			if (Vector3.Dot(component.transform.up, other.contacts[0].normal) > 0f)
+			if (Vector3.Dot(hitPlayer.transform.up, other.contacts[0].normal) > 0f)
 			{
-				if (!parentObject.Equals(component.ground.raycastGroundPhysicsObject))
+				if (!parentObject.Equals(hitPlayer.ground.raycastGroundPhysicsObject))
 				{
-					parentObject.BumpForce(component, other);
+					parentObject.BumpForce(hitPlayer, other);
 				}
 				if (parentObject.deadly)
 				{
@@ -36,30 +36,30 @@ public class PhysicsObjectKinematic : MonoBehaviour
 					Vector2 impactVelocity = pointVelocity * (Vector2.Dot(pointVelocity.normalized, ((Vector2)other.transform.position - other.contacts[0].point).normalized) + 1f);
 					// A kill needs both enough impact speed and the player pressed against static
 					// terrain, so objects crush rather than merely strike.
-					if (impactVelocity.magnitude >= parentObject.deadlyVelocity && component.touchingStaticTerrain)
+					if (impactVelocity.magnitude >= parentObject.deadlyVelocity && hitPlayer.touchingStaticTerrain)
 					{
-						int owner = parentObject.GetOwner(component.data.playerNum);
-						PlayerData player = GameManager.instance.GetPlayer(owner);
+						int owner = parentObject.GetOwner(hitPlayer.data.playerNum);
+						PlayerData ownerData = GameManager.instance.GetPlayer(owner);
 						Vector2 normal = other.contacts[0].normal;
-						if (component.Die(Player.ReasonForDeath.PhysicsObject, owner, false, true, Mathf.Atan2(normal.y, normal.x), false, 0) && (bool)player)
+						if (hitPlayer.Die(Player.ReasonForDeath.PhysicsObject, owner, false, true, Mathf.Atan2(normal.y, normal.x), false, 0) && ownerData)
 						{
 							Debug.Log("PHYSICS KILL TYPE 3");
-							player.stats[PlayerData.Stat.physicsKills] += 1f;
-							AchievementManager.instance.IncrementAchievement("Phynessed", 1, true, player);
+							ownerData.stats[PlayerData.Stat.physicsKills] += 1f;
+							AchievementManager.instance.IncrementAchievement("Phynessed", 1, true, ownerData);
 						}
-						Randall componentInParent = GetComponentInParent<Randall>();
-						if ((bool)componentInParent)
+						Randall randall = GetComponentInParent<Randall>();
+						if (randall)
 						{
-							componentInParent.Squanch();
+							randall.Squanch();
 						}
 					}
 				}
 			}
 			// Kick runs apart from the upward-contact branch, but never for the object the player
 			// is standing on.
-			if (component.ground.grounded && !parentObject.Equals(component.ground.raycastGroundPhysicsObject))
+			if (hitPlayer.ground.grounded && !parentObject.Equals(hitPlayer.ground.raycastGroundPhysicsObject))
 			{
-				parentObject.KickForce(component, other);
+				parentObject.KickForce(hitPlayer, other);
 			}
 		}
 	}
