@@ -582,8 +582,8 @@ public class TankViewUtility : MonoBehaviour
 		while (t < 1f)
 		{
 			t += Time.deltaTime * 5f;
-			float num = 1f + (1f - t) * 3f;
-			mpb.SetColor("_TintColor", new Color(num, num, num, 1f));
+			float brightness = 1f + (1f - t) * 3f;
+			mpb.SetColor("_TintColor", new Color(brightness, brightness, brightness, 1f));
 			ammoMarker[i].SetPropertyBlock(mpb);
 			if (ammoMarker2.Length > i)
 			{
@@ -841,8 +841,8 @@ public class TankViewUtility : MonoBehaviour
 
 	private void UpdateSlideTrail()
 	{
-		bool flag = player.IsGrounded() && !player.IsSticky();
-		if (flag)
+		bool slidingOnGround = player.IsGrounded() && !player.IsSticky();
+		if (slidingOnGround)
 		{
 			// Trail length scales with opacity, so it shortens as the tank fades. The -0.1 target
 			// lets the lerp pass zero when airborne.
@@ -853,7 +853,7 @@ public class TankViewUtility : MonoBehaviour
 			slideTrail.time = Mathf.Lerp(slideTrail.time, -0.1f, Time.deltaTime * 2f);
 		}
 		Vector2 velocity = player.GetVelocity();
-		if (flag)
+		if (slidingOnGround)
 		{
 			slideMPB.SetFloat("_Scroll", velocity.magnitude);
 			slideTrail.SetPropertyBlock(slideMPB);
@@ -900,7 +900,7 @@ public class TankViewUtility : MonoBehaviour
 	private void UpdateWheels()
 	{
 		// High frames mode supplies its own delta, since this runs only on its ticks.
-		float num = (player.HIGH_FRAMES_MODE ? player.HighFramesDeltaTime() : Time.deltaTime);
+		float dt = (player.HIGH_FRAMES_MODE ? player.HighFramesDeltaTime() : Time.deltaTime);
 		if (player.IsSticky())
 		{
 			// activeTreads, activeWheels and activeWheelInitPos (8 entries) must have at least
@@ -912,8 +912,8 @@ public class TankViewUtility : MonoBehaviour
 				{
 					Vector3 knotPos = megaShapeCircle.GetKnotPos(0, activeTreads[i]);
 					// Suspension heights are scaled by 10 into knot space.
-					Vector3 vector = new Vector3(knotPos.x, wheels[i].localPosition.y + treadHeight - player.suspensionHeights[i] * 10f, 0f);
-					megaShapeCircle.SetKnot(0, activeTreads[i], vector, vector - Vector3.right * treadInVecOutVec, vector + Vector3.right * treadInVecOutVec);
+					Vector3 knot = new Vector3(knotPos.x, wheels[i].localPosition.y + treadHeight - player.suspensionHeights[i] * 10f, 0f);
+					megaShapeCircle.SetKnot(0, activeTreads[i], knot, knot - Vector3.right * treadInVecOutVec, knot + Vector3.right * treadInVecOutVec);
 				}
 				if (activeWheels[i] != null)
 				{
@@ -928,17 +928,17 @@ public class TankViewUtility : MonoBehaviour
 			{
 				if (activeTreads[j] > 0)
 				{
-					Vector3 knotPos2 = megaShapeCircle.GetKnotPos(0, activeTreads[j]);
+					Vector3 knotPos = megaShapeCircle.GetKnotPos(0, activeTreads[j]);
 					// Grounded knots ease toward height 3 + slippyHeight at 10 times the delta.
-					Vector3 vector2 = new Vector3(knotPos2.x, Mathf.Lerp(knotPos2.y, 3f + slippyHeight, num * 10f), 0f);
-					megaShapeCircle.SetKnot(0, activeTreads[j], vector2, vector2 - Vector3.right * treadInVecOutVec, vector2 + Vector3.right * treadInVecOutVec);
+					Vector3 knot = new Vector3(knotPos.x, Mathf.Lerp(knotPos.y, 3f + slippyHeight, dt * 10f), 0f);
+					megaShapeCircle.SetKnot(0, activeTreads[j], knot, knot - Vector3.right * treadInVecOutVec, knot + Vector3.right * treadInVecOutVec);
 				}
 				if (activeWheels[j] != null)
 				{
-					float num2 = activeWheelInitPos[j].y + 3f + wheelHeight + slippyHeight;
+					float wheelY = activeWheelInitPos[j].y + 3f + wheelHeight + slippyHeight;
 					Vector3 localPosition = activeWheels[j].localPosition;
-					num2 = Mathf.Lerp(localPosition.y, num2, num * 10f);
-					activeWheels[j].localPosition = new Vector3(activeWheels[j].localPosition.x, num2, activeWheels[j].localPosition.z);
+					wheelY = Mathf.Lerp(localPosition.y, wheelY, dt * 10f);
+					activeWheels[j].localPosition = new Vector3(activeWheels[j].localPosition.x, wheelY, activeWheels[j].localPosition.z);
 				}
 			}
 		}
@@ -948,14 +948,14 @@ public class TankViewUtility : MonoBehaviour
 			{
 				if (activeTreads[k] > 0)
 				{
-					Vector3 knotPos3 = megaShapeCircle.GetKnotPos(0, activeTreads[k]);
-					Vector3 vector3 = new Vector3(knotPos3.x, wheels[k].localPosition.y + treadHeight - player.suspensionHeights[k] * 10f, 0f);
-					megaShapeCircle.SetKnot(0, activeTreads[k], vector3, vector3 - Vector3.right * treadInVecOutVec, vector3 + Vector3.right * treadInVecOutVec);
+					Vector3 knotPos = megaShapeCircle.GetKnotPos(0, activeTreads[k]);
+					Vector3 knot = new Vector3(knotPos.x, wheels[k].localPosition.y + treadHeight - player.suspensionHeights[k] * 10f, 0f);
+					megaShapeCircle.SetKnot(0, activeTreads[k], knot, knot - Vector3.right * treadInVecOutVec, knot + Vector3.right * treadInVecOutVec);
 				}
 				if (activeWheels[k] != null)
 				{
-					float y2 = activeWheelInitPos[k].y + wheels[k].localPosition.y + wheelHeight - player.suspensionHeights[k] * 10f;
-					activeWheels[k].localPosition = new Vector3(activeWheels[k].localPosition.x, y2, activeWheels[k].localPosition.z);
+					float y = activeWheelInitPos[k].y + wheels[k].localPosition.y + wheelHeight - player.suspensionHeights[k] * 10f;
+					activeWheels[k].localPosition = new Vector3(activeWheels[k].localPosition.x, y, activeWheels[k].localPosition.z);
 				}
 			}
 		}
