@@ -286,9 +286,9 @@ public class MutatorMenu : MonoBehaviour {
 
         // In online non-private lobbies this menu never opens. The board menu is used there
         // instead.
-        bool activeThings = !GameManager.InOnlineLobby() || NetworkManager.currentMode == NetworkManager.Mode.Private;
+        bool canOpen = !GameManager.InOnlineLobby() || NetworkManager.currentMode == NetworkManager.Mode.Private;
 
-        if(activeThings)
+        if(canOpen)
         {
             if (!active && MainMenuManager.currentScreen == MainMenuManager.Screens.mutators)
             {

@@ -90,9 +90,9 @@ public class OnlineModeMenu : MonoBehaviour {
     void UpdateActive() {
         // The menu only shows for the master client in a matchmaking online lobby; otherwise it is
         // hidden and ignores input.
-        bool theCondition = GameManager.InOnlineLobby() && NetworkManager.currentMode == NetworkManager.Mode.Matchmaking && NetworkManager.IsMaster();
+        bool shows = GameManager.InOnlineLobby() && NetworkManager.currentMode == NetworkManager.Mode.Matchmaking && NetworkManager.IsMaster();
 
-        if (theCondition)
+        if (shows)
         {
             // On entering the mutators screen, input turns on after a 0.3 s delay so the press
             // that opened it is not also read here.
