@@ -329,7 +329,7 @@ public class MapSelector : MonoBehaviour
         // Draws one of the unlocked playlists.
         int randSelection = options[GameManager.instance.random.Next(0, totalMaps)];
 
-        int diff = (int)Mathf.Abs(selection - randSelection);
+        int diff = Mathf.Abs(selection - randSelection);
 
         // The delay grows with the distance jumped, giving the diorama time to travel: a jump of 3
         // waits 1.8 seconds.

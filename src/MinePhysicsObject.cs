@@ -38,7 +38,7 @@ public class MinePhysicsObject : PhysicsObject, IExplodable {
     private void Start() {
         // Adds a random extra delay so mines triggered together don't all go off on the same
         // frame; the added third is up to about 0.33s if RandomFloat stays in 0..1.
-        timeToDetonate += (float)GameManager.instance.RandomFloat() / 3f;
+        timeToDetonate += GameManager.instance.RandomFloat() / 3f;
         if (startActive) {
             TriggerPrivate(-1);
         }

@@ -2927,7 +2927,7 @@ public class Player : Photon.PunBehaviour
                     float timeTilHit = settings.minHitStunTime + (settings.maxHitStunTime - settings.minHitStunTime) * Mathf.Min(lastVelocity.magnitude / settings.maxHitVelocity, 1);
                     Debug.Log("Bump Desync time: " + timeTilHit);
                     p.sync.BumpDesync(photonView.ownerId, timeTilHit);
-                    p.photonView.RPC("BumpPlayer", PhotonTargets.All, (Vector2)transform.position, lastVelocity, (Vector2)transform.up, (float)vel, (byte)data.playerNum);
+                    p.photonView.RPC("BumpPlayer", PhotonTargets.All, (Vector2)transform.position, lastVelocity, (Vector2)transform.up, vel, (byte)data.playerNum);
                 }
                 BumpPlayer((Vector2)p.transform.position, otherVel, (Vector2)p.transform.up, vel, (byte)p.data.playerNum);
             }

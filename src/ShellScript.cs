@@ -632,7 +632,7 @@ public class ShellScript : Photon.MonoBehaviour
         LightningBall lb = coll.gameObject.GetComponent<LightningBall>();
         if (lb != null && lb.CanFizzleShell(this))
         {
-            lb.FizzleShell(this, coll.contacts[0].point, (Vector2)coll.contacts[0].normal);
+            lb.FizzleShell(this, coll.contacts[0].point, coll.contacts[0].normal);
             Delete();
             return;
         }

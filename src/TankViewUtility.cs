@@ -235,9 +235,9 @@ public class TankViewUtility : MonoBehaviour
 			this.gibs[j].enabled = false;
 		}
 		ParticleSystem.MainModule main = this.particles.slideSparksLeft.main;
-		main.startColor = (Color)this.player.data.character.slideSparkColor;
+		main.startColor = this.player.data.character.slideSparkColor;
 		ParticleSystem.MainModule main2 = this.particles.slideSparksRight.main;
-		main2.startColor = (Color)this.player.data.character.slideSparkColor;
+		main2.startColor = this.player.data.character.slideSparkColor;
 		this.slideMinMaxOn = new ParticleSystem.MinMaxCurve(20f);
 		this.slideMinMaxWaterOn = new ParticleSystem.MinMaxCurve(30f);
 		this.slideMinMaxOff = new ParticleSystem.MinMaxCurve(0f);

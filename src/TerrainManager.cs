@@ -406,7 +406,7 @@ public class TerrainManager : MonoBehaviour {
 
 					// Grass is placed by walking back from vec1 towards vec2 in steps of
 					// grassRate.
-					Vector3 pos = Vector3.Lerp(vec1, vec2, rate / (float)dist) + polygonColliders[i].transform.position;
+					Vector3 pos = Vector3.Lerp(vec1, vec2, rate / dist) + polygonColliders[i].transform.position;
 					Vector2 linepos = Vector2.Lerp(vec1, vec2, 0.5f);
 
 					angle = 0;
