@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The local lobby, the modifiers and the map select (jobs 6, 7, 8), run from the menu
+    /// The local lobby, the modifiers and the map select, run from the menu
     /// scene of the start with pads pressed through the Rewired stand-in.
     /// </summary>
     public class LobbyJobsTests : GameTest

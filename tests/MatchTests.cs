@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// A local match (jobs 9, 10, 26): launched from the lobby, the players spawn on the
+    /// A local match: launched from the lobby, the players spawn on the
     /// map, the countdown frees them, kills and last-man-standing score, the scoreboard stamps the
     /// points, the match ends at the score to win, the win screen raises the podium, hands out
     /// medals and experience and goes back to the lobby, where the same players sit on their panels and

@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Boot, save and settings, title and menu, options, controls (jobs 1 to 5), run from the start's
+    /// Boot, save and settings, title and menu, options, controls, run from the start's
     /// "Boot" scene with player 0's keyboard pressing the actions and keys through the Rewired stand-in.
     /// </summary>
     public abstract class MenuTest : GameTest

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 25: the game's neural library (Tools.Neural) trains, saves and loads. Its random draws
+    /// The game's neural library (Tools.Neural) trains, saves and loads. Its random draws
     /// come from GameManager.instance, so each test installs a GameManager with a seeded generator
     /// (on an inactive object, so its Awake does not run).
     /// </summary>

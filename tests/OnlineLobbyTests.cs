@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Online private rooms (job 17): the host's room gets a four-digit code, a friend joins it by
+    /// Online private rooms: the host's room gets a four-digit code, a friend joins it by
     /// region code + room code and its password, wrong entries are refused with their message, the lobby
     /// roster lists the clients, the master's kick sends a client away, and the friend follows the host's maps.
     /// </summary>
@@ -250,7 +250,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Online matchmaking (job 18): the matchmaking option opens the online lobby, which searches
+    /// Online matchmaking: the matchmaking option opens the online lobby, which searches
     /// for an open room (joins it, or hosts one that the master launches once enough players are in), the
     /// results are synced from the master, and backing out ends the search.
     /// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Steam achievements (job 20): the managers the scenes hold sign in to Steam; a trigger or an
+    /// Steam achievements: the managers the scenes hold sign in to Steam; a trigger or an
     /// increment unlocks an achievement once its stat reaches its goal; the checks at round end, game end and
     /// level-up unlock theirs; bots earn nothing.
     /// </summary>
@@ -122,7 +122,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The GameSparks service (job 21), through GameSparksManager: the manager signs in by device and
+    /// The GameSparks service, through GameSparksManager: the manager signs in by device and
     /// Steam, fetches the wins and the newest version (an outdated build shows the prompt), a submitted target
     /// time comes back in the leaderboard and the board around the player, and a changed name is kept.
     /// </summary>
@@ -222,7 +222,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Online sync (job 19): in an online room, what the owner's copy of a tank, a physics object or a
+    /// Online sync: in an online room, what the owner's copy of a tank, a physics object or a
     /// shell writes to its stream is read by the other client's copy, which moves to (or extrapolates toward) the
     /// sent state; the RPCs a tank sends run on the other copy's [PunRPC] methods.
     /// </summary>

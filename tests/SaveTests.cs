@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 2: what one run saves (SaveLoad, SaveData, SettingsData) the next run reads back; a corrupt
+    /// What one run saves (SaveLoad, SaveData, SettingsData) the next run reads back; a corrupt
     /// save makes Load answer false. Each test gets its own GAME_DATA folder.
     /// </summary>
     public class SaveTests : GameTest
