@@ -141,19 +141,20 @@ public class NetworkedClient : Photon.PunBehaviour
         }
     }
 
+    // Only the room's master may kick; a call from another client is ignored.
     [PunRPC]
-    public void Kick()
+    public void Kick(PhotonMessageInfo info)
     {
-        if (photonView.isMine)
+        if (photonView.isMine && info.sender.IsMasterClient)
         {
             GUIManager.instance.error.GTFO(7, true);
         }
     }
 
     [PunRPC]
-    public void KickFromGoldRoom()
+    public void KickFromGoldRoom(PhotonMessageInfo info)
     {
-        if (photonView.isMine && NetworkManager.inGoldRoom)
+        if (photonView.isMine && info.sender.IsMasterClient && NetworkManager.inGoldRoom)
         {
             GUIManager.instance.error.GTFO(5, true);
         }

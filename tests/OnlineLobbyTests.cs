@@ -207,13 +207,20 @@ namespace Game.Tests
             Frames(5);
 
             NetworkedClient me = NetworkManager.GetMyClient();
+            ErrorPanel error = GUIManager.instance.error;
+            // another guest has no right to kick: only the master's call is heeded
+            PhotonPlayer guest = PhotonHost.AddRemotePlayer("Guest");
+            PhotonHost.RemoteRpc(guest, me.photonView.viewID, "Kick", false);
+            Frames(2);
+            Assert.False(error.active);
+            Assert.True(PhotonNetwork.inRoom);
+
             PhotonHost.RemoteRpc(host, me.photonView.viewID, "Kick", false);
             Frames(2);
-            ErrorPanel error = GUIManager.instance.error;
             Assert.True(error.active);
             Assert.Equal(LocalizedText.GetText(274), error.descriptionText.text);
             Assert.False(PhotonNetwork.connected);
-            Assert.Empty(PhotonHost.PlayersIn(room).Where(p => p.ID != host.ID));
+            Assert.Equal(new[] { host, guest }, PhotonHost.PlayersIn(room));
 
             // the countdown runs out and the menu scene comes back
             Frames(60, 0.25f);
